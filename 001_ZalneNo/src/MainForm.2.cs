@@ -1,0 +1,573 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
+namespace ZalneNo
+{
+	public partial class MainForm : Form
+	{
+		private void OnExitClicked(object sender, EventArgs e)
+		{
+			this.ExitApplication();
+		}
+
+		public void ShowMainWindow()
+		{
+			bool flag = this.HardDisk.CpuModel != 0;
+			if (flag)
+			{
+				this.UpdateMultiplierLabels();
+			}
+			this.RefreshDisplay();
+			this.OptionsMenuItem.Enabled = false;
+			this.WindowState = FormWindowState.Normal;
+			this.FormBorderStyle = FormBorderStyle.Fixed3D;
+			this.Show();
+			this.RestoreWindow();
+		}
+        private void OnRestoreClicked(object sender, EventArgs e)
+        {
+            this.ShowMainWindow();
+        }
+        private void OnToggleClicked(object sender, EventArgs e)
+        {
+            bool enabled = this.OptionsMenuItem.Enabled;
+            if (enabled)
+            {
+                this.ShowMainWindow();
+            }
+            else
+            {
+                this.HideToTray();
+            }
+        }
+        private void TrimWorkingSet()
+        {
+            bool flag = Environment.OSVersion.Platform == PlatformID.Win32NT;
+            if (flag)
+            {
+                MainForm.SetProcessWorkingSetSize(this.CpuCheckProcess.Handle, -1, -1);
+            }
+        }
+        private void StopEscortProcess()
+        {
+            try
+            {
+                this.FanControlProcess.Exited -= this.OnExitClick;
+                this.FanControlProcess.Kill();
+                this.FanControlProcess.Close();
+                this.Processor = null;
+            }
+            catch
+            {
+                MessageBox.Show("ERROR -> Can't stop the process ZalneNo_Escort.exe!", "ZalneNo - Error!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                this.ExitApplication();
+            }
+        }
+        private void OnMonitorTick(object sender, EventArgs e)
+        {
+            this.updateTimer.Enabled = false;
+            bool hasCpuModel = this.HardDisk.CpuModel != 0;
+            if (hasCpuModel)
+            {
+                this.HardDisk.ApplyVidChanges();
+            }
+            this.fanOffLevel += 1;
+            if (this.fanOffLevel < 4)
+            {
+                this.updateTimer.Enabled = true;
+                return;
+            }
+            this.fanOffLevel = 0;
+            try
+            {
+                bool deviceFound = this.Throttle.DeviceFound;
+                if (deviceFound)
+                {
+                    bool startMinimized = this.StartMinimized;
+                    if (startMinimized)
+                    {
+                        this.Throttle.UpdateIndicator();
+                    }
+                    else
+                    {
+                        bool showTrayIcon = this.ShowTrayIcon;
+                        if (showTrayIcon)
+                        {
+                            if (this.IdleTimeMilliseconds() > this.IdleMinutes)
+                            {
+                                this.Throttle.UpdateIndicator();
+                            }
+                            else
+                            {
+                                this.Throttle.RefreshClockDisplay();
+                            }
+                        }
+                        else
+                        {
+                            this.Throttle.LoadClockState();
+                        }
+                    }
+                }
+                bool probeSucceeded = this.Throttle.ProbeSucceeded;
+                if (probeSucceeded)
+                {
+                    bool thermalAlarm = this.Throttle.ThermalAlarm;
+                    if (thermalAlarm)
+                    {
+                        this.Throttle.RecordSmbusResult(this.FanOffTemperatureValue, this.FanOnTemperatureValue);
+                        this.Processor.fb31bd434731d809();
+                        this.UpdateTooltip();
+                    }
+                    else
+                    {
+                        this.Throttle.ReadThermalSensors();
+                    }
+                    this.UpdateTrayIcon();
+                }
+                bool flag = !this.OptionsMenuItem.Enabled;
+                if (flag)
+                {
+                    this.RefreshDisplay();
+                }
+                this.UpdateTrayText();
+                this.idleLimit += 1;
+                if (this.idleLimit > 5)
+                {
+                    this.idleLimit = 0;
+                    this.CpuHelper.UpdatePowerStatus();
+                    bool refreshNeeded = this.PowerPlan.abaf632172b50d7e;
+                    if (refreshNeeded)
+                    {
+                        this.ScheduleRefresh();
+                    }
+                    bool canWritePolicy = this.Activity.CanWritePolicy;
+                    if (canWritePolicy)
+                    {
+                        this.rr(false);
+                    }
+                }
+                this.fanOnLevel += 1;
+                if (this.fanOnLevel > 100)
+                {
+                    bool flag2 = this.fanOnLevel == 101;
+                    if (flag2)
+                    {
+                        bool cz = this.PowerPlan.cz;
+                        if (cz)
+                        {
+                            bool flag3 = !this.PowerPlan.da;
+                            if (flag3)
+                            {
+                                this.PowerPlan.dn();
+                            }
+                            this.PowerPlan.c7b742a0ec0d1207();
+                        }
+                    }
+                    else
+                    {
+                        this.TrimWorkingSet();
+                        this.fanOnLevel = 0;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "ZalneNo - Watch dog...", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                try
+                {
+                    this.ExitApplication();
+                }
+                catch
+                {
+                    this.CpuCheckProcess.Kill();
+                }
+            }
+            this.updateTimer.Enabled = true;
+        }
+        private void RefreshDisplay()
+        {
+            bool probeSucceeded = this.Throttle.ProbeSucceeded;
+            if (probeSucceeded)
+            {
+                this.UpdateTemperatureLabels();
+            }
+            bool flag = this.HardDisk.CpuModel != 0;
+            if (flag)
+            {
+                this.CopyLabelStyle();
+            }
+            this.UpdateCpuLabels();
+            bool deviceFound = this.Throttle.DeviceFound;
+            if (deviceFound)
+            {
+                this.UpdateBusSpeedLabel();
+            }
+        }
+        private void UpdateTemperatureLabels()
+        {
+            this.da1a9cce78346de6.ForeColor = this.GetHeatColor((uint)this.Throttle.Temperature, 40u, 60u);
+            this.da1a9cce78346de6.Text = this.Throttle.Temperature.ToString() + "°C";
+            this.jq.ForeColor = this.GetHeatColor((uint)this.Throttle.SensorReading, 40u, 60u);
+            this.jq.Text = this.Throttle.SensorReading.ToString() + "°C";
+        }
+        public uint QueryCpuLoad() //takes cpu usage
+        {
+            uint result;
+            try
+            {
+                result = (uint)this.Config2.Query();
+                return result;
+            }
+            catch
+            {
+            }
+            result = 0u;
+            return result;
+        }
+        private void UpdateCpuLabels()
+        {
+            bool needsReapply = this.Activity.NeedsReapply;
+            if (!needsReapply || this.HardDisk.PendingApply)
+            {
+                this.CpuSpeed = this.QueryCpuLoad();
+            }
+            this.fe8db39219ac91fc.ForeColor = this.GetHeatColor((uint)this.CpuSpeed, 0u, 100u);
+            this.fe8db39219ac91fc.Text = this.CpuSpeed.ToString() + "%";
+            this.SettingsLabelK.ForeColor = this.fe8db39219ac91fc.ForeColor;
+            this.SettingsLabelK.Text = this.fe8db39219ac91fc.Text;
+            this.lastSpeed = this.cpuspeed(0);
+            this.profileLabelH.ForeColor = this.GetHeatColor(this.lastSpeed.Edx, 600u, this.pendingCounter);
+            this.profileLabelH.Text = this.lastSpeed.Edx.ToString() + "MHz";
+            this.apmLabelQ.ForeColor = this.profileLabelH.ForeColor;
+            this.apmLabelQ.Text = this.profileLabelH.Text;
+            this.apmLabelP.ForeColor = this.profileLabelH.ForeColor;
+            this.apmLabelP.Text = this.profileLabelH.Text;
+            bool hasCpuModel = this.HardDisk.CpuModel != 0;
+            if (hasCpuModel)
+            {
+                uint multiplier = (this.lastSpeed.Edx + 25u) / 100u;
+                this.profileLabelH.Text = this.profileLabelH.Text + " (" + multiplier + "x)";
+            }
+            bool canWritePolicy = this.Activity.CanWritePolicy;
+            if (canWritePolicy)
+            {
+                bool onAcPower = this.CpuHelper.OnAcPower;
+                if (onAcPower)
+                {
+                    this.profileLabelG.Text = this.GetPowerModeName(this.Activity.TargetState);
+                }
+                else
+                {
+                    this.profileLabelG.Text = this.GetPowerModeName(this.Activity.CurrentState);
+                }
+            }
+            this.apmLabelB.Text = this.profileLabelG.Text;
+        }
+        private string GetPowerModeName(byte x) //display state of performance
+        {
+            byte b = x;
+            string result;
+            switch (b)
+            {
+                case 0:
+                    {
+                        result = "Max. Performance";
+                        return result;
+                    }
+                case 1:
+                    {
+                        result = "Battery Optimized";
+                        return result;
+                    }
+                case 2:
+                    {
+                        result = "Max. Battery";
+                        return result;
+                    }
+                case 3:
+                    {
+                        result = "Dynamic switching";
+                        return result;
+                    }
+            }
+            result = "";
+            return result;
+        }
+        private void CopyLabelStyle()
+        {
+            this.cpuLabelA.ForeColor = this.StatusLabel.ForeColor;
+            this.cpuLabelA.Text = this.StatusLabel.Text;
+        }
+        public void UpdateMultiplierLabels()
+        {
+            this.StatusLabel.ForeColor = this.GetHeatColor(this.HardDisk.VidCode, 0u, this.HardDisk.StartIndex);
+            this.StatusLabel.Text = this.HardDisk.GetVoltageText(this.HardDisk.VidCode);
+            this.SettingsLabelL.ForeColor = this.StatusLabel.ForeColor;
+            this.SettingsLabelL.Text = this.StatusLabel.Text;
+            this.ApmValueLabel.ForeColor = this.GetHeatColor(this.HardDisk.StepCode, this.HardDisk.MinVid, this.HardDisk.MaxVid);
+            this.ApmValueLabel.Text = this.HardDisk.StepCode.ToString() + "x";
+            this.SettingsLabelN.ForeColor = this.ApmValueLabel.ForeColor;
+            this.SettingsLabelN.Text = this.ApmValueLabel.Text;
+        }
+        private void UpdateTooltip()
+        {
+            bool flag = this.hddLimit != this.Throttle.ThrottleLevel;
+            if (flag)
+            {
+                this.hddLimit = this.Throttle.ThrottleLevel;
+                bool flag2 = this.Throttle.ThrottleLevel == 0;
+                if (flag2)
+                {
+                    this.fbe7b02144cb5a16.SetToolTip(this.trayPictureBoxD, this.FanStoppedStatus);
+                }
+                else
+                {
+                    this.fbe7b02144cb5a16.SetToolTip(this.trayPictureBoxD, this.FanRunningStatus);
+                }
+            }
+        }
+        private void UpdateTrayText()
+        {
+            try
+            {
+                bool enabled = this.OptionsMenuItem.Enabled;
+                if (enabled)
+                {
+                    this.lastSpeed = this.cpuspeed(0);
+                }
+                bool flag = this.lastCheckTime != this.lastSpeed.Edx;
+                if (flag)
+                {
+                    this.lastCheckTime = this.lastSpeed.Edx;
+                    this.statusMessage = "Clock: " + this.lastSpeed.Edx.ToString() + "MHz";
+                    this.speedValue = (this.lastSpeed.Edx + 25u) / 100u;
+                    bool hasCpuModel = this.HardDisk.CpuModel != 0;
+                    if (hasCpuModel)
+                    {
+                        this.statusMessage = this.statusMessage + " (" + this.speedValue + "x)";
+                    }
+                    this.trayShown = true;
+                }
+                bool flag2 = this.HardDisk.CpuModel != 0 && this.voltageLevel != this.HardDisk.VidCode;
+                if (flag2)
+                {
+                    this.voltageLevel = this.HardDisk.VidCode;
+                    this.iniPath = "\nVoltage: " + this.HardDisk.GetVoltageText(this.HardDisk.VidCode);
+                    this.trayShown = true;
+                }
+                bool deviceFound = this.Throttle.DeviceFound;
+                if (deviceFound)
+                {
+                    bool flag4 = this.checkInterval != this.Throttle.Clock.f5f1da8cca37ddce || this.countdownSeconds != this.Throttle.Clock.xv;
+                    if (flag4)
+                    {
+                        this.checkInterval = this.Throttle.Clock.f5f1da8cca37ddce;
+                        this.countdownSeconds = this.Throttle.Clock.xv;
+                        this.helpPath = "\nATI: " + this.Throttle.Clock.f5f1da8cca37ddce / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.f5f1da8cca37ddce % 100u) + " / " + this.Throttle.Clock.xv / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.xv % 100u) + " MHz";
+                        this.trayShown = true;
+                    }
+                }
+                bool smartWarningShown = this.smartWarningShown;
+                if (smartWarningShown)
+                {
+                    bool thermalAlarm = this.Throttle.ThermalAlarm;
+                    if (thermalAlarm)
+                    {
+                        bool flag7 = this.profileIndex != this.Throttle.ThrottleLevel;
+                        if (flag7)
+                        {
+                            this.profileIndex = this.Throttle.ThrottleLevel;
+                            bool flag8 = this.profileIndex == 0;
+                            if (flag8)
+                            {
+                                this.versionText = "\nNotebook FAN stopped";
+                            }
+                            else
+                            {
+                                this.versionText = "\nNotebook FAN running";
+                            }
+                            this.trayShown = true;
+                        }
+                    }
+                }
+                bool flag5 = this.trayShown;
+                if (flag5)
+                {
+                    this.trayShown = false;
+                    this.TrayIcon.Text = this.statusMessage + this.iniPath + this.helpPath;
+                    bool flag9 = this.smartWarningShown;
+                    if (flag9)
+                    {
+                        bool thermalAlarm2 = this.Throttle.ThermalAlarm;
+                        if (thermalAlarm2)
+                        {
+                            this.trayIconC.Text = this.statusMessage + this.iniPath + this.versionText;
+                        }
+                        else
+                        {
+                            this.trayIconC.Text = this.TrayIcon.Text;
+                        }
+                        this.UpdateClockIcon(this.speedValue);
+                    }
+                }
+                bool canWritePolicy = this.Activity.CanWritePolicy;
+                if (canWritePolicy)
+                {
+                    bool flag6 = this.checkRunningFlag != this.CpuHelper.OnAcPower || (this.acousticLevel != this.Activity.TargetState || this.apmLevel != this.Activity.CurrentState);
+                    if (flag6)
+                    {
+                        this.checkRunningFlag = this.CpuHelper.OnAcPower;
+                        this.acousticLevel = this.Activity.TargetState;
+                        this.apmLevel = this.Activity.CurrentState;
+                        bool onAcPower = this.CpuHelper.OnAcPower;
+                        if (onAcPower)
+                        {
+                            this.trayIconB.Text = "AC: " + this.GetPowerModeName(this.Activity.TargetState) + "  <-- \nDC: " + this.GetPowerModeName(this.Activity.CurrentState);
+                        }
+                        else
+                        {
+                            this.trayIconB.Text = string.Concat(new string[]
+                            {
+                                "AC: ",
+                                this.GetPowerModeName(this.Activity.TargetState),
+                                "\nDC: ",
+                                this.GetPowerModeName(this.Activity.CurrentState),
+                                "  <-- "
+                            });
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                this.trayShown = false;
+            }
+        }
+        private void UpdateBusSpeedLabel()
+        {
+            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.f5f1da8cca37ddce, 10500u, 45000u);
+            this.speedStatusLabel.Text = (this.Throttle.Clock.f5f1da8cca37ddce / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.f5f1da8cca37ddce % 100u) + "MHz";
+            this.voltageLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.xv, 10500u, this.ClockLimitHigh);
+            this.voltageLabel.Text = (this.Throttle.Clock.xv / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.xv % 100u) + "MHz";
+        }
+        public Color GetHeatColor(uint value, uint x, uint max)
+        {
+            if (value < x)
+            {
+                value = x;
+            }
+            uint range = max - x;
+            byte b;
+            if (range != 0u)
+            {
+                b = (byte)(13u * (value - x) / range);
+            }
+            else
+            {
+                b = 0;
+            }
+            Color result;
+            switch (b)
+            {
+                case 0:
+                    result = Color.FromArgb(3381759);
+                    break;
+                case 1:
+                    result = Color.FromArgb(3368703);
+                    break;
+                case 2:
+                    result = Color.FromArgb(3355647);
+                    break;
+                case 3:
+                    result = Color.FromArgb(3355647);
+                    break;
+                case 4:
+                    result = Color.FromArgb(6697983);
+                    break;
+                case 5:
+                    result = Color.FromArgb(10040319);
+                    break;
+                case 6:
+                    result = Color.FromArgb(13382655);
+                    break;
+                case 7:
+                    result = Color.FromArgb(16724991);
+                    break;
+                case 8:
+                    result = Color.FromArgb(16724940);
+                    break;
+                case 9:
+                    result = Color.FromArgb(16724889);
+                    break;
+                case 10:
+                    result = Color.FromArgb(16724889);
+                    break;
+                case 11:
+                    result = Color.FromArgb(16724838);
+                    break;
+                default:
+                    result = Color.FromArgb(16724787);
+                    break;
+            }
+            return result;
+        }
+        private void InitializeBrushes()
+        {
+            this.brush = new SolidBrush(this.fontDialog.Color);
+            this.lastCheckTime = 255u;
+            this.iconFlag = 255;
+        }
+        private void UpdateTrayIcon()
+        {
+            bool flag = this.iconFlag != this.Throttle.Temperature;
+            if (flag)
+            {
+                this.iconFlag = this.Throttle.Temperature;
+                this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
+                this.graphics = Graphics.FromImage(this.iconBitmap);
+                this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
+                this.graphics.DrawString((this.Throttle.Temperature / 10).ToString() + "", this.fontDialog.Font, this.brush, -3f, 2f);
+                this.graphics.DrawString(this.Throttle.Temperature % 10 + "°", this.fontDialog.Font, this.brush, 3f, 2f);
+                bool flag2 = this.TrayHandle != IntPtr.Zero;
+                if (flag2)
+                {
+                    MainForm.DestroyIcon(this.TrayHandle);
+                }
+                this.TrayHandle = this.iconBitmap.GetHicon();
+                Icon trayIconImage = Icon.FromHandle(this.TrayHandle);
+                this.trayIconImage = trayIconImage;
+                this.TrayIcon.Icon = this.trayIconImage;
+            }
+        }
+        private void UpdateClockIcon(uint x)
+        {
+            this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
+            this.graphics = Graphics.FromImage(this.iconBitmap);
+            this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
+            this.graphics.DrawString(x / this.PowerEventResumeCritical + ". ", this.fontDialog.Font, this.brush, -2f, 2f);
+            this.graphics.DrawString(string.Concat(x % this.PowerEventResumeCritical), this.fontDialog.Font, this.brush, 6f, 2f);
+            bool flag = this.windowHandle != IntPtr.Zero;
+            if (flag)
+            {
+                MainForm.DestroyIcon(this.windowHandle);
+            }
+            this.windowHandle = this.iconBitmap.GetHicon();
+            this.altIcon = Icon.FromHandle(this.windowHandle);
+            this.trayIconC.Icon = this.altIcon;
+        }
+        private void DisplayCpuTemperature(byte temperature)
+        {
+            this.FanOffTemperatureValue = temperature;
+            this.countdownLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
+            this.countdownLabel.Text = temperature.ToString() + "°C";
+        }
+        private void DisplaySecondTemperature(byte temperature)
+        {
+            this.FanOnTemperatureValue = temperature;
+            this.versionLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
+            this.versionLabel.Text = temperature.ToString() + "°C";
+        }
+    }
+}

@@ -1,0 +1,611 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace ZalneNo
+{
+	public partial class MainForm : Form
+	{
+		private void ApplyFanOffTemperature(object sender, EventArgs e)
+		{
+			bool flag = false;
+			byte b = 0;
+			try
+			{
+				byte upper = (this.FanOnTemperatureValue < 46) ? this.FanOnTemperatureValue : (byte)46;
+				string input = InputDialog.Prompt("Set Fan OFF Temperature", "(" + 20 + "°C < Fan OFF Temp < " + upper + "°C)", "Set Fan OFF Temperature", this.FanOffTemperatureValue.ToString());
+				if (input == "")
+				{
+					b = this.FanOffTemperatureValue;
+				}
+				else
+				{
+					b = System.Convert.ToByte(input);
+				}
+				if (b <= 20 || b >= this.FanOnTemperatureValue || b >= 46)
+				{
+					flag = true;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(TextLookup.Get("", 1640386157)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				return;
+			}
+			this.DisplayCpuTemperature(b);
+			this.Config.WriteValue("FanTemp", this.FanOffTemp, b.ToString());
+		}
+		private void ApplyFanOnTemperature(object sender, EventArgs e)
+		{
+			bool flag = false;
+			byte b = 0;
+			try
+			{
+				string input = InputDialog.Prompt("Set Fan ON Temperature", "(" + this.FanOffTemperatureValue + "°C < Fan ON Temp < " + 60 + "°C)", "Set Fan ON Temperature", this.FanOnTemperatureValue.ToString());
+				if (input == "")
+				{
+					b = this.FanOnTemperatureValue;
+				}
+				else
+				{
+					b = System.Convert.ToByte(input);
+				}
+				if (b <= this.FanOffTemperatureValue || b >= 60)
+				{
+					flag = true;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(TextLookup.Get("", 1648071121)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				return;
+			}
+			this.DisplaySecondTemperature(b);
+			this.Config.WriteValue("FanTemp", "FanOnTemp", b.ToString());
+		}
+		private void EnableFanControl()
+		{
+			this.Throttle.ThermalAlarm = true;
+			if (!this.AutoStartEnabled)
+			{
+				this.AutoStartEnabled = true;
+				this.StartEscortProcess();
+			}
+			this.cpuLabelD.Enabled = true;
+			this.countdownLabel.Enabled = true;
+			this.cpuLabelC.Enabled = true;
+			this.versionLabel.Enabled = true;
+			this.TrayMenuItemD.Checked = true;
+			this.trayShown = true;
+		}
+		private void DisableFanControl()
+		{
+			this.Throttle.ThermalAlarm = false;
+			if (this.AutoStartEnabled)
+			{
+				this.AutoStartEnabled = false;
+				this.StopEscortProcess();
+			}
+			this.cpuLabelD.Enabled = false;
+			this.countdownLabel.Enabled = false;
+			this.cpuLabelC.Enabled = false;
+			this.versionLabel.Enabled = false;
+			this.TrayMenuItemD.Checked = false;
+			this.trayShown = true;
+			this.toolTip.SetToolTip(this.trayPictureBoxD, "Notebook FAN control");
+		}
+		private void MirrorFanCheckState(object sender, EventArgs e)
+		{
+			if (!this.TrayMenuItemD.Checked)
+			{
+				this.voltageCheckBox.CheckState = CheckState.Checked;
+				return;
+			}
+			this.voltageCheckBox.CheckState = CheckState.Unchecked;
+		}
+		private void OnFanCheckChanged(object sender, EventArgs e)
+		{
+			if (this.voltageCheckBox.CheckState != CheckState.Unchecked)
+			{
+				this.EnableFanControl();
+				this.Config.WriteValue("FanTemp", this.FancntlEnable, "1");
+				return;
+			}
+			this.Throttle.ResetSmbusDevice();
+			this.DisableFanControl();
+			this.Config.WriteValue("FanTemp", this.FancntlEnable, "0");
+		}
+		private void LoadAtiSettings()
+		{
+			string text = this.Config.ReadValue(this.ATIcntl, "ATIcntlEnable", "");
+			if (text == "1")
+			{
+				this.ShowTrayIcon = true;
+			}
+			else if (text == "0")
+			{
+				this.ShowTrayIcon = false;
+			}
+			else
+			{
+				this.ShowTrayIcon = false;
+				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "0");
+			}
+			if (!this.ShowTrayIcon)
+			{
+				this.startCheckBox.Checked = false;
+			}
+			else
+			{
+				this.startCheckBox.Checked = true;
+			}
+			bool flag = false;
+			ushort num = 0;
+			try
+			{
+				num = System.Convert.ToUInt16(this.Config.ReadValue(this.ATIcntl, "ATIcntlIdleTime", ""));
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (num < 1 || num > 9999)
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				num = 5;
+				this.Config.WriteValue(this.ATIcntl, "ATIcntlIdleTime", 5.ToString());
+			}
+			this.ShowIdleTime(num);
+			text = this.Config.ReadValue(this.ATIcntl, this.ATIcntlClkDown, "");
+			if (text == "1")
+			{
+				this.StartMinimized = true;
+			}
+			else if (text == "0")
+			{
+				this.StartMinimized = false;
+			}
+			else
+			{
+				this.StartMinimized = false;
+				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "0");
+			}
+			if (this.StartMinimized)
+			{
+				this.StartWithWindows.Checked = true;
+			}
+			else
+			{
+				this.StartWithWindows.Checked = false;
+			}
+		}
+		private void ShowIdleTime(ushort x)
+		{
+			this.RefreshSeconds = x;
+			this.IdleMinutes = 60000 * (uint)x;
+			this.idleLabel.ForeColor = this.GetHeatColor((uint)x, 1u, 50u);
+			Label label = this.idleLabel;
+			uint num = (uint)x;
+			label.Text = num.ToString() + " min";
+		}
+		private void ApplyIdleTime(object sender, EventArgs e)
+		{
+			ushort num = 0;
+			bool flag = false;
+			try
+			{
+				string input = InputDialog.Prompt("Set User Idle Time", this.UserIdleTimeHint, "Set User Idle Time", this.RefreshSeconds.ToString());
+				if (input == "")
+				{
+					num = this.RefreshSeconds;
+				}
+				else
+				{
+					num = System.Convert.ToUInt16(input);
+				}
+				ushort num2 = 1;
+				if (num < num2 || num > 9999)
+				{
+					flag = true;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				MessageBox.Show("ERROR -> Wrong User Idle Time input!", string.Intern(TextLookup.Get("", 764036546)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				return;
+			}
+			this.ShowIdleTime(num);
+			this.Config.WriteValue(this.ATIcntl, "ATIcntlIdleTime", num.ToString());
+		}
+		private void SyncMenuCheckState(object sender, EventArgs e)
+		{
+			if (!this.TrayMenuItemB.Checked)
+			{
+				this.startCheckBox.CheckState = CheckState.Checked;
+				return;
+			}
+			this.startCheckBox.CheckState = CheckState.Unchecked;
+		}
+		private void ToggleAtiControl(object sender, EventArgs e)
+		{
+			this.SyncFanControlState();
+			if (this.ShowTrayIcon)
+			{
+				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "1");
+			}
+			else
+			{
+				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "0");
+			}
+			this.Throttle.RefreshClockDisplay();
+		}
+		private void SyncFanControlState()
+		{
+			if (this.startCheckBox.Checked)
+			{
+				this.ShowTrayIcon = true;
+				this.hddLabel.Enabled = true;
+				this.idleLabel.Enabled = true;
+				this.TrayMenuItemB.Checked = true;
+			}
+			else
+			{
+				this.ShowTrayIcon = false;
+				this.hddLabel.Enabled = false;
+				this.idleLabel.Enabled = false;
+				this.TrayMenuItemB.Checked = false;
+			}
+		}
+		private void SyncKeyCheckState(object sender, EventArgs e)
+		{
+			if (!this.TrayMenuItemC.Checked)
+			{
+				this.StartWithWindows.CheckState = CheckState.Checked;
+				return;
+			}
+			this.StartWithWindows.CheckState = CheckState.Unchecked;
+		}
+		private void ToggleIdleControl(object sender, EventArgs e)
+		{
+			this.UpdateIdleControls();
+			if (this.StartMinimized)
+			{
+				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "1");
+				this.Throttle.UpdateIndicator();
+			}
+			else
+			{
+				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "0");
+				this.Throttle.RefreshClockDisplay();
+			}
+		}
+		private void UpdateIdleControls()
+		{
+			if (this.StartWithWindows.Checked)
+			{
+				this.StartMinimized = true;
+				this.startCheckBox.Enabled = false;
+				this.VoltageEnabled.Enabled = false;
+				this.apmLabelM.Enabled = false;
+				this.trayLabelB.Enabled = false;
+				this.apmLabelL.Enabled = false;
+				this.hddLabel.Enabled = false;
+				this.idleLabel.Enabled = false;
+				this.TrayMenuItemC.Checked = true;
+				this.TrayMenuItemB.Enabled = false;
+				this.maxClockMenuItem.Enabled = false;
+				return;
+			}
+			this.StartMinimized = false;
+			this.startCheckBox.Enabled = true;
+			this.TrayMenuItemC.Checked = false;
+			this.apmLabelL.Enabled = true;
+			this.SyncFanControlState();
+			this.VoltageEnabled.Enabled = true;
+			this.apmLabelM.Enabled = true;
+			this.trayLabelB.Enabled = true;
+			this.TrayMenuItemB.Enabled = true;
+			this.maxClockMenuItem.Enabled = true;
+		}
+		private void LoadMaxClock()
+		{
+			bool flag = false;
+			string text = this.Config.ReadValue("ATImaxClock", "ATImaxClockXCLK", "");
+			uint num;
+			try
+			{
+				num = System.Convert.ToUInt32(text);
+				if (num % 500u != 0u || num < 10500u || num > 56000u)
+				{
+					flag = true;
+				}
+				else
+				{
+					flag = false;
+					this.Throttle.Frequencies.MaxCoreClock = num;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				this.Throttle.Frequencies.MaxCoreClock = 45000u;
+				this.Config.WriteValue("ATImaxClock", "ATImaxClockXCLK", 45000L);
+			}
+			text = this.Config.ReadValue("ATImaxClock", this.ATImaxClockMCLK, "");
+			try
+			{
+				num = System.Convert.ToUInt32(text);
+				if (num % 500u != 0u || num < 10500u || num > 32500u)
+				{
+					flag = true;
+				}
+				else
+				{
+					flag = false;
+					this.Throttle.Frequencies.MaxMemoryClock = num;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				this.Throttle.Frequencies.MaxMemoryClock = this.ClockLimitHigh;
+				this.Config.WriteValue("ATImaxClock", this.ATImaxClockMCLK, 26000L);
+			}
+			text = this.Config.ReadValue("ATImaxClock", "ATImaxClockEnable", "");
+			try
+			{
+				byte b = System.Convert.ToByte(text);
+				if (b == 1)
+				{
+					this.ApplyClockSettings();
+					this.VoltageEnabled.CheckState = CheckState.Checked;
+					this.maxClockMenuItem.Checked = true;
+				}
+				else if (b == 0)
+				{
+					this.RevertClockSettings();
+					this.VoltageEnabled.CheckState = CheckState.Unchecked;
+					this.maxClockMenuItem.Checked = false;
+				}
+				else
+				{
+					flag = true;
+				}
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				this.RevertClockSettings();
+				this.VoltageEnabled.CheckState = CheckState.Unchecked;
+				this.maxClockMenuItem.Checked = false;
+				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
+			}
+			this.RefreshClockLabel();
+			this.VoltageEnabled.CheckedChanged += new EventHandler(this.OnMaxClockCheckChanged);
+			this.maxClockMenuItem.Click += new EventHandler(this.ToggleMaxClockCheck);
+		}
+		private void ApplyClockSettings()
+		{
+			this.Throttle.Frequencies.CoreClock = this.Throttle.Frequencies.MaxCoreClock;
+			this.Throttle.Frequencies.MemoryClock = this.Throttle.Frequencies.MaxMemoryClock;
+			this.Throttle.Clock.UpdateStep = 0u;
+		}
+		private void RevertClockSettings()
+		{
+			this.Throttle.Frequencies.CoreClock = this.Throttle.Clock.DefaultCoreClock;
+			this.Throttle.Frequencies.MemoryClock = this.Throttle.Clock.DefaultMemoryClock;
+			this.Throttle.Clock.UpdateStep = 0u;
+		}
+		private void ReapplyClockIfEnabled()
+		{
+			if (this.Throttle.DeviceFound)
+			{
+				if ((this.Throttle.Frequencies.CoreClock != this.Throttle.Clock.DefaultCoreClock) && (this.Throttle.Frequencies.MemoryClock != this.Throttle.Clock.DefaultMemoryClock))
+				{
+					this.RevertClockSettings();
+				}
+				this.Throttle.RefreshClockDisplay();
+			}
+		}
+		private void OnMaxClockCheckChanged(object sender, EventArgs e)
+		{
+			if (this.VoltageEnabled.CheckState == CheckState.Unchecked)
+			{
+				this.maxClockMenuItem.Checked = false;
+				this.RevertClockSettings();
+				this.Throttle.RefreshClockDisplay();
+				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
+				return;
+			}
+			this.maxClockMenuItem.Checked = true;
+			this.ApplyClockSettings();
+			this.Throttle.RefreshClockDisplay();
+			this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "1");
+		}
+		private void ToggleMaxClockCheck(object sender, EventArgs e)
+		{
+			if (!this.maxClockMenuItem.Checked)
+			{
+				this.maxClockMenuItem.Checked = true;
+				this.VoltageEnabled.CheckState = CheckState.Checked;
+				return;
+			}
+			this.maxClockMenuItem.Checked = false;
+			this.VoltageEnabled.CheckState = CheckState.Unchecked;
+		}
+		private void OnAboutClick(object sender, EventArgs e)
+		{
+			ClockOverclockForm overclockForm = new ClockOverclockForm();
+			overclockForm.ShowDialog(this);
+			overclockForm.Dispose();
+			this.RefreshClockLabel();
+		}
+		private void RefreshClockLabel()
+		{
+			Label label = this.trayLabelB;
+			uint num = this.Throttle.Frequencies.MaxCoreClock;
+			uint num2 = num / 100u;
+			string text = "(" + num2.ToString();
+			string separator = ".00 MHz / ";
+			uint num3 = this.Throttle.Frequencies.MaxMemoryClock;
+			label.Text = text + separator + (num3 / 100u).ToString() + ".00 MHz)";
+		}
+		private void LoadColorSettings()
+		{
+			string text = this.Config.ReadValue(this.Taskbar, "32BitColorValue", "");
+			if (text.Length < 3)
+			{
+				text = "xxx";
+			}
+			string s = text.Remove(0, 2);
+			int argb = this.fontDialog.Color.ToArgb();
+			bool flag = false;
+			try
+			{
+				int num = int.Parse(s, NumberStyles.HexNumber);
+				this.fontDialog.Color = Color.FromArgb(num);
+				this.acousticLabelA.BackColor = this.fontDialog.Color;
+			}
+			catch
+			{
+				flag = true;
+			}
+			if (flag)
+			{
+				this.fontDialog.Color = Color.FromArgb(argb);
+				this.Config.WriteValue(this.Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", argb));
+			}
+			this.InitializeBrushes();
+			text = this.Config.ReadValue(this.Taskbar, "ShowCPUclockIcon", "");
+			if (text == "1")
+			{
+				this.smartWarningShown = true;
+				this.trayCheckBoxB.CheckState = CheckState.Checked;
+			}
+			else
+			{
+				this.smartWarningShown = false;
+				this.trayCheckBoxB.CheckState = CheckState.Unchecked;
+				if (text != "0")
+				{
+					this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "0");
+				}
+			}
+			this.trayCheckBoxB.CheckedChanged += new EventHandler(this.OnCpuIconCheckChanged);
+		}
+		private void SaveColorSetting()
+		{
+			this.Config.WriteValue(this.Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", this.fontDialog.Color.ToArgb()));
+		}
+		private void PickColor(object sender, EventArgs e)
+		{
+			int[] array = new int[4];
+			array[0] = this.fontDialog.Color.B << 16 | this.fontDialog.Color.G << 8 | this.fontDialog.Color.R;
+			array[1] = Color.Lavender.B << 16 | Color.Lavender.G << 8 | Color.Lavender.R;
+			array[2] = array[0];
+			array[3] = array[1];
+			this.colorDialog.CustomColors = array;
+			this.colorDialog.Color = this.fontDialog.Color;
+			this.colorDialog.ShowDialog();
+			this.fontDialog.Color = this.colorDialog.Color;
+			this.acousticLabelA.BackColor = this.colorDialog.Color;
+			this.InitializeBrushes();
+			this.SaveColorSetting();
+		}
+		private void OnCpuIconCheckChanged(object sender, EventArgs e)
+		{
+			if (this.trayCheckBoxB.CheckState == CheckState.Checked)
+			{
+				this.smartWarningShown = true;
+				this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "1");
+				this.trayIconC.Visible = true;
+				this.InitializeBrushes();
+				return;
+			}
+			this.smartWarningShown = false;
+			this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "0");
+			this.trayIconC.Visible = false;
+		}
+		private void LoadAutoUpdate()
+		{
+			string text = this.Config.ReadValue("AutoUpdate", "AutoUpdateEnable", "");
+			if (text == "1")
+			{
+				this.updateCheckEnabled = true;
+				this.apmCheckBox.CheckState = CheckState.Checked;
+			}
+			else if (text == "0")
+			{
+				this.updateCheckEnabled = false;
+				this.apmCheckBox.CheckState = CheckState.Unchecked;
+			}
+			else
+			{
+				this.updateCheckEnabled = true;
+				this.apmCheckBox.CheckState = CheckState.Checked;
+				this.Config.WriteValue("AutoUpdate", "AutoUpdateEnable", "1");
+			}
+			this.apmCheckBox.CheckedChanged += new EventHandler(this.OnAutoUpdateChanged);
+		}
+		private void OnAutoUpdateChanged(object sender, EventArgs e)
+		{
+			if (this.apmCheckBox.CheckState == CheckState.Unchecked)
+			{
+				this.updateCheckEnabled = false;
+				this.Config.WriteValue("AutoUpdate", "AutoUpdateEnable", "0");
+				return;
+			}
+			this.updateCheckEnabled = true;
+			this.Config.WriteValue("AutoUpdate", "AutoUpdateEnable", "1");
+		}
+		private void LoadAutoStart()
+		{
+			string text = this.Config.ReadValue("AutoStart", "AutoStartEnable", "");
+			if (text == "0")
+			{
+				this.autoStartEnabled = false;
+				this.AutoStartCheckBox.CheckState = CheckState.Unchecked;
+			}
+			else
+			{
+				this.autoStartEnabled = true;
+				this.AutoStartCheckBox.CheckState = CheckState.Checked;
+				if (text == "1")
+				{
+					this.Config.WriteValue("AutoStart", "AutoStartEnable", "1");
+				}
+			}
+			if (!this.UpdateRunKey())
+			{
+				this.AutoStartCheckBox.Enabled = false;
+				this.trayLabelD.Enabled = false;
+			}
+			this.AutoStartCheckBox.CheckedChanged += new EventHandler(this.OnAutoStartChanged);
+		}
+	}
+}

@@ -1,0 +1,561 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace ZalneNo
+{
+    public partial class MainForm : Form
+    {
+        /// <summary>
+        /// Writes or removes the autostart entry of the program in the Windows registry
+        /// </summary>
+        /// <returns>false if the registry could not be written</returns>
+        private bool UpdateRunKey()
+        {
+            RegistryKey runKey;
+            if (autoStartEnabled)
+            {
+                try
+                {
+                    runKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+                    runKey.SetValue("AutoStartEntry", "\"" + CpuCheckProcess.MainModule.FileName + "\"");
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                try
+                {
+                    runKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+                    runKey.DeleteValue("AutoStartEntry", false);
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private void OnAutoStartChanged(object objectSender, EventArgs eventArgs)
+        {
+            if (AutoStartCheckBox.CheckState == CheckState.Checked)
+            {
+                autoStartEnabled = true;
+                Config.er("AutoStart", "AutoStartEnable", "1");
+            }
+            else
+            {
+                autoStartEnabled = false;
+                Config.er("AutoStart", "AutoStartEnable", "0");
+            }
+            if (!UpdateRunKey())
+            {
+                AutoStartCheckBox.CheckState = CheckState.Unchecked;
+                MessageBox.Show("Error during the writing of the Windows Registry!", Instance.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// This functions opens the default Windows-browser on the support site
+        /// </summary>
+        private void OnWebLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnWebLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            WebLinkPicture.Image = new Bitmap(GetType(), "Icon_About_Hot.png");
+        }
+
+        private void OnWebLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            WebLinkPicture.Image = new Bitmap(GetType(), "Icon_About.png");
+        }
+
+        private void OnForumLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnForumLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            ForumLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
+        }
+
+        private void OnForumLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            ForumLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
+        }
+
+        private void OnDonateLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnDonateLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            DonateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
+        }
+
+        private void OnDonateLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            DonateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
+        }
+
+        private void OnSupportLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnSupportLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            SupportLinkPicture.Image = new Bitmap(GetType(), "Icon_Support_Hot.png");
+        }
+
+        private void OnSupportLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            SupportLinkPicture.Image = new Bitmap(GetType(), "Icon_Support.png");
+        }
+
+        private void OnUpdateLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnUpdateLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            UpdateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
+        }
+
+        private void OnUpdateLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            UpdateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
+        }
+
+        private void OnHelpLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            OpenWebsite();
+        }
+
+        private void OnHelpLinkEnter(object objectSender, MouseEventArgs eventArgs)
+        {
+            HelpLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
+        }
+
+        private void OnHelpLinkLeave(object objectSender, EventArgs eventArgs)
+        {
+            HelpLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
+        }
+
+        private void OpenWebsite()
+        {
+            try
+            {
+                Process.Start("http://www.notebookcheck.net/support.1603.0.html");
+            }
+            catch
+            {
+            }
+        }
+
+        private void OnOptionsClick(object objectSender, EventArgs eventArgs)
+        {
+            if (!dialogOpen)
+            {
+                dialogOpen = true;
+                OptionsDialog FormStart = new OptionsDialog();
+                FormStart.ShowDialog(this);
+                FormStart.Dispose();
+                if (!OptionsMenuItem.Enabled)
+                {
+                    RestoreWindow();
+                }
+                dialogOpen = false;
+            }
+        }
+
+        private void OnBaseLinkClick(object objectSender, EventArgs eventArgs)
+        {
+            string StartProcessShell = baseUrl + "support.html";
+            try
+            {
+                Process.Start(StartProcessShell);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Reads the voltage settings of all eight states from the configuration and shows them
+        /// </summary>
+        private void LoadVoltages()
+        {
+            string configValue, voltageValue;
+            bool invalid;
+            byte multiplier = 0;
+            byte value = 0;
+            for (int CheckBoxID = 0; CheckBoxID < 8; CheckBoxID++)
+            {
+                configValue = Config.eo(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "");
+                if (configValue == "1")
+                {
+                    HardDisk.TableValid[CheckBoxID] = true;
+                }
+                else if (configValue == "0")
+                {
+                    HardDisk.TableValid[CheckBoxID] = false;
+                }
+                else
+                {
+                    Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
+                    HardDisk.TableValid[CheckBoxID] = false;
+                }
+
+                if (!HardDisk.TableValid[CheckBoxID])
+                {
+                    ResetEnableCheckBox(CheckBoxID);
+                    continue;
+                }
+
+                configValue = Config.eo(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), "");
+                voltageValue = Config.eo(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), "");
+                try
+                {
+                    multiplier = Convert.ToByte(configValue);
+                    value = Convert.ToByte(voltageValue);
+                    if (multiplier < HardDisk.MinVid)
+                    {
+                        invalid = true;
+                    }
+                    else if (multiplier > HardDisk.MaxVid)
+                    {
+                        invalid = true;
+                    }
+                    else if (value > HardDisk.StartIndex)
+                    {
+                        invalid = true;
+                    }
+                    else
+                    {
+                        invalid = false;
+                    }
+                }
+                catch
+                {
+                    invalid = true;
+                }
+
+                if (invalid)
+                {
+                    HardDisk.TableValid[CheckBoxID] = false;
+                    ResetEnableCheckBox(CheckBoxID);
+                }
+                else
+                {
+                    SetComboSelection(CheckBoxID, value, multiplier);
+                    SetEnableCheckBox(CheckBoxID);
+                    EnableCoreControls(CheckBoxID);
+                    StoreComboValues(CheckBoxID);
+                    HardDisk.TableValid[CheckBoxID] = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// This functions sets the ComboBox_SelectedIndex based on HardDisk.VidTable and HardDisk.VidTableOffsets
+        /// </summary>
+        /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        /// <param name="BusSpeedIndex">Input as byte based on HardDisk.VidTable</param>
+        /// <param name="BusVoltageIndex">Input as byte based on HardDisk.VidTableOffsets</param>
+        private void SetComboSelection(int CheckBoxID, byte BusSpeedIndex, byte BusVoltageIndex)
+        {
+            int InputValue = CheckBoxID;
+            switch (InputValue)
+            {
+                case 0:
+                    Core0ComboB.SelectedIndex = BusSpeedIndex;
+                    Core0ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 1:
+                    Core1ComboA.SelectedIndex = BusSpeedIndex;
+                    Core1ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 2:
+                    Core2ComboA.SelectedIndex = BusSpeedIndex;
+                    Core2ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 3:
+                    Core3ComboA.SelectedIndex = BusSpeedIndex;
+                    Core3ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 4:
+                    Core4ComboA.SelectedIndex = BusSpeedIndex;
+                    Core4ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 5:
+                    Core5ComboA.SelectedIndex = BusSpeedIndex;
+                    Core5ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 6:
+                    Core6ComboB.SelectedIndex = BusSpeedIndex;
+                    Core6ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                case 7:
+                    Core7ComboB.SelectedIndex = BusSpeedIndex;
+                    Core7ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    return;
+
+                default:
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// This functions sets the CheckState to Unchecked
+        /// </summary>
+        /// <param name="CheckBoxIDAtRuntime">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void ResetEnableCheckBox(int CheckBoxIDAtRuntime)
+        {
+            switch (CheckBoxIDAtRuntime)
+            {
+                case 0:
+                    Core0CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 1:
+                    Core1CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 2:
+                    Core2CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 3:
+                    Core3CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 4:
+                    Core4CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 5:
+                    Core5CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 6:
+                    Core6CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                case 7:
+                    Core7CheckBox.CheckState = CheckState.Unchecked;
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// This functions sets the CheckState to Checked
+        /// </summary>
+        /// <param name="CheckBoxIDAtRuntime">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void SetEnableCheckBox(int CheckBoxIDAtRuntime)
+        {
+            switch (CheckBoxIDAtRuntime)
+            {
+                case 0:
+                    Core0CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 1:
+                    Core1CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 2:
+                    Core2CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 3:
+                    Core3CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 4:
+                    Core4CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 5:
+                    Core5CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 6:
+                    Core6CheckBox.CheckState = CheckState.Checked;
+                    break;
+                case 7:
+                    Core7CheckBox.CheckState = CheckState.Checked;
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// This functions stores the ComboBox values of the CheckBoxID in HardDisk.VidTable and HardDisk.VidTableOffsets
+        /// </summary>
+        /// <param name="InputValue">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void StoreComboValues(int InputValue)
+        {
+            switch (InputValue)
+            {
+                case 0:
+                    HardDisk.VidTable[0] = (byte)Core0ComboB.SelectedIndex;
+                    HardDisk.VidTableOffsets[0] = (byte)(Core0ComboA.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 1:
+                    HardDisk.VidTable[1] = (byte)Core1ComboA.SelectedIndex;
+                    HardDisk.VidTableOffsets[1] = (byte)(Core1ComboB.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 2:
+                    HardDisk.VidTable[2] = (byte)Core2ComboA.SelectedIndex;
+                    HardDisk.VidTableOffsets[2] = (byte)(Core2ComboB.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 3:
+                    HardDisk.VidTable[3] = (byte)Core3ComboA.SelectedIndex;
+                    HardDisk.VidTableOffsets[3] = (byte)(Core3ComboB.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 4:
+                    HardDisk.VidTable[4] = (byte)Core4ComboA.SelectedIndex;
+                    HardDisk.VidTableOffsets[4] = (byte)(Core4ComboB.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 5:
+                    HardDisk.VidTable[5] = (byte)Core5ComboA.SelectedIndex;
+                    HardDisk.VidTableOffsets[5] = (byte)(Core5ComboB.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 6:
+                    HardDisk.VidTable[6] = (byte)Core6ComboB.SelectedIndex;
+                    HardDisk.VidTableOffsets[6] = (byte)(Core6ComboA.SelectedIndex + HardDisk.MinVid);
+                    return;
+                case 7:
+                    HardDisk.VidTable[7] = (byte)Core7ComboB.SelectedIndex;
+                    HardDisk.VidTableOffsets[7] = (byte)(Core7ComboA.SelectedIndex + HardDisk.MinVid);
+                    return;
+                default:
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Writes the voltage setting of the CheckBoxID to the configuration
+        /// </summary>
+        /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void SaveVoltageToConfig(int CheckBoxID)
+        {
+            if (!HardDisk.TableValid[CheckBoxID])
+            {
+                Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
+                return;
+            }
+            Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "1");
+            Config.er(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), HardDisk.VidTableOffsets[CheckBoxID].ToString());
+            Config.er(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), HardDisk.VidTable[CheckBoxID].ToString());
+        }
+
+        /// <summary>
+        /// This functions sets the ComboBoxForeColor based on the CheckBoxID to light blue
+        /// </summary>
+        /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void SetComboGray(int CheckBoxID)
+        {
+            switch (CheckBoxID)
+            {
+                case 0:
+                    Core0ComboA.ForeColor = Color.FromArgb(-8355585);
+                    Core0ComboB.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 1:
+                    Core1ComboB.ForeColor = Color.FromArgb(-8355585);
+                    Core1ComboA.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 2:
+                    Core2ComboB.ForeColor = Color.FromArgb(-8355585);
+                    Core2ComboA.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 3:
+                    Core3ComboB.ForeColor = Color.FromArgb(-8355585);
+                    Core3ComboA.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 4:
+                    Core4ComboB.ForeColor = Color.FromArgb(-8355585);
+                    Core4ComboA.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 5:
+                    Core5ComboB.ForeColor = Color.FromArgb(-8355585);
+                    Core5ComboA.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 6:
+                    Core6ComboA.ForeColor = Color.FromArgb(-8355585);
+                    Core6ComboB.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                case 7:
+                    Core7ComboA.ForeColor = Color.FromArgb(-8355585);
+                    Core7ComboB.ForeColor = Color.FromArgb(-8355585);
+                    return;
+
+                default:
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// This functions sets the ComboBoxForeColor based on the CheckBoxID to ForestGreen
+        /// </summary>
+        /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
+        private void SetComboGreen(int CheckBoxID)
+        {
+            switch (CheckBoxID)
+            {
+                case 0:
+                    Core0ComboA.ForeColor = Color.ForestGreen;
+                    Core0ComboB.ForeColor = Color.ForestGreen;
+                    return;
+                case 1:
+                    Core1ComboB.ForeColor = Color.ForestGreen;
+                    Core1ComboA.ForeColor = Color.ForestGreen;
+                    return;
+                case 2:
+                    Core2ComboB.ForeColor = Color.ForestGreen;
+                    Core2ComboA.ForeColor = Color.ForestGreen;
+                    return;
+                case 3:
+                    Core3ComboB.ForeColor = Color.ForestGreen;
+                    Core3ComboA.ForeColor = Color.ForestGreen;
+                    return;
+                case 4:
+                    Core4ComboB.ForeColor = Color.ForestGreen;
+                    Core4ComboA.ForeColor = Color.ForestGreen;
+                    return;
+                case 5:
+                    Core5ComboB.ForeColor = Color.ForestGreen;
+                    Core5ComboA.ForeColor = Color.ForestGreen;
+                    return;
+                case 6:
+                    Core6ComboA.ForeColor = Color.ForestGreen;
+                    Core6ComboB.ForeColor = Color.ForestGreen;
+                    return;
+                case 7:
+                    Core7ComboA.ForeColor = Color.ForestGreen;
+                    Core7ComboB.ForeColor = Color.ForestGreen;
+                    return;
+                default:
+                    return;
+            }
+        }
+    }
+}

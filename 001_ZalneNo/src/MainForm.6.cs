@@ -1,0 +1,699 @@
+using Microsoft.Win32;
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO.Ports;
+using System.Resources;
+using System.Security.Principal;
+using System.Windows.Forms;
+
+namespace ZalneNo
+{
+	public partial class MainForm : Form
+	{
+		private void UpdateCheckStates(object sender, EventArgs e)
+		{
+			// retryValue holds the tab index seen on the previous call, so the per-core block runs
+			// only when leaving tab 2, whatever tab is selected now. Every core row follows the
+			// same pattern: a green, enabled combo whose table entry is valid is set from the
+			// table and grayed; an invalid one gets its checkbox cleared.
+			if (this.retryValue == 2)
+			{
+				if (this.Core0ComboB.Enabled && this.Core0ComboB.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[0])
+					{
+						this.ApplyFlag(0);
+					}
+					else
+					{
+						this.Core0CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core1ComboA.Enabled && this.Core1ComboA.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[1])
+					{
+						this.ApplyFlag(1);
+					}
+					else
+					{
+						this.Core1CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core2ComboA.Enabled && this.Core2ComboA.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[2])
+					{
+						this.ApplyFlag(2);
+					}
+					else
+					{
+						this.Core2CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core3ComboA.Enabled && this.Core3ComboA.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[3])
+					{
+						this.ApplyFlag(3);
+					}
+					else
+					{
+						this.Core3CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core4ComboA.Enabled && this.Core4ComboA.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[4])
+					{
+						this.ApplyFlag(4);
+					}
+					else
+					{
+						this.Core4CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core5ComboA.Enabled && this.Core5ComboA.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[5])
+					{
+						this.ApplyFlag(5);
+					}
+					else
+					{
+						this.Core5CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core6ComboB.Enabled && this.Core6ComboB.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[6])
+					{
+						this.ApplyFlag(6);
+					}
+					else
+					{
+						this.Core6CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+				if (this.Core7ComboB.Enabled && this.Core7ComboB.ForeColor == Color.ForestGreen)
+				{
+					if (this.HardDisk.TableValid[7])
+					{
+						this.ApplyFlag(7);
+					}
+					else
+					{
+						this.Core7CheckBox.CheckState = CheckState.Unchecked;
+					}
+				}
+			}
+			this.retryValue = this.optionsTabs.SelectedIndex;
+		}
+
+		private void ApplyFlag(int index)
+		{
+			this.SetComboSelection(index, this.HardDisk.VidTable[index], this.HardDisk.VidTableOffsets[index]);
+			this.SetComboGray(index);
+		}
+
+		private void InitializeControls()
+		{
+			this.ProfileLabelB.Text = this.PowerPlan.DriveModel;
+			string[] details = new string[6];
+			details[0] = "Physical Hard Drive 0 details\n  Model: ";
+			details[1] = this.PowerPlan.DriveModel;
+			details[2] = "\n  Serial Number: ";
+			details[3] = this.PowerPlan.DriveSerial;
+			details[4] = this.DriveFirmwarePrefix;
+			details[5] = this.PowerPlan.DriveFirmware;
+			this.toolTip.SetToolTip(this.profilePictureBoxE, string.Concat(details));
+			string text = this.Config.ReadValue("HDControl", this.HDidleTimeOnlie, "");
+			bool invalid = false;
+			byte b = 0;
+			try
+			{
+				b = Convert.ToByte(text);
+				b = this.NormalizeLevel(b, ref invalid);
+			}
+			catch
+			{
+				invalid = true;
+			}
+			if (invalid)
+			{
+				this.PowerPlan.IdleTimeAc = 0;
+				this.Config.WriteValue("HDControl", this.HDidleTimeOnlie, "0");
+			}
+			else
+			{
+				this.PowerPlan.IdleTimeAc = b;
+			}
+			text = this.Config.ReadValue("HDControl", this.HDidleTimeBattery, "");
+			invalid = false;
+			b = 0;
+			try
+			{
+				b = Convert.ToByte(text);
+				b = this.NormalizeLevel(b, ref invalid);
+			}
+			catch
+			{
+				invalid = true;
+			}
+			if (!invalid)
+			{
+				this.PowerPlan.IdleTimeBattery = b;
+			}
+			else
+			{
+				// An unreadable or invalid battery idle value falls back to 241, while a bad mains
+				// value falls back to 0.
+				this.PowerPlan.IdleTimeBattery = 241;
+				this.Config.WriteValue("HDControl", this.HDidleTimeBattery, "241");
+			}
+			this.voltageComboA.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeAc);
+			this.voltageComboB.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeBattery);
+			// Handlers are attached only after the initial selections are made, so loading the
+			// stored settings does not write them back or re-apply them.
+			this.voltageComboA.SelectedIndexChanged += new EventHandler(this.OnDriveIdleChanged);
+			this.voltageComboB.SelectedIndexChanged += new EventHandler(this.OnDriveAcousticChanged);
+			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.DriveIdleTimeHintEnd);
+			if (this.PowerPlan.AcousticState != 255)
+			{
+				text = this.Config.ReadValue("HDControl", this.HDacousticManagement, "");
+				invalid = false;
+				b = 255;
+				try
+				{
+					b = Convert.ToByte(text);
+					// A stored acoustic value of 255, or one from 1 to 127, is rejected. The level
+					// the drive currently reports is then written back to the config instead.
+					if (b == 255 || (b >= 1 && b <= 127))
+					{
+						invalid = true;
+					}
+				}
+				catch
+				{
+					invalid = true;
+				}
+				if (invalid)
+				{
+					this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+				}
+				else if (this.PowerPlan.AcousticLevel != b && !this.PowerPlan.SetAcousticLevel(b))
+				{
+					this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+				}
+				this.voltageComboC.Items.Insert(0, "default (" + this.PowerPlan.DefaultAcousticLevel + ")");
+				switch (this.PowerPlan.AcousticState)
+				{
+				case 0:
+					this.apmValue = 0;
+					this.voltageComboC.SelectedIndex = 0;
+					break;
+				case 1:
+					this.apmValue = 1;
+					this.voltageComboC.SelectedIndex = 1;
+					break;
+				case 2:
+					this.apmValue = 2;
+					this.voltageComboC.SelectedIndex = 2;
+					break;
+				// AcousticState values above 2 are treated as a custom level. That level is added
+				// as a fourth combo item and remembered, so OnDriveModeChanged can reapply it from
+				// index 3. apmValue is 2 here, so a later failed change falls back to item 2, not
+				// to the custom item.
+				default:
+					this.voltageComboC.Items.Insert(3, "custom (" + this.PowerPlan.AcousticLevel + ")");
+					this.apmValue = 2;
+					this.voltageComboC.SelectedIndex = 3;
+					this.PowerPlan.CustomAcousticLevel = this.PowerPlan.AcousticLevel;
+					break;
+				}
+				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
+				this.toolTip.SetToolTip(this.acousticPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.AcousticManagementHelp);
+			}
+			else
+			{
+				this.VoltageValueLabel.Enabled = false;
+				this.voltageComboC.Enabled = false;
+				this.toolTip.SetToolTip(this.acousticPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + ") doesn't support Acoustic Management.");
+			}
+			if (!this.PowerPlan.ApmSupported)
+			{
+				this.apmComboBox.Enabled = false;
+				this.toolTip.SetToolTip(this.apmPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + this.DriveNoApmSuffix);
+			}
+			else
+			{
+				text = this.Config.ReadValue("HDControl", "HDadvancedPowerManagement", "");
+				invalid = false;
+				b = 0;
+				try
+				{
+					b = Convert.ToByte(text);
+					// 0 and 255 are rejected as stored APM levels. In that case the middle
+					// setting, 128, is selected and saved.
+					if (b == 0 || b == 255)
+					{
+						invalid = true;
+					}
+				}
+				catch
+				{
+					invalid = true;
+				}
+				if (invalid)
+				{
+					this.apmComboBox.SelectedIndex = 1;
+					this.PowerPlan.ApmLevel = 128;
+					this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", "128");
+				}
+				else
+				{
+					this.PowerPlan.ApmLevel = b;
+					switch (b)
+					{
+					case 1:
+						this.apmComboBox.SelectedIndex = 0;
+						break;
+					case 128:
+						this.apmComboBox.SelectedIndex = 1;
+						break;
+					case 254:
+						this.apmComboBox.SelectedIndex = 2;
+						break;
+					default:
+						this.PowerPlan.CustomApmLevel = b;
+						// A nonstandard APM level becomes a fourth combo entry.
+						// OnAdvancedPowerChanged reads it back from CustomApmLevel for any index
+						// of 3 or above.
+						this.apmComboBox.Items.Add(string.Concat("custom (", b.ToString(), ")"));
+						this.apmComboBox.SelectedIndex = 3;
+						break;
+					}
+				}
+				this.apmComboBox.SelectedIndexChanged += new EventHandler(this.OnAdvancedPowerChanged);
+				this.toolTip.SetToolTip(this.apmPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.ApmHelpText);
+			}
+			this.ScheduleRefresh();
+		}
+
+		private void OnAdvancedPowerChanged(object sender, EventArgs e)
+		{
+			switch (this.apmComboBox.SelectedIndex)
+			{
+			case 0:
+				this.PowerPlan.ApmLevel = 1;
+				break;
+			case 1:
+				this.PowerPlan.ApmLevel = 128;
+				break;
+			case 2:
+				this.PowerPlan.ApmLevel = 254;
+				break;
+			default:
+				this.PowerPlan.ApmLevel = this.PowerPlan.CustomApmLevel;
+				break;
+			}
+			this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", (int)this.PowerPlan.ApmLevel);
+			this.CpuHelper.RestartTimer();
+			this.policyLevel = 3;
+			this.PowerPlan.Busy = true;
+			this.ScheduleRefresh();
+			this.PowerPlan.Busy = false;
+		}
+
+		/// <summary>
+		/// Accepts only the idle-time codes the idle combos can produce, plus 0. For any other byte
+		/// it sets invalid and returns 0, so callers must check the flag rather than the result.
+		/// </summary>
+		private byte NormalizeLevel(byte x, ref bool invalid)
+		{
+			invalid = false;
+			switch (x)
+			{
+			case 0:
+			case 12:
+			case 24:
+			case 36:
+			case 60:
+			case 120:
+			case 180:
+			case 240:
+			case 241:
+			case 242:
+			case 244:
+			case 246:
+			case 248:
+			case 250:
+				return x;
+			}
+			invalid = true;
+			return 0;
+		}
+
+		/// <summary>
+		/// Maps an idle code to its combo position, the reverse of ApplyIdleSetting. Every code
+		/// outside the list, including 0, maps to 13, so the combos need a fourteenth item for that
+		/// case.
+		/// </summary>
+		private byte ToComboIndex(byte x)
+		{
+			switch (x)
+			{
+			case 12:
+				return 0;
+			case 24:
+				return 1;
+			case 36:
+				return 2;
+			case 60:
+				return 3;
+			case 120:
+				return 4;
+			case 180:
+				return 5;
+			case 240:
+				return 6;
+			case 241:
+				return 7;
+			case 242:
+				return 8;
+			case 244:
+				return 9;
+			case 246:
+				return 10;
+			case 248:
+				return 11;
+			case 250:
+				return 12;
+			}
+			return 13;
+		}
+
+		private void OnDriveIdleChanged(object sender, EventArgs e)
+		{
+			this.ApplyIdleSetting(false, this.voltageComboA.SelectedIndex);
+		}
+
+		private void OnDriveAcousticChanged(object sender, EventArgs e)
+		{
+			this.ApplyIdleSetting(true, this.voltageComboB.SelectedIndex);
+		}
+
+		/// <summary>
+		/// x selects the battery setting when true and the mains setting when false. An index
+		/// outside 0..12 leaves b at 0, so that position stores and applies an idle time of 0.
+		/// Example: index 7 stores 241.
+		/// </summary>
+		private void ApplyIdleSetting(bool x, int index)
+		{
+			byte b = 0;
+			switch (index)
+			{
+			case 0:
+				b = 12;
+				break;
+			case 1:
+				b = 24;
+				break;
+			case 2:
+				b = 36;
+				break;
+			case 3:
+				b = 60;
+				break;
+			case 4:
+				b = 120;
+				break;
+			case 5:
+				b = 180;
+				break;
+			case 6:
+				b = 240;
+				break;
+			case 7:
+				b = 241;
+				break;
+			case 8:
+				b = 242;
+				break;
+			case 9:
+				b = 244;
+				break;
+			case 10:
+				b = 246;
+				break;
+			case 11:
+				b = 248;
+				break;
+			case 12:
+				b = 250;
+				break;
+			}
+			if (x)
+			{
+				this.PowerPlan.IdleTimeBattery = b;
+				this.Config.WriteValue("HDControl", this.HDidleTimeBattery, b.ToString());
+			}
+			else
+			{
+				this.PowerPlan.IdleTimeAc = b;
+				this.Config.WriteValue("HDControl", this.HDidleTimeOnlie, b.ToString());
+			}
+			this.CpuHelper.RestartTimer();
+			this.policyLevel = 3;
+			this.PowerPlan.Busy = true;
+			this.ScheduleRefresh();
+			this.PowerPlan.Busy = false;
+		}
+
+		private void ScheduleRefresh()
+		{
+			if (this.CpuHelper.OnAcPower)
+			{
+				// policyLevel records which power source's idle time was last applied (1 = mains,
+				// 0 = battery), so a repeat call on the same source returns without touching the
+				// drive. Handlers set it to 3 so that neither branch skips and the current source
+				// is re-applied.
+				if (this.policyLevel == 1)
+				{
+					return;
+				}
+				if (this.PowerPlan.SetIdleTime(this.PowerPlan.IdleTimeAc))
+				{
+					this.policyLevel = 1;
+					this.acousticMode = 0;
+					return;
+				}
+				// A failed apply leaves policyLevel unchanged so the next call retries. After 11
+				// consecutive failures (acousticMode going past 10) it is marked as applied anyway
+				// and the counter resets, which stops the retries until the source changes or a
+				// handler sets policyLevel to 3 again.
+				this.acousticMode += 1;
+				if (this.acousticMode > 10)
+				{
+					this.policyLevel = 1;
+					this.acousticMode = 0;
+				}
+			}
+			else
+			{
+				if (this.policyLevel == 0)
+				{
+					return;
+				}
+				if (this.PowerPlan.SetIdleTime(this.PowerPlan.IdleTimeBattery))
+				{
+					this.policyLevel = 0;
+					this.acousticMode = 0;
+					return;
+				}
+				this.acousticMode += 1;
+				if (this.acousticMode > 10)
+				{
+					this.policyLevel = 0;
+					this.acousticMode = 0;
+				}
+			}
+		}
+
+		private void OnDriveModeChanged(object sender, EventArgs e)
+		{
+			byte b;
+			switch (this.voltageComboC.SelectedIndex)
+			{
+			case 0:
+				b = this.PowerPlan.DefaultAcousticLevel;
+				break;
+			case 1:
+				b = 128;
+				break;
+			case 2:
+				b = 254;
+				break;
+			default:
+				b = this.PowerPlan.CustomAcousticLevel;
+				break;
+			}
+			// Busy is set only for the duration of the drive call.
+			this.PowerPlan.Busy = true;
+			bool flag = this.PowerPlan.SetAcousticLevel(b);
+			this.PowerPlan.Busy = false;
+			if (!flag)
+			{
+				// On failure the selection is reverted to the last accepted index. The handler is
+				// detached while this happens so that the revert does not re-enter this method and
+				// retry.
+				this.voltageComboC.SelectedIndexChanged -= new EventHandler(this.OnDriveModeChanged);
+				this.voltageComboC.SelectedIndex = this.apmValue;
+				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
+				return;
+			}
+			this.apmValue = this.voltageComboC.SelectedIndex;
+			this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+		}
+
+		private void LoadProcessorSettings()
+		{
+			string text = "";
+			byte b = 0;
+			this.Activity.LoadPolicy();
+			if (this.TryReadPolicyByte("ProcessorThrottleAC", ref b))
+			{
+				this.Activity.TargetState = b;
+			}
+			else
+			{
+				this.Activity.TargetState = this.Activity.CurrentPolicy.PolicyAc.DynamicThrottle;
+				this.Config.WriteValue("ProcessorPolicy", "ProcessorThrottleAC", (int)this.Activity.TargetState);
+			}
+			if (this.TryReadPolicyByte(this.ProcessorThrottleDC, ref b))
+			{
+				this.Activity.CurrentState = b;
+			}
+			else
+			{
+				this.Activity.CurrentState = this.Activity.CurrentPolicy.PolicyDc.DynamicThrottle;
+				this.Config.WriteValue("ProcessorPolicy", this.ProcessorThrottleDC, (int)this.Activity.CurrentState);
+			}
+			text = this.Config.ReadValue("ProcessorPolicy", this.ShowCPUspeedIcon, "");
+			// Any stored value other than "0" or "1", including a missing entry, turns the tray
+			// icon on and saves "1".
+			if (!(text == "1"))
+			{
+				if (!(text == "0"))
+				{
+					this.balloonEnabled = true;
+					this.trayCheckBox.CheckState = CheckState.Checked;
+					this.Config.WriteValue("ProcessorPolicy", this.ShowCPUspeedIcon, "1");
+				}
+				else
+				{
+					this.balloonEnabled = false;
+					this.trayCheckBox.CheckState = CheckState.Unchecked;
+				}
+			}
+			else
+			{
+				this.balloonEnabled = true;
+				this.trayCheckBox.CheckState = CheckState.Checked;
+			}
+			this.trayCheckBox.CheckedChanged += new EventHandler(this.OnTrayCheckChanged);
+			text = this.Config.ReadValue("ProcessorPolicy", "DefPowerSchemeNumber", "");
+			try
+			{
+				this.Activity.DefaultSchemeId = Convert.ToUInt32(text);
+			}
+			catch
+			{
+				this.Activity.DefaultSchemeId = this.Activity.ActivePowerProfile;
+				this.Config.WriteValue("ProcessorPolicy", "DefPowerSchemeNumber", (long)((ulong)this.Activity.ActivePowerProfile));
+			}
+			try
+			{
+				// If the key or its "Name" value is missing, the resulting exception is swallowed
+				// and the label keeps its previous text.
+				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + this.Activity.ActivePowerProfile.ToString());
+				this.acousticLabelD.Text = registryKey.GetValue("Name").ToString();
+			}
+			catch
+			{
+			}
+			if (this.TryReadPolicyValue(this.DefaultProcessorThrottleAC, 3, ref b))
+			{
+				this.Activity.MinimumState = b;
+			}
+			else
+			{
+				this.Activity.MinimumState = this.Activity.TargetState;
+				this.WritePolicyValue(this.DefaultProcessorThrottleAC, this.Activity.TargetState);
+			}
+			if (this.TryReadPolicyValue("DefaultProcessorThrottleDC", 3, ref b))
+			{
+				this.Activity.MaximumState = b;
+			}
+			else
+			{
+				this.Activity.MaximumState = this.Activity.CurrentState;
+				this.WritePolicyValue("DefaultProcessorThrottleDC", this.Activity.CurrentState);
+			}
+			this.FillThrottleCombos(true);
+			this.acousticComboB.SelectedIndex = (int)this.Activity.TargetState;
+			this.acousticComboA.SelectedIndex = (int)this.Activity.CurrentState;
+			this.acousticComboB.SelectedIndexChanged += new EventHandler(this.OnAcThrottleChanged);
+			this.acousticComboA.SelectedIndexChanged += new EventHandler(this.OnDcThrottleChanged);
+			// A CpuModel of 0 skips the custom multiplier settings entirely, so their handler is
+			// never attached.
+			if (this.HardDisk.CpuModel == 0)
+			{
+				return;
+			}
+			text = this.Config.ReadValue("ProcessorPolicy", this.ProcessorCustomMultiplier, "");
+			if (text == "1")
+			{
+				this.AcousticEnabled.CheckState = CheckState.Checked;
+				this.HardDisk.PendingApply = true;
+				this.DisableCustomControls();
+			}
+			else if (text == "0")
+			{
+				this.AcousticEnabled.CheckState = CheckState.Unchecked;
+				this.HardDisk.PendingApply = false;
+				this.UpdateCustomControlStates();
+			}
+			else
+			{
+				this.AcousticEnabled.CheckState = CheckState.Unchecked;
+				this.HardDisk.PendingApply = false;
+				this.UpdateCustomControlStates();
+				this.Config.WriteValue("ProcessorPolicy", this.ProcessorCustomMultiplier, "0");
+			}
+			this.AcousticEnabled.CheckedChanged += new EventHandler(this.OnCustomCheckChanged);
+		}
+
+		private bool TryReadPolicyByte(string x, ref byte y)
+		{
+			string text = this.Config.ReadValue("ProcessorPolicy", x, "");
+			try
+			{
+				y = Convert.ToByte(text);
+				// Only throttle values 0 to 3 are accepted, because they are used directly as
+				// combo indices. Parse failures, including an empty string, return false and leave
+				// y unchanged.
+				if (y < 4)
+				{
+					return true;
+				}
+				return false;
+			}
+			catch
+			{
+			}
+			return false;
+		}
+	}
+}

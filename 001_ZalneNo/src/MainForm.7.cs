@@ -1,0 +1,603 @@
+using System;
+using System.Drawing;
+using System.Diagnostics;
+using System.Resources;
+using Microsoft.Win32;
+using System.Windows.Forms;
+
+namespace ZalneNo
+{
+public partial class MainForm : System.Windows.Forms.Form
+{
+
+// Registry settings
+private bool TryReadPolicyValue(string split,byte maximum,ref byte zeta)// Internal, gets last value from Registry, checks the upper limit and writes to the parameter "zeta"
+{
+
+  try
+  {
+    RegistryKey k1;
+   
+    k1=Registry.CurrentUser;
+    string path="";
+    path="Control Panel\\PowerCfg\\PowerPolicies\\"+
+Activity.ActivePowerProfile.ToString()+
+@"\ProcessorPolicy";
+    RegistryKey sk1;
+    sk1=k1.CreateSubKey(path);
+   
+    string zb="";
+
+    zb=sk1.GetValue(split,"").ToString();
+    string val; val=zb;
+
+    zeta=Convert.ToByte(val);
+    if (zeta>maximum) {return false;}
+    return true;
+  }
+  catch {return false;}
+}
+
+private void WritePolicyValue(string split,byte val)// Internal, writes a settings value to the Registry
+{
+
+  try
+  {
+    RegistryKey rk;
+   
+    RegistryKey r;
+    r=Registry.CurrentUser;
+    string pp="";
+    pp="Control Panel\\PowerCfg\\PowerPolicies\\"+
+Activity.ActivePowerProfile.ToString()+@"\ProcessorPolicy";
+    rk=r.CreateSubKey(pp);
+    rk.SetValue(split, val.ToString());
+  }
+  catch{}
+}
+
+// Internal, checks the selected throttle settings and writes them to the Registry
+private void OnAcThrottleChanged(object sender, System.EventArgs e)
+{
+ if (acousticComboB.SelectedIndex<4)
+ {
+  Activity.TargetState=(byte)acousticComboB.SelectedIndex;
+  CpuHelper.te();
+  rr(true);
+  Config.er("ProcessorPolicy","ProcessorThrottleAC",(int)Activity.TargetState);
+ }
+ else
+ {
+  acousticComboB.SelectedIndex=(int)Activity.MinimumState;
+ }
+}
+
+private void OnDcThrottleChanged(object sender, System.EventArgs e)
+{
+ if (acousticComboA.SelectedIndex<4)
+ {
+  Activity.CurrentState=(byte)acousticComboA.SelectedIndex;
+  CpuHelper.te();
+  rr(true);
+  Config.er("ProcessorPolicy",ProcessorThrottleDC,(int)Activity.CurrentState);
+ }
+ else
+ {
+  acousticComboA.SelectedIndex=(int)Activity.MaximumState;
+ }
+}
+
+private void OnLevel0Click(object sender, System.EventArgs e)
+{
+ this.ApplyThrottleIndex(0);
+}
+
+private void OnLevel1Click(object sender, System.EventArgs e)
+{
+ this.ApplyThrottleIndex(1);
+}
+
+private void OnLevel2Click(object sender, System.EventArgs e)
+{
+ this.ApplyThrottleIndex(2);
+}
+
+private void OnLevel3Click(object sender, System.EventArgs e)
+{
+ this.ApplyThrottleIndex(3);
+}
+
+// Internal, handles selection of power scheme
+private void ApplyThrottleIndex(int a8)
+{
+ CpuHelper.te();
+ if (CpuHelper.tc)
+ {
+  acousticComboB.SelectedIndex=a8;
+ }
+ else
+ {
+  acousticComboA.SelectedIndex=a8;
+ }
+}
+
+// Internal, Registry handling for the custom multiplier Checkbox
+private void OnCustomCheckChanged(object sender, System.EventArgs e)
+{
+ if (AcousticEnabled.CheckState==CheckState.Checked)
+ {
+  HardDisk.PendingApply=true;
+  DisableCustomControls();
+  Config.er("ProcessorPolicy",ProcessorCustomMultiplier,"1");
+ }
+ else
+ {
+  HardDisk.PendingApply=false;
+  UpdateCustomControlStates();
+  Config.er("ProcessorPolicy",ProcessorCustomMultiplier,"0");
+  ApplyProcessorThrottle();
+ }
+}
+
+// Internal, Disables all per-core usercontrols
+private void DisableCustomControls()
+{
+ Core1ComboB.Enabled=false;
+ Core1ComboA.Enabled=false;
+ Core1CheckBox.Enabled=false;
+ Core2ComboB.Enabled=false;
+ Core2ComboA.Enabled=false;
+ Core2CheckBox.Enabled=false;
+ Core3ComboB.Enabled=false;
+ Core3ComboA.Enabled=false;
+ Core3CheckBox.Enabled=false;
+ Core4ComboB.Enabled=false;
+ Core4ComboA.Enabled=false;
+ Core4CheckBox.Enabled=false;
+ Core5ComboB.Enabled=false;
+ Core5ComboA.Enabled=false;
+ Core5CheckBox.Enabled=false;
+ Core6ComboA.Enabled=false;
+ Core6ComboB.Enabled=false;
+ Core6CheckBox.Enabled=false;
+ Core7ComboA.Enabled=false;
+ Core7ComboB.Enabled=false;
+ Core7CheckBox.Enabled=false;
+}
+
+// Internal, Enables per-core usercontrols according to their Checkboxes
+private void UpdateCustomControlStates()
+{
+ if (Core1CheckBox.CheckState==CheckState.Checked)
+ {
+  Core1ComboB.Enabled=true;
+  Core1ComboA.Enabled=true;
+ }
+ Core1CheckBox.Enabled=true;
+
+ if (Core2CheckBox.CheckState==CheckState.Checked)
+ {
+  Core2ComboB.Enabled=true;
+  Core2ComboA.Enabled=true;
+ }
+ Core2CheckBox.Enabled=true;
+
+ if (Core3CheckBox.CheckState==CheckState.Checked)
+ {
+  Core3ComboB.Enabled=true;
+  Core3ComboA.Enabled=true;
+ }
+ Core3CheckBox.Enabled=true;
+
+ if (Core4CheckBox.CheckState==CheckState.Checked)
+ {
+  Core4ComboB.Enabled=true;
+  Core4ComboA.Enabled=true;
+ }
+ Core4CheckBox.Enabled=true;
+
+ if (Core5CheckBox.CheckState==CheckState.Checked)
+ {
+  Core5ComboB.Enabled=true;
+  Core5ComboA.Enabled=true;
+ }
+ Core5CheckBox.Enabled=true;
+
+ if (Core6CheckBox.CheckState==CheckState.Checked)
+ {
+  Core6ComboA.Enabled=true;
+  Core6ComboB.Enabled=true;
+ }
+ Core6CheckBox.Enabled=true;
+
+ if (Core7CheckBox.CheckState==CheckState.Checked)
+ {
+  Core7ComboA.Enabled=true;
+  Core7ComboB.Enabled=true;
+ }
+ Core7CheckBox.Enabled=true;
+}
+
+// Internal, handles CPU Management for the active throttle state
+private void ApplyProcessorThrottle()
+{
+ byte state;
+ if (CpuHelper.tc)
+ {
+  state=Activity.TargetState;
+ }
+ else
+ {
+  state=Activity.CurrentState;
+ }
+
+ if (state==0)
+ {
+  HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+  return;
+ }
+ if (state==3)
+ {
+  CpuSpeed=QueryCpuLoad();
+  if (CpuSpeed<75)
+  {
+   HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+   return;
+  }
+  HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+  return;
+ }
+ HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+}
+
+private void SetTrayIcon(byte color)// Internal, sets active Tray Icon
+{
+ switch (color)
+ {
+  case 0:
+   trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_red_16x16.ico");
+   return;
+  case 1:
+   trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_blue_16x16.ico");
+   return;
+  case 2:
+   trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_green_16x16.ico");
+   return;
+  case 3:
+   trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_yellow_16x16.ico");
+   return;
+  default:
+   return;
+ }
+}
+
+// Internal, checks and sets the menu checks and the Tray Icon
+private void UpdateTrayState(byte x)
+{
+ if (hddAlert!=x)
+ {
+  hddAlert=x;
+  profileMenuItemE.Checked=false;
+  profileMenuItemC.Checked=false;
+  profileMenuItemD.Checked=false;
+  profileMenuItemB.Checked=false;
+  
+  switch(x)
+  {
+   case 0:
+    profileMenuItemE.Checked=true;
+    trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_red_16x16.ico");
+    return;
+   case 1:
+    profileMenuItemD.Checked=true;
+    trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_blue_16x16.ico");
+    return;
+   case 2:
+    profileMenuItemC.Checked=true;
+    trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_green_16x16.ico");
+    return;
+   case 3:
+    profileMenuItemB.Checked=true;
+    trayIconB.Icon=new Icon(this.GetType(),"app_gifs.flag_yellow_16x16.ico");
+    return;
+   default:
+    return;
+  }
+ }
+}
+
+private void OnTrayCheckChanged(object sender, System.EventArgs e)
+{
+  
+   if (trayCheckBox.CheckState==CheckState.Checked)
+   {
+    trayIconB.Visible=true;
+    Config.er("ProcessorPolicy",ShowCPUspeedIcon, "1");
+    balloonEnabled=true;
+   }
+   else
+   {
+    trayIconB.Visible=false;
+    Config.er("ProcessorPolicy",ShowCPUspeedIcon, "0");
+    balloonEnabled=false;
+   }
+}
+
+private void ApplyCustomPolicyIfEnabled()
+{
+ // Internal, Sets the MSR-Bank
+ if ((HardDisk.CpuModel!=0)&&(Activity.CanWritePolicy))
+ {
+  if (CpuHelper.tc)
+  {
+   ApplyPolicyLevel(Activity.TargetState);
+  }
+  else
+  {
+   ApplyPolicyLevel(Activity.CurrentState);
+  }
+ }
+}
+
+// Internal, Serviceroutine to ApplyCustomPolicyIfEnabled
+private void ApplyPolicyLevel(byte s)
+{
+ HardDisk.ReadMsrRegisters();
+ switch (s)
+ {
+  case 0:
+   if (HardDisk.StepCode!=HardDisk.MaxVid)
+   {
+    HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+   }
+   return;
+  case 1:
+  case 2:
+   if (HardDisk.StepCode!=HardDisk.MinVid)
+   {
+    HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+   }
+   return;
+  default:
+   return;
+ }
+}
+
+// Internal, Population of the dynamic switch values
+private void InitializeCustomSettings()
+{
+ string x; 
+ string xx;
+ bool err=false;
+
+ Activity.ApplyMode();
+ x=Config.eo(CustDynSwitch,"CustDynSwitchEnable","");
+ if (x=="1")
+ {
+  Activity.IsSwitchPending=true;
+ }
+ else if (x=="0")
+ {
+  Activity.IsSwitchPending=false;
+ }
+ else
+ {
+  Activity.IsSwitchPending=false;
+  Config.er(CustDynSwitch,"CustDynSwitchEnable","0");
+ }
+
+ x=Config.eo(CustDynSwitch,CustDynSwitchMinMulti,"");
+ xx=Config.eo(CustDynSwitch,"CustDynSwitchMaxMulti","");
+ try
+ {
+  Activity.LowThreshold=Convert.ToByte(x);
+  Activity.HighThreshold=Convert.ToByte(xx);
+  if (Activity.ContainsBothLevels(Activity.LowThreshold,Activity.HighThreshold))
+  {
+   err=false;
+  }
+  else
+  {
+   err=true;
+  }
+ }
+ catch
+ {
+  err=true;
+ }
+ if (err)
+ {
+  Config.er(CustDynSwitch,CustDynSwitchMinMulti,HardDisk.MinVid.ToString());
+  Config.er(CustDynSwitch,"CustDynSwitchMaxMulti",HardDisk.MaxVid.ToString());
+  Activity.LowThreshold=HardDisk.MinVid;
+  Activity.HighThreshold=HardDisk.MaxVid;
+ }
+
+ x=Config.eo(CustDynSwitch,CustDynSwitchMinLoad,"");
+ xx=Config.eo(CustDynSwitch,"CustDynSwitchMaxLoad","");
+ try
+ {
+  Activity.MinRatio=Convert.ToByte(x);
+  Activity.MaxRatio=Convert.ToByte(xx);
+  if (Activity.IsValidRange(Activity.MinRatio,Activity.MaxRatio))
+  {
+   err=false;
+  }
+  else
+  {
+   err=true;
+  }
+ }
+ catch
+ {
+  err=true;
+ }
+ if (err)
+ {
+  Config.er(CustDynSwitch,CustDynSwitchMinLoad,"40");
+  Config.er(CustDynSwitch,"CustDynSwitchMaxLoad","80");
+  Activity.MinRatio=40;
+  Activity.MaxRatio=80;
+ }
+
+ Activity.BuildStepsReport();
+ RefreshCustomLabels();
+ if (Activity.IsSwitchPending)
+ {
+  acousticCheckBoxB.CheckState=CheckState.Checked;
+  CpuHelper.te();
+  Activity.ApplyPolicy();
+  SetCustomControlsEnabled(true);
+ }
+ else
+ {
+  acousticCheckBoxB.CheckState=CheckState.Unchecked;
+  SetCustomControlsEnabled(false);
+ }
+ StyleVoltageCombo();
+
+ acousticCheckBoxB.CheckedChanged+=new System.EventHandler(OnCustomEnabledChanged);
+ SettingsLabelD.Click+=new System.EventHandler(OnLoadListClick);
+ SettingsLabelE.Click+=new System.EventHandler(OnMinLoadClick);
+ SettingsLabelH.Click+=new System.EventHandler(OnMaxLoadClick);
+ LabelAnchor.Click+=new System.EventHandler(FillLoadCombo);
+ TrayPictureBox.Click+=new System.EventHandler(ShowInfo);
+}
+
+private void SetCustomControlsEnabled(bool boy)
+{
+ SettingsLabelD.Enabled=boy;
+ SettingsLabelE.Enabled=boy;
+ SettingsLabelC.Enabled=boy;
+ SettingsLabelB.Enabled=boy;
+ SettingsLabelH.Enabled=boy;
+ LabelAnchor.Enabled=boy;
+ SettingsLabelG.Enabled=boy;
+ SettingsLabelF.Enabled=boy;
+ TrayPictureBox.Visible=boy;
+}
+
+// Internal, Registry handling for the dynamic switch Checkbox
+private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
+{
+ CpuHelper.te();
+ if (acousticCheckBoxB.CheckState==CheckState.Unchecked)
+ {
+  Activity.IsSwitchPending=false;
+  Activity.NeedsReapply=false;
+  Activity.ApplyPolicy();
+  SetCustomControlsEnabled(false);
+  Config.er(CustDynSwitch,"CustDynSwitchEnable","0");
+ }
+ else
+ {
+  Activity.IsSwitchPending=true;
+  Activity.BuildStepsReport();
+  Activity.ApplyPolicy();
+  SetCustomControlsEnabled(true);
+  Config.er(CustDynSwitch,"CustDynSwitchEnable","1");
+ }
+}
+
+// Internal, show and refresh the dynamic switch values
+private void RefreshCustomLabels()
+{
+SettingsLabelD.Text=Activity.LowThreshold.ToString()+"x";
+SettingsLabelE.Text=Activity.HighThreshold.ToString()+"x";
+SettingsLabelH.Text=Activity.MinRatio.ToString()+"%";
+LabelAnchor.Text=Activity.MaxRatio.ToString()+"%";
+}
+
+// Internal, Setup of the lower multiplier - Label-Click
+private void OnLoadListClick(object sender, System.EventArgs e)
+{
+ if (pendingAction!=0)
+ {
+  DetachComboHandlers();
+  pendingAction=0;
+ }
+
+ profileCombo.Location=SettingsLabelD.Location;
+ profileCombo.Top-=4;
+ profileCombo.Width=40;
+ profileCombo.Items.Clear();
+ int selected=0;
+ for (int i=0;i<Activity.LoadSamples.Length;i++)
+ {
+  if (Activity.LoadSamples[i]==Activity.HighThreshold)
+  {
+   break;
+  }
+  profileCombo.Items.Add(Activity.LoadSamples[i]);
+  if (Activity.LoadSamples[i]==Activity.LowThreshold)
+  {
+   selected=i;
+  }
+ }
+ profileCombo.SelectedIndex=selected;
+ pendingAction=1;
+ _42d3dc1fbf6703b0();
+}
+
+// Internal, Setup of the upper multiplier - Label-Click
+private void OnMinLoadClick(object sender, System.EventArgs e)
+{
+ if (pendingAction!=0)
+ {
+  DetachComboHandlers();
+  pendingAction=0;
+ }
+
+ profileCombo.Location=SettingsLabelE.Location;
+ profileCombo.Top-=4;
+ profileCombo.Width=40;
+ profileCombo.Items.Clear();
+ int selected=0;
+ int count=0;
+ for (int i=1;i<Activity.LoadSamples.Length;i++)
+ {
+  if (Activity.LoadSamples[i]>Activity.LowThreshold)
+  {
+   profileCombo.Items.Add(Activity.LoadSamples[i]);
+   count++;
+   if (Activity.LoadSamples[i]==Activity.HighThreshold)
+   {
+    selected=count-1;
+   }
+  }
+ }
+ profileCombo.SelectedIndex=selected;
+ pendingAction=2;
+ _42d3dc1fbf6703b0();
+}
+
+// Internal, Setup of the lower load threshold - Label-Click
+private void OnMaxLoadClick(object sender, System.EventArgs e)
+{
+ if (pendingAction!=0)
+ {
+  DetachComboHandlers();
+  pendingAction=0;
+ }
+
+ profileCombo.Location=SettingsLabelH.Location;
+ profileCombo.Top-=4;
+ profileCombo.Width=45;
+ profileCombo.Items.Clear();
+ int selected=0;
+ int last=Activity.MaxRatio-10;
+ for (int i=0;i<=last;i++)
+ {
+  profileCombo.Items.Add(i);
+  if (i==Activity.MinRatio)
+  {
+   selected=i;
+  }
+ }
+ profileCombo.SelectedIndex=selected;
+ pendingAction=3;
+ _42d3dc1fbf6703b0();
+}
+
+}
+}

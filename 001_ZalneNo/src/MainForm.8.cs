@@ -1,0 +1,204 @@
+namespace ZalneNo
+{
+    using System;
+    using System.Diagnostics;
+    using System.Drawing;
+    using System.Windows.Forms;
+
+    public partial class MainForm : Form
+    {
+        private void FillLoadCombo(object sender, EventArgs e)
+        {
+            if (pendingAction != 0)
+            {
+                DetachComboHandlers();
+                pendingAction = 0;
+            }
+            this.profileCombo.Location = this.LabelAnchor.Location;
+            this.profileCombo.Top -= 4;
+            this.profileCombo.Width = 0x2d;
+            this.profileCombo.Items.Clear();
+            int selected = 0;
+            int num = this.Activity.MinRatio + 10;
+            for (int i = num; i <= 100; i++)
+            {
+                this.profileCombo.Items.Add(i);
+                if (i == this.Activity.MaxRatio)
+                {
+                    selected = i - num;
+                }
+            }
+            this.profileCombo.SelectedIndex = selected;
+            this.pendingAction = 4;
+            _42d3dc1fbf6703b0();
+        }
+
+        private void StyleVoltageCombo()
+        {
+            this.profileCombo.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.profileCombo.Font = new Font("Verdana", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
+            this.profileCombo.ForeColor = Color.FromArgb(0x80, 0x80, 0xff);
+        }
+
+        private void DetachComboHandlers()
+        {
+            this.profileCombo.LostFocus -= new EventHandler(OnComboLeave);
+            this.infoPicture.Click -= new EventHandler(OnComboLeave);
+            this.profileCombo.SelectedIndexChanged -= new EventHandler(SaveComboSelection);
+            this.optionsTabs.TabPages[1].Controls.Remove(this.profileCombo);
+        }
+
+        private void SaveComboSelection(object sender, EventArgs e)
+        {
+            if (this.pendingAction != 0)
+            {
+                this.DetachComboHandlers();
+                if (this.pendingAction == 1)
+                {
+                    this.Activity.LowThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.er(CustDynSwitch, CustDynSwitchMinMulti, this.Activity.LowThreshold.ToString());
+                }
+                else if (this.pendingAction == 2)
+                {
+                    this.Activity.HighThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.er(CustDynSwitch, "CustDynSwitchMaxMulti", this.Activity.HighThreshold.ToString());
+                }
+                else if (this.pendingAction == 3)
+                {
+                    this.Activity.MinRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.er(CustDynSwitch, CustDynSwitchMinLoad, this.Activity.MinRatio.ToString());
+                }
+                else if (this.pendingAction == 4)
+                {
+                    this.Activity.MaxRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.er(CustDynSwitch, "CustDynSwitchMaxLoad", this.Activity.MaxRatio.ToString());
+                }
+                this.pendingAction = 0;
+                this.Activity.BuildStepsReport();
+            }
+            else
+            {
+                return;
+            }
+            this.RefreshCustomLabels();
+        }
+
+        private void OnComboLeave(object sender, EventArgs e)
+        {
+            if (this.pendingAction != 0)
+            {
+                this.DetachComboHandlers();
+                this.pendingAction = 0;
+            }
+        }
+
+        private void ApplyIfDirty()
+        {
+            if (this.Activity.CanWritePolicy)
+            {
+                Activity.BuildStepsReport();
+            }
+        }
+
+        private void ShowInfo(object sender, EventArgs e)
+        {
+            MessageBox.Show(this.Activity.StepsReport, base.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        }
+
+        public void SetSmartErrorVisible(bool visible)
+        {
+            if (visible)
+            {
+                this.PowerPlan.dc = true;
+                this.Config.er(SMART, "ShowSmartError", "1");
+            }
+            else
+            {
+                this.PowerPlan.dc = false;
+                this.Config.er(SMART, "ShowSmartError", "0");
+            }
+        }
+
+        private void OnEditMaxTemp(object sender, EventArgs e)
+        {
+            bool flag = false;
+            byte num = 0;
+            try
+            {
+                string text1 = InputDialog.ev(HardDiskTemperatureHint, "(Default: " + 0x37 + "°C)", "Set the maximum Hard Disk temperature.", this.PowerPlan.c4429adfaeeb0d5f.ToString());
+                if (text1 == "")
+                {
+                    num = 0x37;
+                }
+                else
+                {
+                    num = Convert.ToByte(text1);
+                }
+                if (num >= 80)
+                {
+                    flag = true;
+                }
+            }
+            catch
+            {
+                flag = true;
+            }
+            if (flag)
+            {
+                MessageBox.Show("ERROR -> Wrong temperature input!", TextLookup.cc381ffa3ede662f("", 265229735), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+            }
+            else
+            {
+                this.PowerPlan.c4429adfaeeb0d5f = num;
+                this.Config.er(SMART, HDTempLimit, num);
+                this.maxTempLabel.Text = "(max. " + num + "°C)";
+                this.RefreshTempLabels();
+                this.PowerPlan.c7b742a0ec0d1207();
+            }
+        }
+
+        public void RefreshTempLabels()
+        {
+            this.currentTempLabel.Text = this.PowerPlan.dd + "°C";
+            this.currentTempLabel.ForeColor = GetHeatColor(this.PowerPlan.dd, 20, this.PowerPlan.c4429adfaeeb0d5f);
+            if (this.ShowCpuSpeed)
+            {
+                this.SmartDialog.wk();
+            }
+        }
+
+        private void OnSmartButtonClick(object sender, EventArgs e)
+        {
+            ShowSmartDialog();
+        }
+
+        private void OnSmartMenuClick(object sender, EventArgs e)
+        {
+            ShowSmartDialog();
+        }
+
+        private void ShowSmartDialog()
+        {
+            this.SmartDialog = new SmartForm();
+            this.ShowCpuSpeed = true;
+            this.SmartDialog.ShowDialog(this);
+            this.ShowCpuSpeed = false;
+            this.SmartDialog.Dispose();
+            TrimWorkingSet();
+        }
+
+        public struct IntPair
+        {
+            public int First;
+            public int Second;
+        }
+
+        private struct CpuSpeedResult
+        {
+            public uint Eax;
+            public uint Ebx;
+            public uint Ecx;
+            public uint Edx;
+        }
+    }
+}
