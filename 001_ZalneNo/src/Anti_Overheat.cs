@@ -159,7 +159,7 @@ namespace ZalneNo
 				}
 				showoffmsg(back+OverheatWarning.oom2+OverheatWarning.umissd);
 				//--> shut down immediately
-				PowerControl.yx(PowerActions.aae3317e074cb2ed, true);
+				PowerControl.ExitWindows(PowerActions.Shutdown, true);
 				for(i=0;i<300;i++)
 				{
 					Application.DoEvents();
@@ -168,7 +168,7 @@ namespace ZalneNo
 			}
 			catch
 			{
-				PowerControl.yx(PowerActions.aae3317e074cb2ed, true);
+				PowerControl.ExitWindows(PowerActions.Shutdown, true);
 			}
 		}
 

@@ -799,8 +799,8 @@ namespace ZalneNo
             public uint HighEngineClock;
             public uint LowMemoryClock;
             public uint LowEngineClock;
-            public uint Reserved1;
-            public uint Reserved2;
+            public uint MaxCoreClock;
+            public uint MaxMemoryClock;
         }
 
         public struct PciDeviceInfo

@@ -117,7 +117,7 @@ namespace ZalneNo
                     if (thermalAlarm)
                     {
                         this.Throttle.RecordSmbusResult(this.FanOffTemperatureValue, this.FanOnTemperatureValue);
-                        this.Processor.fb31bd434731d809();
+                        this.Processor.SignalShutdownWindow();
                         this.UpdateTooltip();
                     }
                     else
@@ -137,7 +137,7 @@ namespace ZalneNo
                 {
                     this.idleLimit = 0;
                     this.CpuHelper.UpdatePowerStatus();
-                    bool refreshNeeded = this.PowerPlan.abaf632172b50d7e;
+                    bool refreshNeeded = this.PowerPlan.ProfileChanged;
                     if (refreshNeeded)
                     {
                         this.ScheduleRefresh();
@@ -145,7 +145,7 @@ namespace ZalneNo
                     bool canWritePolicy = this.Activity.CanWritePolicy;
                     if (canWritePolicy)
                     {
-                        this.rr(false);
+                        this.LoadCPUSpeed(false);
                     }
                 }
                 this.fanOnLevel += 1;
@@ -154,15 +154,15 @@ namespace ZalneNo
                     bool flag2 = this.fanOnLevel == 101;
                     if (flag2)
                     {
-                        bool cz = this.PowerPlan.cz;
+                        bool cz = this.PowerPlan.SmartAvailable;
                         if (cz)
                         {
-                            bool flag3 = !this.PowerPlan.da;
+                            bool flag3 = !this.PowerPlan.SmartEnabled;
                             if (flag3)
                             {
-                                this.PowerPlan.dn();
+                                this.PowerPlan.EnableSmart();
                             }
-                            this.PowerPlan.c7b742a0ec0d1207();
+                            this.PowerPlan.CheckSmartStatus();
                         }
                     }
                     else
@@ -207,17 +207,17 @@ namespace ZalneNo
         }
         private void UpdateTemperatureLabels()
         {
-            this.da1a9cce78346de6.ForeColor = this.GetHeatColor((uint)this.Throttle.Temperature, 40u, 60u);
-            this.da1a9cce78346de6.Text = this.Throttle.Temperature.ToString() + "°C";
-            this.jq.ForeColor = this.GetHeatColor((uint)this.Throttle.SensorReading, 40u, 60u);
-            this.jq.Text = this.Throttle.SensorReading.ToString() + "°C";
+            this.generalLabelA.ForeColor = this.GetHeatColor((uint)this.Throttle.Temperature, 40u, 60u);
+            this.generalLabelA.Text = this.Throttle.Temperature.ToString() + "°C";
+            this.generalLabelB.ForeColor = this.GetHeatColor((uint)this.Throttle.SensorReading, 40u, 60u);
+            this.generalLabelB.Text = this.Throttle.SensorReading.ToString() + "°C";
         }
         public uint QueryCpuLoad() //takes cpu usage
         {
             uint result;
             try
             {
-                result = (uint)this.Config2.Query();
+                result = (uint)Config2.Query();
                 return result;
             }
             catch
@@ -233,11 +233,11 @@ namespace ZalneNo
             {
                 this.CpuSpeed = this.QueryCpuLoad();
             }
-            this.fe8db39219ac91fc.ForeColor = this.GetHeatColor((uint)this.CpuSpeed, 0u, 100u);
-            this.fe8db39219ac91fc.Text = this.CpuSpeed.ToString() + "%";
-            this.SettingsLabelK.ForeColor = this.fe8db39219ac91fc.ForeColor;
-            this.SettingsLabelK.Text = this.fe8db39219ac91fc.Text;
-            this.lastSpeed = this.cpuspeed(0);
+            this.generalLabelC.ForeColor = this.GetHeatColor((uint)this.CpuSpeed, 0u, 100u);
+            this.generalLabelC.Text = this.CpuSpeed.ToString() + "%";
+            this.SettingsLabelK.ForeColor = this.generalLabelC.ForeColor;
+            this.SettingsLabelK.Text = this.generalLabelC.Text;
+            this.lastSpeed = cpuspeed(0);
             this.profileLabelH.ForeColor = this.GetHeatColor(this.lastSpeed.Edx, 600u, this.pendingCounter);
             this.profileLabelH.Text = this.lastSpeed.Edx.ToString() + "MHz";
             this.apmLabelQ.ForeColor = this.profileLabelH.ForeColor;
@@ -320,11 +320,11 @@ namespace ZalneNo
                 bool flag2 = this.Throttle.ThrottleLevel == 0;
                 if (flag2)
                 {
-                    this.fbe7b02144cb5a16.SetToolTip(this.trayPictureBoxD, this.FanStoppedStatus);
+                    this.toolTip.SetToolTip(this.trayPictureBoxD, FanStoppedStatus);
                 }
                 else
                 {
-                    this.fbe7b02144cb5a16.SetToolTip(this.trayPictureBoxD, this.FanRunningStatus);
+                    this.toolTip.SetToolTip(this.trayPictureBoxD, FanRunningStatus);
                 }
             }
         }
@@ -335,7 +335,7 @@ namespace ZalneNo
                 bool enabled = this.OptionsMenuItem.Enabled;
                 if (enabled)
                 {
-                    this.lastSpeed = this.cpuspeed(0);
+                    this.lastSpeed = cpuspeed(0);
                 }
                 bool flag = this.lastCheckTime != this.lastSpeed.Edx;
                 if (flag)
@@ -360,12 +360,12 @@ namespace ZalneNo
                 bool deviceFound = this.Throttle.DeviceFound;
                 if (deviceFound)
                 {
-                    bool flag4 = this.checkInterval != this.Throttle.Clock.f5f1da8cca37ddce || this.countdownSeconds != this.Throttle.Clock.xv;
+                    bool flag4 = this.checkInterval != this.Throttle.Clock.EngineClock || this.countdownSeconds != this.Throttle.Clock.MemoryClock;
                     if (flag4)
                     {
-                        this.checkInterval = this.Throttle.Clock.f5f1da8cca37ddce;
-                        this.countdownSeconds = this.Throttle.Clock.xv;
-                        this.helpPath = "\nATI: " + this.Throttle.Clock.f5f1da8cca37ddce / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.f5f1da8cca37ddce % 100u) + " / " + this.Throttle.Clock.xv / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.xv % 100u) + " MHz";
+                        this.checkInterval = this.Throttle.Clock.EngineClock;
+                        this.countdownSeconds = this.Throttle.Clock.MemoryClock;
+                        this.helpPath = "\nATI: " + this.Throttle.Clock.EngineClock / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.EngineClock % 100u) + " / " + this.Throttle.Clock.MemoryClock / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.MemoryClock % 100u) + " MHz";
                         this.trayShown = true;
                     }
                 }
@@ -447,10 +447,10 @@ namespace ZalneNo
         }
         private void UpdateBusSpeedLabel()
         {
-            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.f5f1da8cca37ddce, 10500u, 45000u);
-            this.speedStatusLabel.Text = (this.Throttle.Clock.f5f1da8cca37ddce / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.f5f1da8cca37ddce % 100u) + "MHz";
-            this.voltageLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.xv, 10500u, this.ClockLimitHigh);
-            this.voltageLabel.Text = (this.Throttle.Clock.xv / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.xv % 100u) + "MHz";
+            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.EngineClock, 10500u, 45000u);
+            this.speedStatusLabel.Text = (this.Throttle.Clock.EngineClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.EngineClock % 100u) + "MHz";
+            this.voltageLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.MemoryClock, 10500u, ClockLimitHigh);
+            this.voltageLabel.Text = (this.Throttle.Clock.MemoryClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.MemoryClock % 100u) + "MHz";
         }
         public Color GetHeatColor(uint value, uint x, uint max)
         {
@@ -546,8 +546,8 @@ namespace ZalneNo
             this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
             this.graphics = Graphics.FromImage(this.iconBitmap);
             this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-            this.graphics.DrawString(x / this.PowerEventResumeCritical + ". ", this.fontDialog.Font, this.brush, -2f, 2f);
-            this.graphics.DrawString(string.Concat(x % this.PowerEventResumeCritical), this.fontDialog.Font, this.brush, 6f, 2f);
+            this.graphics.DrawString(x / PowerEventResumeCritical + ". ", this.fontDialog.Font, this.brush, -2f, 2f);
+            this.graphics.DrawString(string.Concat(x % PowerEventResumeCritical), this.fontDialog.Font, this.brush, 6f, 2f);
             bool flag = this.windowHandle != IntPtr.Zero;
             if (flag)
             {

@@ -34,11 +34,11 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(TextLookup.Get("", 1640386157)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(ZalneNo_CPU_Check.StringDecoder.Decode("", 1640386157)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
 				return;
 			}
 			this.DisplayCpuTemperature(b);
-			this.Config.WriteValue("FanTemp", this.FanOffTemp, b.ToString());
+			this.Config.WriteValue("FanTemp", FanOffTemp, b.ToString());
 		}
 		private void ApplyFanOnTemperature(object sender, EventArgs e)
 		{
@@ -66,7 +66,7 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(TextLookup.Get("", 1648071121)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(ZalneNo_CPU_Check.StringDecoder.Decode("", 1648071121)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
 				return;
 			}
 			this.DisplaySecondTemperature(b);
@@ -117,16 +117,16 @@ namespace ZalneNo
 			if (this.voltageCheckBox.CheckState != CheckState.Unchecked)
 			{
 				this.EnableFanControl();
-				this.Config.WriteValue("FanTemp", this.FancntlEnable, "1");
+				this.Config.WriteValue("FanTemp", FancntlEnable, "1");
 				return;
 			}
 			this.Throttle.ResetSmbusDevice();
 			this.DisableFanControl();
-			this.Config.WriteValue("FanTemp", this.FancntlEnable, "0");
+			this.Config.WriteValue("FanTemp", FancntlEnable, "0");
 		}
 		private void LoadAtiSettings()
 		{
-			string text = this.Config.ReadValue(this.ATIcntl, "ATIcntlEnable", "");
+			string text = this.Config.ReadValue(ATIcntl, "ATIcntlEnable", "");
 			if (text == "1")
 			{
 				this.ShowTrayIcon = true;
@@ -138,7 +138,7 @@ namespace ZalneNo
 			else
 			{
 				this.ShowTrayIcon = false;
-				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "0");
+				this.Config.WriteValue(ATIcntl, "ATIcntlEnable", "0");
 			}
 			if (!this.ShowTrayIcon)
 			{
@@ -152,7 +152,7 @@ namespace ZalneNo
 			ushort num = 0;
 			try
 			{
-				num = System.Convert.ToUInt16(this.Config.ReadValue(this.ATIcntl, "ATIcntlIdleTime", ""));
+				num = System.Convert.ToUInt16(this.Config.ReadValue(ATIcntl, "ATIcntlIdleTime", ""));
 			}
 			catch
 			{
@@ -165,10 +165,10 @@ namespace ZalneNo
 			if (flag)
 			{
 				num = 5;
-				this.Config.WriteValue(this.ATIcntl, "ATIcntlIdleTime", 5.ToString());
+				this.Config.WriteValue(ATIcntl, "ATIcntlIdleTime", 5.ToString());
 			}
 			this.ShowIdleTime(num);
-			text = this.Config.ReadValue(this.ATIcntl, this.ATIcntlClkDown, "");
+			text = this.Config.ReadValue(ATIcntl, ATIcntlClkDown, "");
 			if (text == "1")
 			{
 				this.StartMinimized = true;
@@ -180,7 +180,7 @@ namespace ZalneNo
 			else
 			{
 				this.StartMinimized = false;
-				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "0");
+				this.Config.WriteValue(ATIcntl, ATIcntlClkDown, "0");
 			}
 			if (this.StartMinimized)
 			{
@@ -194,7 +194,7 @@ namespace ZalneNo
 		private void ShowIdleTime(ushort x)
 		{
 			this.RefreshSeconds = x;
-			this.IdleMinutes = 60000 * (uint)x;
+			this.IdleMinutes = 60000 * (int)x;
 			this.idleLabel.ForeColor = this.GetHeatColor((uint)x, 1u, 50u);
 			Label label = this.idleLabel;
 			uint num = (uint)x;
@@ -206,7 +206,7 @@ namespace ZalneNo
 			bool flag = false;
 			try
 			{
-				string input = InputDialog.Prompt("Set User Idle Time", this.UserIdleTimeHint, "Set User Idle Time", this.RefreshSeconds.ToString());
+				string input = InputDialog.Prompt("Set User Idle Time", UserIdleTimeHint, "Set User Idle Time", this.RefreshSeconds.ToString());
 				if (input == "")
 				{
 					num = this.RefreshSeconds;
@@ -227,11 +227,11 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				MessageBox.Show("ERROR -> Wrong User Idle Time input!", string.Intern(TextLookup.Get("", 764036546)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				MessageBox.Show("ERROR -> Wrong User Idle Time input!", string.Intern(ZalneNo_CPU_Check.StringDecoder.Decode("", 764036546)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
 				return;
 			}
 			this.ShowIdleTime(num);
-			this.Config.WriteValue(this.ATIcntl, "ATIcntlIdleTime", num.ToString());
+			this.Config.WriteValue(ATIcntl, "ATIcntlIdleTime", num.ToString());
 		}
 		private void SyncMenuCheckState(object sender, EventArgs e)
 		{
@@ -247,11 +247,11 @@ namespace ZalneNo
 			this.SyncFanControlState();
 			if (this.ShowTrayIcon)
 			{
-				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "1");
+				this.Config.WriteValue(ATIcntl, "ATIcntlEnable", "1");
 			}
 			else
 			{
-				this.Config.WriteValue(this.ATIcntl, "ATIcntlEnable", "0");
+				this.Config.WriteValue(ATIcntl, "ATIcntlEnable", "0");
 			}
 			this.Throttle.RefreshClockDisplay();
 		}
@@ -286,12 +286,12 @@ namespace ZalneNo
 			this.UpdateIdleControls();
 			if (this.StartMinimized)
 			{
-				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "1");
+				this.Config.WriteValue(ATIcntl, ATIcntlClkDown, "1");
 				this.Throttle.UpdateIndicator();
 			}
 			else
 			{
-				this.Config.WriteValue(this.ATIcntl, this.ATIcntlClkDown, "0");
+				this.Config.WriteValue(ATIcntl, ATIcntlClkDown, "0");
 				this.Throttle.RefreshClockDisplay();
 			}
 		}
@@ -309,7 +309,7 @@ namespace ZalneNo
 				this.idleLabel.Enabled = false;
 				this.TrayMenuItemC.Checked = true;
 				this.TrayMenuItemB.Enabled = false;
-				this.maxClockMenuItem.Enabled = false;
+				this.TrayMenuItemA.Enabled = false;
 				return;
 			}
 			this.StartMinimized = false;
@@ -321,7 +321,7 @@ namespace ZalneNo
 			this.apmLabelM.Enabled = true;
 			this.trayLabelB.Enabled = true;
 			this.TrayMenuItemB.Enabled = true;
-			this.maxClockMenuItem.Enabled = true;
+			this.TrayMenuItemA.Enabled = true;
 		}
 		private void LoadMaxClock()
 		{
@@ -350,7 +350,7 @@ namespace ZalneNo
 				this.Throttle.Frequencies.MaxCoreClock = 45000u;
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockXCLK", 45000L);
 			}
-			text = this.Config.ReadValue("ATImaxClock", this.ATImaxClockMCLK, "");
+			text = this.Config.ReadValue("ATImaxClock", ATImaxClockMCLK, "");
 			try
 			{
 				num = System.Convert.ToUInt32(text);
@@ -370,8 +370,8 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				this.Throttle.Frequencies.MaxMemoryClock = this.ClockLimitHigh;
-				this.Config.WriteValue("ATImaxClock", this.ATImaxClockMCLK, 26000L);
+				this.Throttle.Frequencies.MaxMemoryClock = ClockLimitHigh;
+				this.Config.WriteValue("ATImaxClock", ATImaxClockMCLK, 26000L);
 			}
 			text = this.Config.ReadValue("ATImaxClock", "ATImaxClockEnable", "");
 			try
@@ -381,13 +381,13 @@ namespace ZalneNo
 				{
 					this.ApplyClockSettings();
 					this.VoltageEnabled.CheckState = CheckState.Checked;
-					this.maxClockMenuItem.Checked = true;
+					this.TrayMenuItemA.Checked = true;
 				}
 				else if (b == 0)
 				{
 					this.RevertClockSettings();
 					this.VoltageEnabled.CheckState = CheckState.Unchecked;
-					this.maxClockMenuItem.Checked = false;
+					this.TrayMenuItemA.Checked = false;
 				}
 				else
 				{
@@ -402,30 +402,30 @@ namespace ZalneNo
 			{
 				this.RevertClockSettings();
 				this.VoltageEnabled.CheckState = CheckState.Unchecked;
-				this.maxClockMenuItem.Checked = false;
+				this.TrayMenuItemA.Checked = false;
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
 			}
 			this.RefreshClockLabel();
 			this.VoltageEnabled.CheckedChanged += new EventHandler(this.OnMaxClockCheckChanged);
-			this.maxClockMenuItem.Click += new EventHandler(this.ToggleMaxClockCheck);
+			this.TrayMenuItemA.Click += new EventHandler(this.ToggleMaxClockCheck);
 		}
-		private void ApplyClockSettings()
+		public void ApplyClockSettings()
 		{
-			this.Throttle.Frequencies.CoreClock = this.Throttle.Frequencies.MaxCoreClock;
-			this.Throttle.Frequencies.MemoryClock = this.Throttle.Frequencies.MaxMemoryClock;
-			this.Throttle.Clock.UpdateStep = 0u;
+			this.Throttle.Frequencies.HighEngineClock = this.Throttle.Frequencies.MaxCoreClock;
+			this.Throttle.Frequencies.HighMemoryClock = this.Throttle.Frequencies.MaxMemoryClock;
+			this.Throttle.Clock.LastHighPll = 0u;
 		}
 		private void RevertClockSettings()
 		{
-			this.Throttle.Frequencies.CoreClock = this.Throttle.Clock.DefaultCoreClock;
-			this.Throttle.Frequencies.MemoryClock = this.Throttle.Clock.DefaultMemoryClock;
-			this.Throttle.Clock.UpdateStep = 0u;
+			this.Throttle.Frequencies.HighEngineClock = this.Throttle.Clock.DefaultEngineClock;
+			this.Throttle.Frequencies.HighMemoryClock = this.Throttle.Clock.DefaultMemoryClock;
+			this.Throttle.Clock.LastHighPll = 0u;
 		}
 		private void ReapplyClockIfEnabled()
 		{
 			if (this.Throttle.DeviceFound)
 			{
-				if ((this.Throttle.Frequencies.CoreClock != this.Throttle.Clock.DefaultCoreClock) && (this.Throttle.Frequencies.MemoryClock != this.Throttle.Clock.DefaultMemoryClock))
+				if ((this.Throttle.Frequencies.HighEngineClock != this.Throttle.Clock.DefaultEngineClock) && (this.Throttle.Frequencies.HighMemoryClock != this.Throttle.Clock.DefaultMemoryClock))
 				{
 					this.RevertClockSettings();
 				}
@@ -436,26 +436,26 @@ namespace ZalneNo
 		{
 			if (this.VoltageEnabled.CheckState == CheckState.Unchecked)
 			{
-				this.maxClockMenuItem.Checked = false;
+				this.TrayMenuItemA.Checked = false;
 				this.RevertClockSettings();
 				this.Throttle.RefreshClockDisplay();
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
 				return;
 			}
-			this.maxClockMenuItem.Checked = true;
+			this.TrayMenuItemA.Checked = true;
 			this.ApplyClockSettings();
 			this.Throttle.RefreshClockDisplay();
 			this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "1");
 		}
 		private void ToggleMaxClockCheck(object sender, EventArgs e)
 		{
-			if (!this.maxClockMenuItem.Checked)
+			if (!this.TrayMenuItemA.Checked)
 			{
-				this.maxClockMenuItem.Checked = true;
+				this.TrayMenuItemA.Checked = true;
 				this.VoltageEnabled.CheckState = CheckState.Checked;
 				return;
 			}
-			this.maxClockMenuItem.Checked = false;
+			this.TrayMenuItemA.Checked = false;
 			this.VoltageEnabled.CheckState = CheckState.Unchecked;
 		}
 		private void OnAboutClick(object sender, EventArgs e)
@@ -477,7 +477,7 @@ namespace ZalneNo
 		}
 		private void LoadColorSettings()
 		{
-			string text = this.Config.ReadValue(this.Taskbar, "32BitColorValue", "");
+			string text = this.Config.ReadValue(Taskbar, "32BitColorValue", "");
 			if (text.Length < 3)
 			{
 				text = "xxx";
@@ -498,10 +498,10 @@ namespace ZalneNo
 			if (flag)
 			{
 				this.fontDialog.Color = Color.FromArgb(argb);
-				this.Config.WriteValue(this.Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", argb));
+				this.Config.WriteValue(Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", argb));
 			}
 			this.InitializeBrushes();
-			text = this.Config.ReadValue(this.Taskbar, "ShowCPUclockIcon", "");
+			text = this.Config.ReadValue(Taskbar, "ShowCPUclockIcon", "");
 			if (text == "1")
 			{
 				this.smartWarningShown = true;
@@ -513,14 +513,14 @@ namespace ZalneNo
 				this.trayCheckBoxB.CheckState = CheckState.Unchecked;
 				if (text != "0")
 				{
-					this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "0");
+					this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "0");
 				}
 			}
 			this.trayCheckBoxB.CheckedChanged += new EventHandler(this.OnCpuIconCheckChanged);
 		}
 		private void SaveColorSetting()
 		{
-			this.Config.WriteValue(this.Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", this.fontDialog.Color.ToArgb()));
+			this.Config.WriteValue(Taskbar, "32BitColorValue", "0x" + string.Format("{0:X2}", this.fontDialog.Color.ToArgb()));
 		}
 		private void PickColor(object sender, EventArgs e)
 		{
@@ -542,13 +542,13 @@ namespace ZalneNo
 			if (this.trayCheckBoxB.CheckState == CheckState.Checked)
 			{
 				this.smartWarningShown = true;
-				this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "1");
+				this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "1");
 				this.trayIconC.Visible = true;
 				this.InitializeBrushes();
 				return;
 			}
 			this.smartWarningShown = false;
-			this.Config.WriteValue(this.Taskbar, "ShowCPUclockIcon", "0");
+			this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "0");
 			this.trayIconC.Visible = false;
 		}
 		private void LoadAutoUpdate()

@@ -47,12 +47,12 @@ namespace ZalneNo
             if (AutoStartCheckBox.CheckState == CheckState.Checked)
             {
                 autoStartEnabled = true;
-                Config.er("AutoStart", "AutoStartEnable", "1");
+                Config.WriteValue("AutoStart", "AutoStartEnable", "1");
             }
             else
             {
                 autoStartEnabled = false;
-                Config.er("AutoStart", "AutoStartEnable", "0");
+                Config.WriteValue("AutoStart", "AutoStartEnable", "0");
             }
             if (!UpdateRunKey())
             {
@@ -204,7 +204,7 @@ namespace ZalneNo
             byte value = 0;
             for (int CheckBoxID = 0; CheckBoxID < 8; CheckBoxID++)
             {
-                configValue = Config.eo(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "");
+                configValue = Config.ReadValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "");
                 if (configValue == "1")
                 {
                     HardDisk.TableValid[CheckBoxID] = true;
@@ -215,7 +215,7 @@ namespace ZalneNo
                 }
                 else
                 {
-                    Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
+                    Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
                     HardDisk.TableValid[CheckBoxID] = false;
                 }
 
@@ -225,8 +225,8 @@ namespace ZalneNo
                     continue;
                 }
 
-                configValue = Config.eo(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), "");
-                voltageValue = Config.eo(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), "");
+                configValue = Config.ReadValue(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), "");
+                voltageValue = Config.ReadValue(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), "");
                 try
                 {
                     multiplier = Convert.ToByte(configValue);
@@ -452,12 +452,12 @@ namespace ZalneNo
         {
             if (!HardDisk.TableValid[CheckBoxID])
             {
-                Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
+                Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
                 return;
             }
-            Config.er(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "1");
-            Config.er(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), HardDisk.VidTableOffsets[CheckBoxID].ToString());
-            Config.er(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), HardDisk.VidTable[CheckBoxID].ToString());
+            Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "1");
+            Config.WriteValue(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), HardDisk.VidTableOffsets[CheckBoxID].ToString());
+            Config.WriteValue(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), HardDisk.VidTable[CheckBoxID].ToString());
         }
 
         /// <summary>

@@ -156,7 +156,7 @@ namespace ZalneNo
 				AcousticEnabled.CheckedChanged+=new EventHandler(this.OnCustomCheckChanged);
 				HardDisk.PendingApply=false;
 				UpdateCustomControlStates();
-				Config.er("ProcessorPolicy",ProcessorCustomMultiplier,"0");
+				Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"0");
 			}
 
 			ApplyIfDirty();

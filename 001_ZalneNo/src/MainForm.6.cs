@@ -125,10 +125,10 @@ namespace ZalneNo
 			details[1] = this.PowerPlan.DriveModel;
 			details[2] = "\n  Serial Number: ";
 			details[3] = this.PowerPlan.DriveSerial;
-			details[4] = this.DriveFirmwarePrefix;
+			details[4] = DriveFirmwarePrefix;
 			details[5] = this.PowerPlan.DriveFirmware;
 			this.toolTip.SetToolTip(this.profilePictureBoxE, string.Concat(details));
-			string text = this.Config.ReadValue("HDControl", this.HDidleTimeOnlie, "");
+			string text = this.Config.ReadValue("HDControl", HDidleTimeOnlie, "");
 			bool invalid = false;
 			byte b = 0;
 			try
@@ -143,13 +143,13 @@ namespace ZalneNo
 			if (invalid)
 			{
 				this.PowerPlan.IdleTimeAc = 0;
-				this.Config.WriteValue("HDControl", this.HDidleTimeOnlie, "0");
+				this.Config.WriteValue("HDControl", HDidleTimeOnlie, "0");
 			}
 			else
 			{
 				this.PowerPlan.IdleTimeAc = b;
 			}
-			text = this.Config.ReadValue("HDControl", this.HDidleTimeBattery, "");
+			text = this.Config.ReadValue("HDControl", HDidleTimeBattery, "");
 			invalid = false;
 			b = 0;
 			try
@@ -170,7 +170,7 @@ namespace ZalneNo
 				// An unreadable or invalid battery idle value falls back to 241, while a bad mains
 				// value falls back to 0.
 				this.PowerPlan.IdleTimeBattery = 241;
-				this.Config.WriteValue("HDControl", this.HDidleTimeBattery, "241");
+				this.Config.WriteValue("HDControl", HDidleTimeBattery, "241");
 			}
 			this.voltageComboA.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeAc);
 			this.voltageComboB.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeBattery);
@@ -178,10 +178,10 @@ namespace ZalneNo
 			// stored settings does not write them back or re-apply them.
 			this.voltageComboA.SelectedIndexChanged += new EventHandler(this.OnDriveIdleChanged);
 			this.voltageComboB.SelectedIndexChanged += new EventHandler(this.OnDriveAcousticChanged);
-			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.DriveIdleTimeHintEnd);
+			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.PowerPlan.DriveModel + DriveIdleTimeHintEnd);
 			if (this.PowerPlan.AcousticState != 255)
 			{
-				text = this.Config.ReadValue("HDControl", this.HDacousticManagement, "");
+				text = this.Config.ReadValue("HDControl", HDacousticManagement, "");
 				invalid = false;
 				b = 255;
 				try
@@ -200,11 +200,11 @@ namespace ZalneNo
 				}
 				if (invalid)
 				{
-					this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+					this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
 				}
 				else if (this.PowerPlan.AcousticLevel != b && !this.PowerPlan.SetAcousticLevel(b))
 				{
-					this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+					this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
 				}
 				this.voltageComboC.Items.Insert(0, "default (" + this.PowerPlan.DefaultAcousticLevel + ")");
 				switch (this.PowerPlan.AcousticState)
@@ -233,18 +233,18 @@ namespace ZalneNo
 					break;
 				}
 				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
-				this.toolTip.SetToolTip(this.acousticPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.AcousticManagementHelp);
+				this.toolTip.SetToolTip(this.acousticPictureA, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + AcousticManagementHelp);
 			}
 			else
 			{
 				this.VoltageValueLabel.Enabled = false;
 				this.voltageComboC.Enabled = false;
-				this.toolTip.SetToolTip(this.acousticPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + ") doesn't support Acoustic Management.");
+				this.toolTip.SetToolTip(this.acousticPictureA, "Physical Drive 0 (" + this.PowerPlan.DriveModel + ") doesn't support Acoustic Management.");
 			}
 			if (!this.PowerPlan.ApmSupported)
 			{
 				this.apmComboBox.Enabled = false;
-				this.toolTip.SetToolTip(this.apmPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + this.DriveNoApmSuffix);
+				this.toolTip.SetToolTip(this.apmPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + DriveNoApmSuffix);
 			}
 			else
 			{
@@ -296,7 +296,7 @@ namespace ZalneNo
 					}
 				}
 				this.apmComboBox.SelectedIndexChanged += new EventHandler(this.OnAdvancedPowerChanged);
-				this.toolTip.SetToolTip(this.apmPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + this.ApmHelpText);
+				this.toolTip.SetToolTip(this.apmPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + ApmHelpText);
 			}
 			this.ScheduleRefresh();
 		}
@@ -457,12 +457,12 @@ namespace ZalneNo
 			if (x)
 			{
 				this.PowerPlan.IdleTimeBattery = b;
-				this.Config.WriteValue("HDControl", this.HDidleTimeBattery, b.ToString());
+				this.Config.WriteValue("HDControl", HDidleTimeBattery, b.ToString());
 			}
 			else
 			{
 				this.PowerPlan.IdleTimeAc = b;
-				this.Config.WriteValue("HDControl", this.HDidleTimeOnlie, b.ToString());
+				this.Config.WriteValue("HDControl", HDidleTimeOnlie, b.ToString());
 			}
 			this.CpuHelper.RestartTimer();
 			this.policyLevel = 3;
@@ -554,7 +554,7 @@ namespace ZalneNo
 				return;
 			}
 			this.apmValue = this.voltageComboC.SelectedIndex;
-			this.Config.WriteValue("HDControl", this.HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+			this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
 		}
 
 		private void LoadProcessorSettings()
@@ -568,19 +568,19 @@ namespace ZalneNo
 			}
 			else
 			{
-				this.Activity.TargetState = this.Activity.CurrentPolicy.PolicyAc.DynamicThrottle;
+				this.Activity.TargetState = this.Activity.CurrentPolicy.AcSettings.Level;
 				this.Config.WriteValue("ProcessorPolicy", "ProcessorThrottleAC", (int)this.Activity.TargetState);
 			}
-			if (this.TryReadPolicyByte(this.ProcessorThrottleDC, ref b))
+			if (this.TryReadPolicyByte(ProcessorThrottleDC, ref b))
 			{
 				this.Activity.CurrentState = b;
 			}
 			else
 			{
-				this.Activity.CurrentState = this.Activity.CurrentPolicy.PolicyDc.DynamicThrottle;
-				this.Config.WriteValue("ProcessorPolicy", this.ProcessorThrottleDC, (int)this.Activity.CurrentState);
+				this.Activity.CurrentState = this.Activity.CurrentPolicy.DcSettings.Level;
+				this.Config.WriteValue("ProcessorPolicy", ProcessorThrottleDC, (int)this.Activity.CurrentState);
 			}
-			text = this.Config.ReadValue("ProcessorPolicy", this.ShowCPUspeedIcon, "");
+			text = this.Config.ReadValue("ProcessorPolicy", ShowCPUspeedIcon, "");
 			// Any stored value other than "0" or "1", including a missing entry, turns the tray
 			// icon on and saves "1".
 			if (!(text == "1"))
@@ -589,7 +589,7 @@ namespace ZalneNo
 				{
 					this.balloonEnabled = true;
 					this.trayCheckBox.CheckState = CheckState.Checked;
-					this.Config.WriteValue("ProcessorPolicy", this.ShowCPUspeedIcon, "1");
+					this.Config.WriteValue("ProcessorPolicy", ShowCPUspeedIcon, "1");
 				}
 				else
 				{
@@ -623,14 +623,14 @@ namespace ZalneNo
 			catch
 			{
 			}
-			if (this.TryReadPolicyValue(this.DefaultProcessorThrottleAC, 3, ref b))
+			if (this.TryReadPolicyValue(DefaultProcessorThrottleAC, 3, ref b))
 			{
 				this.Activity.MinimumState = b;
 			}
 			else
 			{
 				this.Activity.MinimumState = this.Activity.TargetState;
-				this.WritePolicyValue(this.DefaultProcessorThrottleAC, this.Activity.TargetState);
+				this.WritePolicyValue(DefaultProcessorThrottleAC, this.Activity.TargetState);
 			}
 			if (this.TryReadPolicyValue("DefaultProcessorThrottleDC", 3, ref b))
 			{
@@ -652,7 +652,7 @@ namespace ZalneNo
 			{
 				return;
 			}
-			text = this.Config.ReadValue("ProcessorPolicy", this.ProcessorCustomMultiplier, "");
+			text = this.Config.ReadValue("ProcessorPolicy", ProcessorCustomMultiplier, "");
 			if (text == "1")
 			{
 				this.AcousticEnabled.CheckState = CheckState.Checked;
@@ -670,7 +670,7 @@ namespace ZalneNo
 				this.AcousticEnabled.CheckState = CheckState.Unchecked;
 				this.HardDisk.PendingApply = false;
 				this.UpdateCustomControlStates();
-				this.Config.WriteValue("ProcessorPolicy", this.ProcessorCustomMultiplier, "0");
+				this.Config.WriteValue("ProcessorPolicy", ProcessorCustomMultiplier, "0");
 			}
 			this.AcousticEnabled.CheckedChanged += new EventHandler(this.OnCustomCheckChanged);
 		}

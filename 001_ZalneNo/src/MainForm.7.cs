@@ -62,9 +62,9 @@ private void OnAcThrottleChanged(object sender, System.EventArgs e)
  if (acousticComboB.SelectedIndex<4)
  {
   Activity.TargetState=(byte)acousticComboB.SelectedIndex;
-  CpuHelper.te();
-  rr(true);
-  Config.er("ProcessorPolicy","ProcessorThrottleAC",(int)Activity.TargetState);
+  CpuHelper.UpdatePowerStatus();
+  LoadCPUSpeed(true);
+  Config.WriteValue("ProcessorPolicy","ProcessorThrottleAC",(int)Activity.TargetState);
  }
  else
  {
@@ -77,9 +77,9 @@ private void OnDcThrottleChanged(object sender, System.EventArgs e)
  if (acousticComboA.SelectedIndex<4)
  {
   Activity.CurrentState=(byte)acousticComboA.SelectedIndex;
-  CpuHelper.te();
-  rr(true);
-  Config.er("ProcessorPolicy",ProcessorThrottleDC,(int)Activity.CurrentState);
+  CpuHelper.UpdatePowerStatus();
+  LoadCPUSpeed(true);
+  Config.WriteValue("ProcessorPolicy",ProcessorThrottleDC,(int)Activity.CurrentState);
  }
  else
  {
@@ -110,8 +110,8 @@ private void OnLevel3Click(object sender, System.EventArgs e)
 // Internal, handles selection of power scheme
 private void ApplyThrottleIndex(int a8)
 {
- CpuHelper.te();
- if (CpuHelper.tc)
+ CpuHelper.UpdatePowerStatus();
+ if (CpuHelper.OnAcPower)
  {
   acousticComboB.SelectedIndex=a8;
  }
@@ -128,13 +128,13 @@ private void OnCustomCheckChanged(object sender, System.EventArgs e)
  {
   HardDisk.PendingApply=true;
   DisableCustomControls();
-  Config.er("ProcessorPolicy",ProcessorCustomMultiplier,"1");
+  Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"1");
  }
  else
  {
   HardDisk.PendingApply=false;
   UpdateCustomControlStates();
-  Config.er("ProcessorPolicy",ProcessorCustomMultiplier,"0");
+  Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"0");
   ApplyProcessorThrottle();
  }
 }
@@ -222,7 +222,7 @@ private void UpdateCustomControlStates()
 private void ApplyProcessorThrottle()
 {
  byte state;
- if (CpuHelper.tc)
+ if (CpuHelper.OnAcPower)
  {
   state=Activity.TargetState;
  }
@@ -312,13 +312,13 @@ private void OnTrayCheckChanged(object sender, System.EventArgs e)
    if (trayCheckBox.CheckState==CheckState.Checked)
    {
     trayIconB.Visible=true;
-    Config.er("ProcessorPolicy",ShowCPUspeedIcon, "1");
+    Config.WriteValue("ProcessorPolicy",ShowCPUspeedIcon, "1");
     balloonEnabled=true;
    }
    else
    {
     trayIconB.Visible=false;
-    Config.er("ProcessorPolicy",ShowCPUspeedIcon, "0");
+    Config.WriteValue("ProcessorPolicy",ShowCPUspeedIcon, "0");
     balloonEnabled=false;
    }
 }
@@ -328,7 +328,7 @@ private void ApplyCustomPolicyIfEnabled()
  // Internal, Sets the MSR-Bank
  if ((HardDisk.CpuModel!=0)&&(Activity.CanWritePolicy))
  {
-  if (CpuHelper.tc)
+  if (CpuHelper.OnAcPower)
   {
    ApplyPolicyLevel(Activity.TargetState);
   }
@@ -371,7 +371,7 @@ private void InitializeCustomSettings()
  bool err=false;
 
  Activity.ApplyMode();
- x=Config.eo(CustDynSwitch,"CustDynSwitchEnable","");
+ x=Config.ReadValue(CustDynSwitch,"CustDynSwitchEnable","");
  if (x=="1")
  {
   Activity.IsSwitchPending=true;
@@ -383,11 +383,11 @@ private void InitializeCustomSettings()
  else
  {
   Activity.IsSwitchPending=false;
-  Config.er(CustDynSwitch,"CustDynSwitchEnable","0");
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","0");
  }
 
- x=Config.eo(CustDynSwitch,CustDynSwitchMinMulti,"");
- xx=Config.eo(CustDynSwitch,"CustDynSwitchMaxMulti","");
+ x=Config.ReadValue(CustDynSwitch,CustDynSwitchMinMulti,"");
+ xx=Config.ReadValue(CustDynSwitch,"CustDynSwitchMaxMulti","");
  try
  {
   Activity.LowThreshold=Convert.ToByte(x);
@@ -407,14 +407,14 @@ private void InitializeCustomSettings()
  }
  if (err)
  {
-  Config.er(CustDynSwitch,CustDynSwitchMinMulti,HardDisk.MinVid.ToString());
-  Config.er(CustDynSwitch,"CustDynSwitchMaxMulti",HardDisk.MaxVid.ToString());
+  Config.WriteValue(CustDynSwitch,CustDynSwitchMinMulti,HardDisk.MinVid.ToString());
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchMaxMulti",HardDisk.MaxVid.ToString());
   Activity.LowThreshold=HardDisk.MinVid;
   Activity.HighThreshold=HardDisk.MaxVid;
  }
 
- x=Config.eo(CustDynSwitch,CustDynSwitchMinLoad,"");
- xx=Config.eo(CustDynSwitch,"CustDynSwitchMaxLoad","");
+ x=Config.ReadValue(CustDynSwitch,CustDynSwitchMinLoad,"");
+ xx=Config.ReadValue(CustDynSwitch,"CustDynSwitchMaxLoad","");
  try
  {
   Activity.MinRatio=Convert.ToByte(x);
@@ -434,8 +434,8 @@ private void InitializeCustomSettings()
  }
  if (err)
  {
-  Config.er(CustDynSwitch,CustDynSwitchMinLoad,"40");
-  Config.er(CustDynSwitch,"CustDynSwitchMaxLoad","80");
+  Config.WriteValue(CustDynSwitch,CustDynSwitchMinLoad,"40");
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchMaxLoad","80");
   Activity.MinRatio=40;
   Activity.MaxRatio=80;
  }
@@ -445,7 +445,7 @@ private void InitializeCustomSettings()
  if (Activity.IsSwitchPending)
  {
   acousticCheckBoxB.CheckState=CheckState.Checked;
-  CpuHelper.te();
+  CpuHelper.UpdatePowerStatus();
   Activity.ApplyPolicy();
   SetCustomControlsEnabled(true);
  }
@@ -480,14 +480,14 @@ private void SetCustomControlsEnabled(bool boy)
 // Internal, Registry handling for the dynamic switch Checkbox
 private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
 {
- CpuHelper.te();
+ CpuHelper.UpdatePowerStatus();
  if (acousticCheckBoxB.CheckState==CheckState.Unchecked)
  {
   Activity.IsSwitchPending=false;
   Activity.NeedsReapply=false;
   Activity.ApplyPolicy();
   SetCustomControlsEnabled(false);
-  Config.er(CustDynSwitch,"CustDynSwitchEnable","0");
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","0");
  }
  else
  {
@@ -495,7 +495,7 @@ private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
   Activity.BuildStepsReport();
   Activity.ApplyPolicy();
   SetCustomControlsEnabled(true);
-  Config.er(CustDynSwitch,"CustDynSwitchEnable","1");
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","1");
  }
 }
 
@@ -536,7 +536,7 @@ private void OnLoadListClick(object sender, System.EventArgs e)
  }
  profileCombo.SelectedIndex=selected;
  pendingAction=1;
- _42d3dc1fbf6703b0();
+ AttachComboHandlers();
 }
 
 // Internal, Setup of the upper multiplier - Label-Click
@@ -568,7 +568,7 @@ private void OnMinLoadClick(object sender, System.EventArgs e)
  }
  profileCombo.SelectedIndex=selected;
  pendingAction=2;
- _42d3dc1fbf6703b0();
+ AttachComboHandlers();
 }
 
 // Internal, Setup of the lower load threshold - Label-Click
@@ -596,7 +596,7 @@ private void OnMaxLoadClick(object sender, System.EventArgs e)
  }
  profileCombo.SelectedIndex=selected;
  pendingAction=3;
- _42d3dc1fbf6703b0();
+ AttachComboHandlers();
 }
 
 }

@@ -30,7 +30,7 @@ namespace ZalneNo
             }
             this.profileCombo.SelectedIndex = selected;
             this.pendingAction = 4;
-            _42d3dc1fbf6703b0();
+            AttachComboHandlers();
         }
 
         private void StyleVoltageCombo()
@@ -56,22 +56,22 @@ namespace ZalneNo
                 if (this.pendingAction == 1)
                 {
                     this.Activity.LowThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.er(CustDynSwitch, CustDynSwitchMinMulti, this.Activity.LowThreshold.ToString());
+                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinMulti, this.Activity.LowThreshold.ToString());
                 }
                 else if (this.pendingAction == 2)
                 {
                     this.Activity.HighThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.er(CustDynSwitch, "CustDynSwitchMaxMulti", this.Activity.HighThreshold.ToString());
+                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxMulti", this.Activity.HighThreshold.ToString());
                 }
                 else if (this.pendingAction == 3)
                 {
                     this.Activity.MinRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.er(CustDynSwitch, CustDynSwitchMinLoad, this.Activity.MinRatio.ToString());
+                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinLoad, this.Activity.MinRatio.ToString());
                 }
                 else if (this.pendingAction == 4)
                 {
                     this.Activity.MaxRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.er(CustDynSwitch, "CustDynSwitchMaxLoad", this.Activity.MaxRatio.ToString());
+                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxLoad", this.Activity.MaxRatio.ToString());
                 }
                 this.pendingAction = 0;
                 this.Activity.BuildStepsReport();
@@ -109,13 +109,13 @@ namespace ZalneNo
         {
             if (visible)
             {
-                this.PowerPlan.dc = true;
-                this.Config.er(SMART, "ShowSmartError", "1");
+                this.PowerPlan.SmartBalloonEnabled = true;
+                this.Config.WriteValue(SMART, "ShowSmartError", "1");
             }
             else
             {
-                this.PowerPlan.dc = false;
-                this.Config.er(SMART, "ShowSmartError", "0");
+                this.PowerPlan.SmartBalloonEnabled = false;
+                this.Config.WriteValue(SMART, "ShowSmartError", "0");
             }
         }
 
@@ -125,7 +125,7 @@ namespace ZalneNo
             byte num = 0;
             try
             {
-                string text1 = InputDialog.ev(HardDiskTemperatureHint, "(Default: " + 0x37 + "°C)", "Set the maximum Hard Disk temperature.", this.PowerPlan.c4429adfaeeb0d5f.ToString());
+                string text1 = InputDialog.Prompt(HardDiskTemperatureHint, "(Default: " + 0x37 + "°C)", "Set the maximum Hard Disk temperature.", this.PowerPlan.TemperatureLimit.ToString());
                 if (text1 == "")
                 {
                     num = 0x37;
@@ -145,25 +145,25 @@ namespace ZalneNo
             }
             if (flag)
             {
-                MessageBox.Show("ERROR -> Wrong temperature input!", TextLookup.cc381ffa3ede662f("", 265229735), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                MessageBox.Show("ERROR -> Wrong temperature input!", ZalneNo_CPU_Check.StringDecoder.Decode("", 265229735), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
             }
             else
             {
-                this.PowerPlan.c4429adfaeeb0d5f = num;
-                this.Config.er(SMART, HDTempLimit, num);
+                this.PowerPlan.TemperatureLimit = num;
+                this.Config.WriteValue(SMART, HDTempLimit, num);
                 this.maxTempLabel.Text = "(max. " + num + "°C)";
                 this.RefreshTempLabels();
-                this.PowerPlan.c7b742a0ec0d1207();
+                this.PowerPlan.CheckSmartStatus();
             }
         }
 
         public void RefreshTempLabels()
         {
-            this.currentTempLabel.Text = this.PowerPlan.dd + "°C";
-            this.currentTempLabel.ForeColor = GetHeatColor(this.PowerPlan.dd, 20, this.PowerPlan.c4429adfaeeb0d5f);
+            this.currentTempLabel.Text = this.PowerPlan.Temperature + "°C";
+            this.currentTempLabel.ForeColor = GetHeatColor(this.PowerPlan.Temperature, 20, this.PowerPlan.TemperatureLimit);
             if (this.ShowCpuSpeed)
             {
-                this.SmartDialog.wk();
+                this.SmartDialog.UpdateSmartInfo();
             }
         }
 

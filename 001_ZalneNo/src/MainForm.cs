@@ -250,7 +250,7 @@ public partial class MainForm : System.Windows.Forms.Form
     private CheckBox startCheckBox;
     public CheckBox StartWithWindows;
     private ToolTip toolTip;
-    private Label cpuTitleLabel;
+    public Label cpuTitleLabel;
     private Label cpuNoteLabel;
     private Button startButton;
     public PictureBox ShowCpuIcon;

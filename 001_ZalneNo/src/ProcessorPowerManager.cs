@@ -233,15 +233,15 @@ namespace ZalneNo
 		#region Calculare C-states
 		public void ApplyMode()
 		{
-			if (mainForm.HardDisk.b14ee7f1da4746d4 == 1)
+			if (mainForm.HardDisk.CpuModel == 1)
 				LoadFirstFamilySteps();
-			else if (mainForm.HardDisk.b14ee7f1da4746d4 == 2)
+			else if (mainForm.HardDisk.CpuModel == 2)
 				LoadSecondFamilySteps();
 		}
 
 		private void LoadSecondFamilySteps()
 		{
-			switch (mainForm.HardDisk.f16c0333ff534600)
+			switch (mainForm.HardDisk.MaxVid)
 			{
 				case 10:
 					LoadSamples = new byte[] { 6, 8, 9, 10 };
@@ -257,7 +257,7 @@ namespace ZalneNo
 					return;
 				case 15:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 15 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 26, 30, 36 };
@@ -274,7 +274,7 @@ namespace ZalneNo
 					}
 				case 16:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 26, 29, 33, 36 };
@@ -291,7 +291,7 @@ namespace ZalneNo
 					}
 				case 17:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 17 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 25, 28, 32, 36 };
@@ -308,7 +308,7 @@ namespace ZalneNo
 					}
 				case 18:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 21, 24, 27, 30, 33, 36 };
@@ -325,7 +325,7 @@ namespace ZalneNo
 					}
 				case 20:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18, 20 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 21, 24, 26, 29, 31, 34, 36 };
@@ -342,7 +342,7 @@ namespace ZalneNo
 					}
 				default:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18, 21 };
-					switch (mainForm.HardDisk.ss)
+					switch (mainForm.HardDisk.StartIndex)
 					{
 						case 38:
 							StepCodes = new byte[] { 18, 21, 24, 26, 29, 32, 34, 38 };
@@ -362,7 +362,7 @@ namespace ZalneNo
 
 		private void LoadFirstFamilySteps()
 		{
-			switch (mainForm.HardDisk.f16c0333ff534600)
+			switch (mainForm.HardDisk.MaxVid)
 			{
 				case 9:
 					LoadSamples = new byte[] { 6, 8, 9 };
@@ -454,10 +454,10 @@ namespace ZalneNo
 				bool flag = false;
 				for (int j = 0; j < 8; ++j)
 				{
-					if (mainForm.HardDisk.su[j] &&
-						mainForm.HardDisk.bf75cd305340d594[j] == LoadSamples[i])
+					if (mainForm.HardDisk.TableValid[j] &&
+						mainForm.HardDisk.VidTableOffsets[j] == LoadSamples[i])
 					{
-						LabelCodes[count] = mainForm.HardDisk.bd38c37e28b463ef[j];
+						LabelCodes[count] = mainForm.HardDisk.VidTable[j];
 						flag = true;
 						break;
 					}

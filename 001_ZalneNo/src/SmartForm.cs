@@ -11,7 +11,7 @@ namespace ZalneNo
 
 		private const string strSMART_OK = "OK";
 
-		private const string strSMART_BALLOON_WARNINGTEXT = "WARNING!! -> SMART reported problem!";
+		internal const string strSMART_BALLOON_WARNINGTEXT = "WARNING!! -> SMART reported problem!";
 
 		private const string strSMART_BALLOON_OKTEXT = "SMART reported good status.";
 
@@ -465,7 +465,7 @@ namespace ZalneNo
 				checkBox_ShowBalloonMessage.CheckState = CheckState.Unchecked;
 			}
 			checkBox_ShowBalloonMessage.CheckedChanged += new System.EventHandler(checkBox_ShowBalloonMessage_CheckedChanged);
-			string text = mainForm.Config.GetValue("SMART", "CorrectionValue", "");
+			string text = mainForm.Config.ReadValue("SMART", "CorrectionValue", "");
 			bool invalid = false;
 			try
 			{
@@ -482,9 +482,50 @@ namespace ZalneNo
 			if (invalid)
 			{
 				correctionValue = 1f;
-				mainForm.Config.SetValue("SMART", "CorrectionValue", correctionValue.ToString());
+				mainForm.Config.WriteValue("SMART", "CorrectionValue", correctionValue.ToString());
 			}
 			UpdateSmartInfo();
+		}
+
+		public void UpdateSmartInfo()
+		{
+			PowerPlanWatcher drive = mainForm.PowerPlan;
+			listView1.BeginUpdate();
+			listView1.Items.Clear();
+			ulong powerOnHours = 0;
+			foreach (PowerPlanWatcher.SmartAttribute attribute in drive.Attributes)
+			{
+				bool failing = attribute.Threshold != 0 && attribute.Value <= attribute.Threshold;
+				ListViewItem item = new ListViewItem(attribute.Id.ToString());
+				item.SubItems.Add(GetAttributeName(attribute.Id));
+				item.SubItems.Add(attribute.Threshold.ToString());
+				item.SubItems.Add(attribute.Value.ToString());
+				item.SubItems.Add(attribute.Worst.ToString());
+				item.SubItems.Add(failing ? strSMART_ERROR : strSMART_OK);
+				item.SubItems.Add(attribute.Raw.ToString());
+				item.SubItems.Add(attribute.Raw.ToString("X12"));
+				if (failing)
+				{
+					item.ForeColor = System.Drawing.Color.Red;
+				}
+				listView1.Items.Add(item);
+				if (attribute.Id == 9)
+				{
+					powerOnHours = attribute.Raw;
+				}
+			}
+			listView1.EndUpdate();
+			TemperatureLabel.Text = drive.Temperature + "°C";
+			TemperatureLabel.ForeColor = mainForm.GetHeatColor(drive.Temperature, 20, drive.TemperatureLimit);
+			SmartStatusLabel.Text = drive.SmartStatusOk ? strSMART_OK : strSMART_ERROR;
+			SmartStatusLabel.ForeColor = drive.SmartStatusOk ? System.Drawing.Color.ForestGreen : System.Drawing.Color.Red;
+			pictureBox_smartOK.Visible = drive.SmartStatusOk;
+			pictureBox_HDIcon_OK.Visible = drive.SmartStatusOk;
+			pictureBox_smartERROR.Visible = !drive.SmartStatusOk;
+			pictureBox_HDIcon_ERROR.Visible = !drive.SmartStatusOk;
+			label_smartStatusText.Visible = !drive.SmartStatusOk;
+			label_HDLifeTime.Text = (powerOnHours * correctionValue).ToString("0.##") + " hours";
+			label_correctionValue.Text = strSMART_MSG_INPUTBOX_CAPTION + correctionValue;
 		}
 
 		private void checkBox_ShowBalloonMessage_CheckedChanged(object sender, System.EventArgs e)
@@ -510,7 +551,7 @@ namespace ZalneNo
 					if (!(num > 1E+10f) && !(num <= 0f))
 					{
 						correctionValue = num;
-						mainForm.Config.SetValue("SMART", "CorrectionValue", correctionValue.ToString());
+						mainForm.Config.WriteValue("SMART", "CorrectionValue", correctionValue.ToString());
 						UpdateSmartInfo();
 					}
 				}

@@ -71,15 +71,15 @@ namespace ZalneNo
             switch (this.CpuModel)
             {
                 case 1:
-                    this.form.cc0cd959c98b0238.Text = "Voltage Information of Pentium M Banias";
+                    this.form.cpuTitleLabel.Text = "Voltage Information of Pentium M Banias";
                     break;
 
                 case 2:
-                    this.form.cc0cd959c98b0238.Text = "Voltage Information of Pentium M Dothan";
+                    this.form.cpuTitleLabel.Text = "Voltage Information of Pentium M Dothan";
                     break;
 
                 case 3:
-                    this.form.cc0cd959c98b0238.Text = "Voltage Information of Pentium M Sonoma";
+                    this.form.cpuTitleLabel.Text = "Voltage Information of Pentium M Sonoma";
                     break;
             }
             this.StartIndex = (byte) this.msrValues[1];
@@ -140,7 +140,7 @@ namespace ZalneNo
             this.form.Core5CheckBox.Enabled = true;
             this.form.Core6CheckBox.Enabled = true;
             this.form.Core7CheckBox.Enabled = true;
-            this.form.cc0cd959c98b0238.Enabled = true;
+            this.form.cpuTitleLabel.Enabled = true;
             this.form.ShowCpuIcon.Enabled = true;
             this.form.ApmValueLabel.Enabled = true;
             this.form.StatusLabel.Enabled = true;
@@ -173,8 +173,8 @@ namespace ZalneNo
                 }
             }
             else if (this.form.Activity.NeedsReapply
-                && ((this.form.Activity.TargetState == 3 && this.form.CpuHelper.tc)
-                    || (this.form.Activity.CurrentState == 3 && !this.form.CpuHelper.tc)))
+                && ((this.form.Activity.TargetState == 3 && this.form.CpuHelper.OnAcPower)
+                    || (this.form.Activity.CurrentState == 3 && !this.form.CpuHelper.OnAcPower)))
             {
                 this.form.CpuSpeed = this.form.QueryCpuLoad();
                 int last = this.form.Activity.RatioTable.Length - 1;
@@ -216,7 +216,7 @@ namespace ZalneNo
         {
             if (CrackGetMSR(0x198, this.msrValues, 2) != 0)
             {
-                System.Windows.Forms.MessageBox.Show(TextLookup.cc381ffa3ede662f("", 242271318), MainForm.Instance.Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
+                System.Windows.Forms.MessageBox.Show(ZalneNo_CPU_Check.StringDecoder.Decode("", 242271318), MainForm.Instance.Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
                 this.form.ExitApplication();
             }
             this.VidCode = (byte) this.msrValues[0];
@@ -229,7 +229,7 @@ namespace ZalneNo
             this.msrWriteBuffer[1] = 0;
             if (CrackSetMSR(409, this.msrWriteBuffer) != 0)
             {
-                System.Windows.Forms.MessageBox.Show(TextLookup.cc381ffa3ede662f("", 1503650944), MainForm.Instance.Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
+                System.Windows.Forms.MessageBox.Show(ZalneNo_CPU_Check.StringDecoder.Decode("", 1503650944), MainForm.Instance.Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1, System.Windows.Forms.MessageBoxOptions.ServiceNotification);
                 this.form.ExitApplication();
             }
         }

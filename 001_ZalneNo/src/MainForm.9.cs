@@ -1,0 +1,226 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace ZalneNo
+{
+	public partial class MainForm : Form
+	{
+		// The escort process watches this program and the SMBus while the fan is under control
+		private void StartEscortProcess()
+		{
+			try
+			{
+				FanControlProcess = new Process();
+				FanControlProcess.StartInfo.FileName = Path.Combine(Application.StartupPath, EscortExeName);
+				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + CpuCheckProcess.Id + " " + SmbusAddressArg + Throttle.PciInfo.SmbusBase;
+				FanControlProcess.StartInfo.UseShellExecute = false;
+				FanControlProcess.EnableRaisingEvents = true;
+				FanControlProcess.SynchronizingObject = this;
+				FanControlProcess.Exited += OnExitClick;
+				FanControlProcess.Start();
+				Processor = new WindowMessenger();
+			}
+			catch
+			{
+				MessageBox.Show(ProcessStartErrorMessage + EscortExeName + "!", "ZalneNo - Error!", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+				ExitApplication();
+			}
+		}
+
+		// Runs the stability check of one voltage table row: the CPU is put on the row's multiplier
+		// and VID while cpucheck.exe loads it and the check window counts down. A failed check sets
+		// coreFlags[row]; the CPU goes back to its previous multiplier and VID afterwards.
+		private void CheckCoreSetting(int row, byte vid, byte multiplierIndex)
+		{
+			errorIndex = row;
+			saveFlag = false;
+			CheckRunning = true;
+			HardDisk.ReadMsrRegisters();
+			byte previousVid = HardDisk.VidCode;
+			byte previousMultiplier = HardDisk.StepCode;
+			HardDisk.WriteMsrPair(vid, (byte)(multiplierIndex + HardDisk.MinVid));
+			checkWindow = new CheckWindow();
+			checkWindow.Closing += new CancelEventHandler(OnFormClosing2);
+			RefreshTimer = new System.Windows.Forms.Timer();
+			RefreshTimer.Interval = 100;
+			RefreshTimer.Tick += new EventHandler(OnCountdownTick);
+			try
+			{
+				SmbusProcess = new Process();
+				SmbusProcess.StartInfo.FileName = Path.Combine(Application.StartupPath, CpuCheckExeName);
+				SmbusProcess.StartInfo.Arguments = ChcCpuIdArg + CpuCheckProcess.Id + " " + CheckTypeArg + CheckModeOne;
+				SmbusProcess.StartInfo.UseShellExecute = false;
+				SmbusProcess.EnableRaisingEvents = true;
+				SmbusProcess.SynchronizingObject = this;
+				SmbusProcess.Exited += new EventHandler(OnProcessExited);
+				SmbusProcess.Start();
+				ResetCountdown();
+				RefreshTimer.Enabled = true;
+				checkWindow.ShowDialog(this);
+			}
+			catch
+			{
+				coreFlags[row] = 1;
+				MessageBox.Show(ProcessStartErrorMessage + CpuCheckExeName + "!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+			}
+			RefreshTimer.Enabled = false;
+			try
+			{
+				SmbusProcess.Exited -= new EventHandler(OnProcessExited);
+				if (!SmbusProcess.HasExited)
+				{
+					SmbusProcess.Kill();
+				}
+			}
+			catch
+			{
+			}
+			checkWindow.Dispose();
+			HardDisk.WriteMsrPair(previousVid, previousMultiplier);
+			CheckRunning = false;
+		}
+
+		// Re-checks the processor policy: a new active power profile brings its default throttle
+		// states; the policy is applied when forced or changed, and the tray shows the state in force
+		private void LoadCPUSpeed(bool force)
+		{
+			uint previousProfile = Activity.ActivePowerProfile;
+			Activity.LoadPolicy();
+			bool changed = Activity.ActivePowerProfile != previousProfile;
+			if (changed)
+			{
+				byte b = 0;
+				if (!TryReadPolicyValue(DefaultProcessorThrottleAC, 3, ref b))
+				{
+					b = Activity.CurrentPolicy.AcSettings.Level;
+					WritePolicyValue(DefaultProcessorThrottleAC, b);
+				}
+				Activity.MinimumState = b;
+				if (!TryReadPolicyValue(DefaultProcessorThrottleDC, 3, ref b))
+				{
+					b = Activity.CurrentPolicy.DcSettings.Level;
+					WritePolicyValue(DefaultProcessorThrottleDC, b);
+				}
+				Activity.MaximumState = b;
+				try
+				{
+					RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + Activity.ActivePowerProfile.ToString());
+					acousticLabelD.Text = registryKey.GetValue("Name").ToString();
+				}
+				catch
+				{
+				}
+				FillThrottleCombos(false);
+				// Selecting the profile default entry sets, saves and applies each state
+				acousticComboB.SelectedIndex = 4;
+				acousticComboA.SelectedIndex = 4;
+				Balloon.ShowBalloonTip(1, Text, NewPowerProfileMessage + acousticLabelD.Text, ZalneNo.TrayIcon.BalloonIconType.Info, 10000);
+			}
+			if (force || changed)
+			{
+				Activity.ApplyPolicy();
+			}
+			byte state = CpuHelper.OnAcPower ? Activity.TargetState : Activity.CurrentState;
+			UpdateTrayState(state);
+			if (changed)
+			{
+				SetTrayIcon(state);
+			}
+		}
+
+		// The four throttle states, and a fifth entry for the power profile's default state
+		private void FillThrottleCombos(bool fill)
+		{
+			if (fill)
+			{
+				for (byte i = 0; i < 4; i++)
+				{
+					acousticComboA.Items.Add(GetPowerModeName(i));
+					acousticComboB.Items.Add(GetPowerModeName(i));
+				}
+				acousticComboA.Items.Add("");
+				acousticComboB.Items.Add("");
+			}
+			acousticComboB.Items[4] = "Profile default (" + GetPowerModeName(Activity.MinimumState) + ")";
+			acousticComboA.Items[4] = "Profile default (" + GetPowerModeName(Activity.MaximumState) + ")";
+		}
+
+		private void AttachComboHandlers()
+		{
+			profileCombo.LostFocus += new EventHandler(OnComboLeave);
+			infoPicture.Click += new EventHandler(OnComboLeave);
+			profileCombo.SelectedIndexChanged += new EventHandler(SaveComboSelection);
+			optionsTabs.TabPages[1].Controls.Add(profileCombo);
+			profileCombo.BringToFront();
+		}
+
+		// Reads one stored temperature; a missing or unreadable value, or one outside low..high
+		// (both excluded), gives the default, which is stored
+		private byte ReadTemperatureSetting(string section, string key, byte low, byte high, byte defaultValue)
+		{
+			byte b;
+			try
+			{
+				b = Convert.ToByte(Config.ReadValue(section, key, ""));
+				if (b > low && b < high)
+				{
+					return b;
+				}
+			}
+			catch
+			{
+			}
+			Config.WriteValue(section, key, defaultValue);
+			return defaultValue;
+		}
+
+		private void LoadFanSettings()
+		{
+			bool sensorFound = Throttle.ThermalAlarm;
+			byte off = ReadTemperatureSetting(FanTemp, FanOffTemp, 20, 46, DefaultFanOffTemperature);
+			byte on = ReadTemperatureSetting(FanTemp, FanOnTemp, off, 60, DefaultFanOnTemperature);
+			DisplayCpuTemperature(off);
+			DisplaySecondTemperature(on);
+			string text = Config.ReadValue(FanTemp, FancntlEnable, "");
+			voltageCheckBox.CheckedChanged += new EventHandler(OnFanCheckChanged);
+			if (sensorFound && text == "1")
+			{
+				voltageCheckBox.CheckState = CheckState.Checked;
+			}
+			else
+			{
+				DisableFanControl();
+				voltageCheckBox.Enabled = sensorFound;
+				TrayMenuItemD.Enabled = sensorFound;
+				if (text != "0" && text != "1")
+				{
+					Config.WriteValue(FanTemp, FancntlEnable, "0");
+				}
+			}
+		}
+
+		private void LoadSmartSettings()
+		{
+			PowerPlan.TemperatureLimit = ReadTemperatureSetting(SMART, HDTempLimit, 0, 80, DefaultHddTemperatureLimit);
+			maxTempLabel.Text = "(max. " + PowerPlan.TemperatureLimit + "°C)";
+			string text = Config.ReadValue(SMART, ShowSmartError, "");
+			PowerPlan.SmartBalloonEnabled = text != "0";
+			if (text != "0" && text != "1")
+			{
+				Config.WriteValue(SMART, ShowSmartError, "1");
+			}
+			if (PowerPlan.SmartAvailable)
+			{
+				if (!PowerPlan.SmartEnabled)
+				{
+					PowerPlan.EnableSmart();
+				}
+				PowerPlan.CheckSmartStatus();
+			}
+		}
+	}
+}
