@@ -511,7 +511,8 @@ namespace ZalneNo
                     result = Color.FromArgb(16724787);
                     break;
             }
-            return result;
+            // The colours above carry no alpha; Windows draws label text opaque, so do the same everywhere
+            return Color.FromArgb(255, result);
         }
         private void InitializeBrushes()
         {

@@ -595,7 +595,7 @@ namespace ZalneNo
 			{
 				this.autoStartEnabled = true;
 				this.AutoStartCheckBox.CheckState = CheckState.Checked;
-				if (text == "1")
+				if (text != "1")
 				{
 					this.Config.WriteValue("AutoStart", "AutoStartEnable", "1");
 				}

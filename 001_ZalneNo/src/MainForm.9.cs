@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -9,13 +10,135 @@ namespace ZalneNo
 {
 	public partial class MainForm : Form
 	{
+		public MainForm()
+		{
+			// The parts created below read MainForm.Instance while they are built
+			instance = this;
+			InitializeComponent();
+			baseUrl = VersionCheckUrl.Substring(0, VersionCheckUrl.LastIndexOf('/') + 1);
+			fanLevel = (byte)SystemInformation.SmallIconSize.Width;
+			coreFlags = new byte[8];
+			// No policy state shown yet: the first tray update sets the menu checks and the flag
+			hddAlert = 255;
+			CpuCheckProcess = Process.GetCurrentProcess();
+			Config = new ConfigStore2(SettingsFileName);
+			Config2 = new ConfigStore();
+			CpuHelper = new PowerMonitor();
+			Balloon = new TrayIcon(TrayIcon);
+			HardDisk = new VoltageController();
+			Throttle = new ClockTuner();
+			Activity = new ProcessorPowerManager();
+			PowerPlan = new PowerPlanWatcher();
+			for (byte i = 0; i < 64; i++)
+			{
+				string voltage = HardDisk.GetVoltageText(i);
+				Core0ComboB.Items.Add(voltage);
+				Core1ComboA.Items.Add(voltage);
+				Core2ComboA.Items.Add(voltage);
+				Core3ComboA.Items.Add(voltage);
+				Core4ComboA.Items.Add(voltage);
+				Core5ComboA.Items.Add(voltage);
+				Core6ComboB.Items.Add(voltage);
+				Core7ComboB.Items.Add(voltage);
+			}
+			if (HardDisk.CpuModel != 0)
+			{
+				HardDisk.RefreshVoltageControls();
+				LoadVoltages();
+				pendingCounter = HardDisk.MaxVid * 100u;
+			}
+			AttachVoltageTableHandlers();
+			Throttle.ScanPciDevices();
+			if (Throttle.DeviceFound)
+			{
+				Throttle.RunStartupChecks();
+				LoadAtiSettings();
+				LoadMaxClock();
+			}
+			else
+			{
+				powerTab.Enabled = false;
+				TrayMenuItemA.Enabled = TrayMenuItemB.Enabled = TrayMenuItemC.Enabled = false;
+			}
+			if (Throttle.ProbeSucceeded)
+			{
+				Throttle.DetectThermalAlarm();
+				LoadFanSettings();
+			}
+			else
+			{
+				fanTab.Enabled = false;
+				TrayMenuItemD.Enabled = false;
+			}
+			if (Activity.CanWritePolicy)
+			{
+				LoadProcessorSettings();
+				if (HardDisk.CpuModel != 0)
+				{
+					InitializeCustomSettings();
+				}
+			}
+			if (PowerPlan.ProfileChanged)
+			{
+				InitializeControls();
+				LoadSmartSettings();
+			}
+			else
+			{
+				hddTab.Enabled = false;
+				trayMenuItemA.Enabled = false;
+			}
+			LoadColorSettings();
+			LoadAutoUpdate();
+			LoadAutoStart();
+			WorkerThread = new Thread(new ThreadStart(CheckForUpdate));
+			WorkerThread.IsBackground = true;
+			WorkerThread.Start();
+			Load += new EventHandler(ShowTrayIcons);
+			Closing += new CancelEventHandler(OnFormClosing);
+			SystemEvents.SessionEnding += new SessionEndingEventHandler(OnSessionEnding);
+			Application.ApplicationExit += new EventHandler(OnStopClick);
+			updateTimer.Enabled = true;
+		}
+
+		// The voltage table's handlers follow the stored rows, so loading them neither re-applies nor marks them
+		private void AttachVoltageTableHandlers()
+		{
+			Core0CheckBox.CheckedChanged += new EventHandler(OnCore0CheckChanged);
+			Core1CheckBox.CheckedChanged += new EventHandler(OnCore1CheckChanged);
+			Core2CheckBox.CheckedChanged += new EventHandler(OnCore2CheckChanged);
+			Core3CheckBox.CheckedChanged += new EventHandler(OnCore3CheckChanged);
+			Core4CheckBox.CheckedChanged += new EventHandler(OnCore4CheckChanged);
+			Core5CheckBox.CheckedChanged += new EventHandler(OnCore5CheckChanged);
+			Core6CheckBox.CheckedChanged += new EventHandler(OnCore6CheckChanged);
+			Core7CheckBox.CheckedChanged += new EventHandler(OnCore7CheckChanged);
+			Core0ComboA.SelectedIndexChanged += new EventHandler(OnCore0IndexChanged);
+			Core0ComboB.SelectedIndexChanged += new EventHandler(OnCore0SelectionChanged);
+			Core1ComboA.SelectedIndexChanged += new EventHandler(OnCore1IndexChanged);
+			Core1ComboB.SelectedIndexChanged += new EventHandler(OnCore1SelectionChanged);
+			Core2ComboA.SelectedIndexChanged += new EventHandler(OnCore2IndexChanged);
+			Core2ComboB.SelectedIndexChanged += new EventHandler(OnCore2SelectionChanged);
+			Core3ComboA.SelectedIndexChanged += new EventHandler(OnCore3IndexChanged);
+			Core3ComboB.SelectedIndexChanged += new EventHandler(OnCore3SelectionChanged);
+			Core4ComboA.SelectedIndexChanged += new EventHandler(OnCore4IndexChanged);
+			Core4ComboB.SelectedIndexChanged += new EventHandler(OnCore4SelectionChanged);
+			Core5ComboA.SelectedIndexChanged += new EventHandler(OnCore5IndexChanged);
+			Core5ComboB.SelectedIndexChanged += new EventHandler(OnCore5SelectionChanged);
+			Core6ComboA.SelectedIndexChanged += new EventHandler(OnCore6IndexChanged);
+			Core6ComboB.SelectedIndexChanged += new EventHandler(OnCore6SelectionChanged);
+			Core7ComboA.SelectedIndexChanged += new EventHandler(OnCore7IndexChanged);
+			Core7ComboB.SelectedIndexChanged += new EventHandler(OnCore7SelectionChanged);
+			cpuTitleLabel.Click += new EventHandler(OnVoltageHelpClicked);
+			ShowCpuIcon.Click += new EventHandler(OnVoltageHelpRequested);
+		}
+
 		// The escort process watches this program and the SMBus while the fan is under control
 		private void StartEscortProcess()
 		{
 			try
 			{
 				FanControlProcess = new Process();
-				FanControlProcess.StartInfo.FileName = Path.Combine(Application.StartupPath, EscortExeName);
+				FanControlProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, EscortExeName);
 				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + CpuCheckProcess.Id + " " + SmbusAddressArg + Throttle.PciInfo.SmbusBase;
 				FanControlProcess.StartInfo.UseShellExecute = false;
 				FanControlProcess.EnableRaisingEvents = true;
@@ -51,7 +174,7 @@ namespace ZalneNo
 			try
 			{
 				SmbusProcess = new Process();
-				SmbusProcess.StartInfo.FileName = Path.Combine(Application.StartupPath, CpuCheckExeName);
+				SmbusProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CpuCheckExeName);
 				SmbusProcess.StartInfo.Arguments = ChcCpuIdArg + CpuCheckProcess.Id + " " + CheckTypeArg + CheckModeOne;
 				SmbusProcess.StartInfo.UseShellExecute = false;
 				SmbusProcess.EnableRaisingEvents = true;
