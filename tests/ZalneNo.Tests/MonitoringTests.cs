@@ -1,0 +1,50 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ZalneNo.Tests
+{
+	[Collection("ZalneNo")]
+	public class MonitoringTests
+	{
+		private readonly Program program;
+
+		public MonitoringTests(Program program)
+		{
+			this.program = program;
+		}
+
+		[Fact]
+		public void LabelsAndTrayTextsFollowTheHardware()
+		{
+			MainForm form = program.Form;
+			Program.SetHardware("cpu_temp", 57);
+			Program.SetHardware("board_temp", 44);
+			program.Run(() => program.Get<MenuItem>("OptionsMenuItem").PerformClick());
+			program.Tick();
+			program.Run(delegate ()
+			{
+				Assert.True(form.Visible);
+				Assert.Equal("57°C", program.Get<Label>("generalLabelA").Text);
+				Assert.Equal("44°C", program.Get<Label>("generalLabelB").Text);
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(form.HardDisk.StepCode * 100 + "MHz (" + form.HardDisk.StepCode + "x)", program.Get<Label>("profileLabelH").Text);
+				Assert.Equal(form.HardDisk.GetVoltageText(form.HardDisk.VidCode), form.StatusLabel.Text);
+				Assert.Equal(form.HardDisk.StepCode + "x", form.ApmValueLabel.Text);
+				Assert.EndsWith("%", program.Get<Label>("generalLabelC").Text);
+				uint engine = form.Throttle.Clock.EngineClock;
+				Assert.Equal(engine / 100 + "." + (engine % 100).ToString("D2") + "MHz", program.Get<Label>("speedStatusLabel").Text);
+				Assert.Contains("Clock: " + form.HardDisk.StepCode * 100 + "MHz", form.TrayIcon.Text);
+				Assert.Contains("Voltage: " + form.HardDisk.GetVoltageText(form.HardDisk.VidCode), form.TrayIcon.Text);
+			});
+			Icon before = program.Run(() => form.TrayIcon.Icon);
+			Program.SetHardware("cpu_temp", 63);
+			program.Tick();
+			program.Run(delegate ()
+			{
+				Assert.Equal("63°C", program.Get<Label>("generalLabelA").Text);
+				Assert.NotSame(before, form.TrayIcon.Icon);
+			});
+		}
+	}
+}

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ZalneNo.Tests
+{
+	[Collection("ZalneNo")]
+	public class VoltageTableTests
+	{
+		private readonly Program program;
+
+		public VoltageTableTests(Program program)
+		{
+			this.program = program;
+		}
+
+		private void UseFixedPolicy()
+		{
+			program.ShowTab(2);
+			program.Run(delegate ()
+			{
+				program.Form.AcousticEnabled.Checked = false;
+				program.Get<CheckBox>("acousticCheckBoxB").Checked = false;
+				program.Get<ComboBox>("acousticComboB").SelectedIndex = 0;
+			});
+		}
+
+		// Runs the check; the answer notes the multiplier and VID the CPU runs at meanwhile
+		private List<string> RunCheck(int[] during)
+		{
+			MainForm form = program.Form;
+			return program.RunAnswering(() => program.Get<Button>("startButton").PerformClick(), delegate (Form window)
+			{
+				form.HardDisk.ReadMsrRegisters();
+				during[0] = form.HardDisk.StepCode;
+				during[1] = form.HardDisk.VidCode;
+				window.Close();
+			});
+		}
+
+		[Fact]
+		public void CheckedRowIsStoredAndAppliedAtItsMultiplier()
+		{
+			MainForm form = program.Form;
+			UseFixedPolicy();
+			int[] before = program.Run(() => { form.HardDisk.ReadMsrRegisters(); return new int[] { form.HardDisk.StepCode, form.HardDisk.VidCode }; });
+			program.Run(delegate ()
+			{
+				form.Core1CheckBox.Checked = true;
+				form.Core1ComboB.SelectedIndex = 12 - form.HardDisk.MinVid;
+				form.Core1ComboA.SelectedIndex = 25;
+			});
+			int[] during = new int[2];
+			Assert.Equal(new[] { "CheckWindow" }, RunCheck(during));
+			Assert.Equal(new[] { 12, 25 }, during);
+			program.Run(delegate ()
+			{
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(before, new int[] { form.HardDisk.StepCode, form.HardDisk.VidCode });
+			});
+			Assert.Equal("1", program.Setting("CPUVoltage", "CPUVoltageEnable1"));
+			Assert.Equal("12", program.Setting("CPUVoltage", "CPUVoltageMultiplier1"));
+			Assert.Equal("25", program.Setting("CPUVoltage", "CPUVoltageValue1"));
+
+			// The monitor puts the row's VID on whenever the CPU runs at the row's multiplier
+			program.Run(() => form.HardDisk.WriteMsrPair(33, 12));
+			program.Tick();
+			program.Run(delegate ()
+			{
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(25, form.HardDisk.VidCode);
+				form.Core1CheckBox.Checked = false;
+			});
+			Assert.Equal("0", program.Setting("CPUVoltage", "CPUVoltageEnable1"));
+			program.Run(() => form.HardDisk.WriteMsrPair(33, 12));
+			program.Tick();
+			program.Run(delegate ()
+			{
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(33, form.HardDisk.VidCode);
+			});
+		}
+
+		[Fact]
+		public void CustomMultiplierPinsRowZeroUntilSwitchedOff()
+		{
+			MainForm form = program.Form;
+			UseFixedPolicy();
+			program.Run(delegate ()
+			{
+				form.Core0CheckBox.Checked = true;
+				form.Core0ComboA.SelectedIndex = 8 - form.HardDisk.MinVid;
+				form.Core0ComboB.SelectedIndex = 20;
+			});
+			int[] during = new int[2];
+			RunCheck(during);
+			Assert.Equal(new[] { 8, 20 }, during);
+			program.Run(delegate ()
+			{
+				Assert.True(form.AcousticEnabled.Enabled);
+				form.AcousticEnabled.Checked = true;
+			});
+			Assert.Equal("1", program.Setting("ProcessorPolicy", "ProcessorCustomMultiplier"));
+			program.Tick();
+			program.Run(delegate ()
+			{
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(8, form.HardDisk.StepCode);
+				Assert.Equal(20, form.HardDisk.VidCode);
+				Assert.False(form.Core1CheckBox.Enabled);
+				form.AcousticEnabled.Checked = false;
+				// Maximum performance on mains: the highest multiplier and VID again
+				form.HardDisk.ReadMsrRegisters();
+				Assert.Equal(form.HardDisk.MaxVid, form.HardDisk.StepCode);
+				Assert.Equal(form.HardDisk.StartIndex, form.HardDisk.VidCode);
+				form.Core0CheckBox.Checked = false;
+			});
+			Assert.Equal("0", program.Setting("ProcessorPolicy", "ProcessorCustomMultiplier"));
+		}
+	}
+}
