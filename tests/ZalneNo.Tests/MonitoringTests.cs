@@ -22,6 +22,7 @@ namespace ZalneNo.Tests
 			Program.SetHardware("board_temp", 44);
 			program.Run(() => program.Get<MenuItem>("OptionsMenuItem").PerformClick());
 			program.Tick();
+			program.Tick();
 			program.Run(delegate ()
 			{
 				Assert.True(form.Visible);

@@ -47,17 +47,18 @@ namespace ZalneNo.Tests
 			return (T)Field(Form, name);
 		}
 
-		// One working pass of the monitor loop, as four timer ticks make it
+		// One working pass of the monitor loop: four ticks of its timer, the timer's interval apart
 		public void Tick()
 		{
-			Run(delegate ()
+			for (int i = 0; i < 4; i++)
 			{
-				for (int i = 0; i < 4; i++)
+				Thread.Sleep(250);
+				Run(delegate ()
 				{
 					Call(Form, "OnMonitorTick", null, EventArgs.Empty);
-				}
-				Get<System.Windows.Forms.Timer>("updateTimer").Enabled = false;
-			});
+					Get<System.Windows.Forms.Timer>("updateTimer").Enabled = false;
+				});
+			}
 		}
 
 		// Opens the main window from the tray menu, if hidden, on the given tab
@@ -85,8 +86,17 @@ namespace ZalneNo.Tests
 			return (string)Field(messageBox, "msgbox_text");
 		}
 
+		// Ends the program's message loop without ending the test process, as ExitApplication would
 		public void Dispose()
 		{
+			Run(delegate ()
+			{
+				Get<System.Windows.Forms.Timer>("updateTimer").Enabled = false;
+				Form.TrayIcon.Dispose();
+				Get<NotifyIcon>("trayIconB").Dispose();
+				Get<NotifyIcon>("trayIconC").Dispose();
+				Application.ExitThread();
+			});
 		}
 
 		public static void SetHardware(string key, object value)
