@@ -1013,6 +1013,7 @@ namespace ZalneNo
 			this.startCheckBox.Name = "startCheckBox";
 			this.startCheckBox.Size = new System.Drawing.Size(16, 18);
 			this.startCheckBox.TabIndex = 98;
+			this.startCheckBox.CheckedChanged += new System.EventHandler(this.ToggleAtiControl);
 			this.apmLabelL.Location = new System.Drawing.Point(28, 11);
 			this.apmLabelL.Name = "apmLabelL";
 			this.apmLabelL.Size = new System.Drawing.Size(300, 16);
@@ -1038,6 +1039,7 @@ namespace ZalneNo
 			this.StartWithWindows.Name = "StartWithWindows";
 			this.StartWithWindows.Size = new System.Drawing.Size(16, 18);
 			this.StartWithWindows.TabIndex = 102;
+			this.StartWithWindows.CheckedChanged += new System.EventHandler(this.ToggleIdleControl);
 			this.apmLabelE.Location = new System.Drawing.Point(28, 59);
 			this.apmLabelE.Name = "apmLabelE";
 			this.apmLabelE.Size = new System.Drawing.Size(300, 16);
