@@ -161,7 +161,6 @@ namespace ZalneNo
 		{
 			errorIndex = row;
 			saveFlag = false;
-			CheckRunning = true;
 			HardDisk.ReadMsrRegisters();
 			byte previousVid = HardDisk.VidCode;
 			byte previousMultiplier = HardDisk.StepCode;
@@ -204,7 +203,6 @@ namespace ZalneNo
 			}
 			checkWindow.Dispose();
 			HardDisk.WriteMsrPair(previousVid, previousMultiplier);
-			CheckRunning = false;
 		}
 
 		// Re-checks the processor policy: a new active power profile brings its default throttle

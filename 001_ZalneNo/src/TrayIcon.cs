@@ -24,8 +24,6 @@ namespace ZalneNo
 
 		private NotifyIcon notifyIcon;
 
-		public IntPtr TrayWindow = IntPtr.Zero;
-
 		public TrayIcon(NotifyIcon icon)
 		{
 			notifyIcon = icon;
@@ -52,8 +50,7 @@ namespace ZalneNo
 		// The taskbar's notification area window
 		public IntPtr FindTrayWindow()
 		{
-			TrayWindow = FindWindow("Shell_TrayWnd", null);
-			return TrayWindow;
+			return FindWindow("Shell_TrayWnd", null);
 		}
 
 		// The text at url, or "" when it can't be had within the given seconds

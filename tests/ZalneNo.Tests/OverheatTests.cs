@@ -12,23 +12,6 @@ namespace ZalneNo.Tests
 	[Collection("ZalneNo")]
 	public class OverheatTests
 	{
-		private static string CopyProgram()
-		{
-			string folder = Path.Combine(Path.GetTempPath(), "zalneno-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			foreach (string file in Directory.GetFiles(Program.Directory))
-			{
-				string extension = Path.GetExtension(file);
-				if (extension == ".exe" || extension == ".dll" || extension == ".config" || extension == ".so")
-				{
-					File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-				}
-			}
-			File.WriteAllLines(Path.Combine(folder, "settings.ini"), new[] { "[FanTemp]", "FancntlEnable=1", "[AutoUpdate]", "AutoUpdateEnable=0" });
-			File.WriteAllLines(Path.Combine(folder, "hardware.ini"), new[] { "cpu_temp=95" });
-			return folder;
-		}
-
 		// The escort process started for the given process
 		private static int FindEscort(int processId)
 		{
@@ -55,15 +38,9 @@ namespace ZalneNo.Tests
 		[Fact]
 		public void OverheatCountsDownAndAsksForTheShutdownAndTheEscortsEndExits()
 		{
-			string folder = CopyProgram();
+			string folder = Program.CopyProgram(new[] { "[FanTemp]", "FancntlEnable=1", "[AutoUpdate]", "AutoUpdateEnable=0" }, new[] { "cpu_temp=95" });
 			StringBuilder errors = new StringBuilder();
-			Process program = new Process();
-			program.StartInfo.FileName = "mono";
-			program.StartInfo.Arguments = "ZalneNo.exe";
-			program.StartInfo.WorkingDirectory = folder;
-			program.StartInfo.UseShellExecute = false;
-			program.StartInfo.RedirectStandardError = true;
-			program.StartInfo.EnvironmentVariables["ZALNENO_HARDWARE"] = Path.Combine(folder, "hardware.ini");
+			Process program = Program.StartCopy(folder);
 			program.ErrorDataReceived += delegate (object sender, DataReceivedEventArgs e)
 			{
 				lock (errors)
@@ -71,7 +48,6 @@ namespace ZalneNo.Tests
 					errors.AppendLine(e.Data);
 				}
 			};
-			program.Start();
 			program.BeginErrorReadLine();
 			try
 			{

@@ -113,6 +113,38 @@ namespace ZalneNo.Tests
 			}
 		}
 
+		// A copy of the built program in a folder of its own, with these settings and hardware
+		public static string CopyProgram(string[] settings, string[] hardwareLines)
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "zalneno-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			foreach (string file in System.IO.Directory.GetFiles(Directory))
+			{
+				string extension = Path.GetExtension(file);
+				if (extension == ".exe" || extension == ".dll" || extension == ".config" || extension == ".so")
+				{
+					File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+				}
+			}
+			File.WriteAllLines(Path.Combine(folder, "settings.ini"), settings);
+			File.WriteAllLines(Path.Combine(folder, "hardware.ini"), hardwareLines);
+			return folder;
+		}
+
+		// Starts the copy as a user starts it: mono ZalneNo.exe in its folder
+		public static System.Diagnostics.Process StartCopy(string folder)
+		{
+			System.Diagnostics.Process program = new System.Diagnostics.Process();
+			program.StartInfo.FileName = "mono";
+			program.StartInfo.Arguments = "ZalneNo.exe";
+			program.StartInfo.WorkingDirectory = folder;
+			program.StartInfo.UseShellExecute = false;
+			program.StartInfo.RedirectStandardError = true;
+			program.StartInfo.EnvironmentVariables["ZALNENO_HARDWARE"] = Path.Combine(folder, "hardware.ini");
+			program.Start();
+			return program;
+		}
+
 		// Runs on the UI thread and returns the result
 		public T Run<T>(Func<T> action)
 		{
