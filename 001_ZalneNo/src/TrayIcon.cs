@@ -13,10 +13,8 @@ namespace ZalneNo
 	{
 		public enum BalloonIconType
 		{
-			None = 0,
 			Info = 1,
-			Warning = 2,
-			Error = 3
+			Warning = 2
 		}
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
@@ -39,9 +37,6 @@ namespace ZalneNo
 					break;
 				case BalloonIconType.Warning:
 					tipIcon = ToolTipIcon.Warning;
-					break;
-				case BalloonIconType.Error:
-					tipIcon = ToolTipIcon.Error;
 					break;
 			}
 			notifyIcon.ShowBalloonTip((int)Math.Min(timeout, (uint)int.MaxValue), title, text, tipIcon);
