@@ -202,6 +202,7 @@ namespace ZalneNo
 			{
 			}
 			checkWindow.Dispose();
+			checkWindow = null;
 			HardDisk.WriteMsrPair(previousVid, previousMultiplier);
 		}
 

@@ -222,7 +222,7 @@ public partial class MainForm : System.Windows.Forms.Form
     public ProcessorPowerManager Activity;
     public SmartForm SmartDialog;
     private static ConfigStore Config2;
-    private CheckWindow checkWindow;
+    public CheckWindow checkWindow;
 
     private Label titleLabel;
     private Label fanStatusLabel;

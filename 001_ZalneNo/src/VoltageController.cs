@@ -161,6 +161,11 @@ namespace ZalneNo
             {
                 this.form.UpdateMultiplierLabels();
             }
+            if (this.form.checkWindow != null)
+            {
+                // A row's stability check runs: the CPU stays on the pair being checked
+                return;
+            }
             if (this.PendingApply)
             {
                 if (this.StepCode != this.VidTableOffsets[0])

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -31,6 +32,12 @@ namespace ZalneNo.Tests
 			MainForm form = program.Form;
 			return program.RunAnswering(() => program.Get<Button>("startButton").PerformClick(), delegate (Form window)
 			{
+				// The check runs for a while, and so does whatever else the program runs meanwhile
+				for (int i = 0; i < 15; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(100);
+				}
 				form.HardDisk.ReadMsrRegisters();
 				during[0] = form.HardDisk.StepCode;
 				during[1] = form.HardDisk.VidCode;
@@ -69,6 +76,16 @@ namespace ZalneNo.Tests
 			{
 				form.HardDisk.ReadMsrRegisters();
 				Assert.Equal(25, form.HardDisk.VidCode);
+				form.Core1ComboA.SelectedIndex = 30;
+				// The monitor runs as in the program: it leaves the pair being checked alone
+				program.Get<System.Windows.Forms.Timer>("updateTimer").Enabled = true;
+			});
+			RunCheck(during);
+			Assert.Equal(new[] { 12, 30 }, during);
+			Assert.Equal("30", program.Setting("CPUVoltage", "CPUVoltageValue1"));
+			program.Run(delegate ()
+			{
+				program.Get<System.Windows.Forms.Timer>("updateTimer").Enabled = false;
 				form.Core1CheckBox.Checked = false;
 			});
 			Assert.Equal("0", program.Setting("CPUVoltage", "CPUVoltageEnable1"));
