@@ -1,9 +1,10 @@
-/* Stand-in for the user32 and kernel32 functions that ZalneNo.exe calls. Window calls succeed
- * without effect; the last input time, AC line status and the drive's temperature and SMART
- * status come from ZALNENO_HARDWARE (idle_seconds, ac_line, drive_temp, power_on_hours,
- * smart_status, drive_refuses_acoustic). The shutdown request is written to stderr and the
- * machine is never shut down. \\.\PhysicalDrive0 is a simulated ATA drive that answers
- * IOCTL_ATA_PASS_THROUGH: IDENTIFY, SMART, SET FEATURES and IDLE. */
+/* Stand-in for the user32, kernel32 and advapi32 functions that ZalneNo.exe calls. Window calls
+ * succeed without effect; the last input time, AC line status and the drive's temperature and
+ * SMART status come from ZALNENO_HARDWARE (idle_seconds, ac_line, drive_temp, power_on_hours,
+ * smart_status, drive_refuses_acoustic). The shutdown request is written to stderr, refused until
+ * the process enabled its shutdown privilege, and the machine is never shut down.
+ * \\.\PhysicalDrive0 is a simulated ATA drive that answers IOCTL_ATA_PASS_THROUGH: IDENTIFY,
+ * SMART, SET FEATURES and IDLE. */
 #include <stdint.h>
 #include <time.h>
 #include "hardware_state.h"
@@ -44,8 +45,52 @@ int GetSystemPowerStatus(uint8_t *status)
 	return 1;
 }
 
+/* The process token (advapi32): as on Windows NT, ExitWindowsEx shuts down only once the
+ * process has enabled its shutdown privilege */
+#define CURRENT_PROCESS ((void *)-1)
+#define TOKEN_HANDLE ((void *)0x70C)
+#define SHUTDOWN_PRIVILEGE 19
+static int shutdown_privilege_enabled;
+
+void *GetCurrentProcess(void) { return CURRENT_PROCESS; }
+
+int OpenProcessToken(void *process, uint32_t access, void **token)
+{
+	if (process != CURRENT_PROCESS)
+		return 0;
+	*token = TOKEN_HANDLE;
+	return 1;
+}
+
+int LookupPrivilegeValue(const char *system_name, const char *name, int64_t *luid)
+{
+	if (system_name != NULL || strcmp(name, "SeShutdownPrivilege") != 0)
+		return 0;
+	*luid = SHUTDOWN_PRIVILEGE;
+	return 1;
+}
+
+/* TOKEN_PRIVILEGES: a count, then a LUID (two 32-bit words) and the attributes for each */
+int AdjustTokenPrivileges(void *token, int disable_all, const uint32_t *state, uint32_t length, void *previous, uint32_t *return_length)
+{
+	uint32_t i;
+	if (token != TOKEN_HANDLE)
+		return 0;
+	if (disable_all)
+		shutdown_privilege_enabled = 0;
+	else
+		for (i = 0; i < state[0]; i++)
+			if (state[1 + i * 3] == SHUTDOWN_PRIVILEGE && state[2 + i * 3] == 0)
+				shutdown_privilege_enabled = (state[3 + i * 3] & 2) != 0; /* SE_PRIVILEGE_ENABLED */
+	return 1;
+}
+
 int ExitWindowsEx(uint32_t flags, uint32_t reason)
 {
+	if (!shutdown_privilege_enabled) {
+		fprintf(stderr, "ExitWindowsEx: refused, the shutdown privilege is not enabled (flags 0x%x)\n", flags);
+		return 0;
+	}
 	fprintf(stderr, "ExitWindowsEx: shutdown requested (flags 0x%x, reason 0x%x)\n", flags, reason);
 	return 1;
 }
