@@ -512,6 +512,7 @@ namespace ZalneNo
 			this.trayLabelC.Size = new System.Drawing.Size(230, 16);
 			this.trayLabelC.TabIndex = 17;
 			this.trayLabelC.Text = "Show CPU clock icon in the taskbar";
+			this.acousticLabelA.BackColor = System.Drawing.Color.FromArgb(DefaultColorValue);
 			this.acousticLabelA.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.acousticLabelA.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.acousticLabelA.Location = new System.Drawing.Point(268, 208);

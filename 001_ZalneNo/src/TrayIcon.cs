@@ -29,6 +29,12 @@ namespace ZalneNo
 
 		public void ShowBalloonTip(int id, string title, string text, BalloonIconType iconType, uint timeout)
 		{
+			if (MainForm.Instance.InvokeRequired)
+			{
+				// Called from a worker thread: the balloon window is made on the main form's thread
+				MainForm.Instance.BeginInvoke(new Action(delegate { ShowBalloonTip(id, title, text, iconType, timeout); }));
+				return;
+			}
 			ToolTipIcon tipIcon = ToolTipIcon.None;
 			switch (iconType)
 			{

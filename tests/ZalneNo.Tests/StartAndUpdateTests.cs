@@ -47,7 +47,17 @@ namespace ZalneNo.Tests
 		{
 			MainForm form = program.Form;
 			int balloons = 0;
-			EventHandler counter = delegate { Interlocked.Increment(ref balloons); };
+			EventHandler counter = delegate
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					// Mono draws only the windows that the UI thread made
+					if (open.GetType().Name == "BalloonWindow" && !open.InvokeRequired)
+					{
+						Interlocked.Increment(ref balloons);
+					}
+				}
+			};
 			program.Run(() => form.TrayIcon.BalloonTipShown += counter);
 			HttpListener server = new HttpListener();
 			server.Prefixes.Add("http://*:80/chc/");
