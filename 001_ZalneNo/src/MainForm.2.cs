@@ -229,7 +229,7 @@ namespace ZalneNo
         private void UpdateCpuLabels()
         {
             bool needsReapply = this.Activity.NeedsReapply;
-            if (!needsReapply || this.HardDisk.PendingApply)
+            if (!needsReapply || this.HardDisk.PendingApply || this.checkWindow != null)
             {
                 this.CpuSpeed = this.QueryCpuLoad();
             }
