@@ -1,7 +1,8 @@
 /* Stand-in for Crack.dll (the port I/O, PCI, physical memory and MSR driver) and Cpuinf32.dll
  * (CPUID and clock): one simulated Pentium M (Dothan) notebook with an Intel SMBus controller,
  * a temperature sensor at SMBus address 0x4C and an ATI Mobility Radeon with its video BIOS.
- * CPU and board temperature come from ZALNENO_HARDWARE (cpu_temp, board_temp). */
+ * CPU and board temperature come from ZALNENO_HARDWARE (cpu_temp, board_temp); sensor_silent=1
+ * makes the sensor stop answering. */
 #include <stdint.h>
 #include "hardware_state.h"
 
@@ -103,8 +104,8 @@ uint32_t CrackWritePCI(uint32_t bus, uint32_t device, uint32_t function, uint32_
 static void smbus_transfer(void)
 {
 	uint8_t address = smbus_ports[4] >> 1, reg = smbus_ports[3];
-	if (address != 0x4C) {
-		smbus_ports[0] = 0x04; /* device error */
+	if (address != 0x4C || hardware_value("sensor_silent", 0)) {
+		smbus_ports[0] = 0x04; /* device error: no acknowledge */
 		return;
 	}
 	if (smbus_ports[4] & 1) {

@@ -365,7 +365,6 @@ namespace ZalneNo
                         this.Clock.BiosAddress = x;
                         return true;
                     }
-                    return false;
                 }
                 x += 0x1000;
             }
@@ -477,7 +476,7 @@ namespace ZalneNo
                 }
                 num3 = CrackReadIoByte(x);
             }
-            return true;
+            return (num3 & 0x1c) == 0;
         }
 
         private uint ReadPciRegister(uint x, uint device, uint y, uint register)

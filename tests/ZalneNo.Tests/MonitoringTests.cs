@@ -46,6 +46,18 @@ namespace ZalneNo.Tests
 				Assert.Equal("63°C", program.Get<Label>("generalLabelA").Text);
 				Assert.NotSame(before, form.TrayIcon.Icon);
 			});
+
+			// A sensor that does not answer gives no reading: the last one stays
+			Program.SetHardware("sensor_silent", 1);
+			try
+			{
+				program.Tick();
+				program.Run(() => Assert.Equal("63°C", program.Get<Label>("generalLabelA").Text));
+			}
+			finally
+			{
+				Program.SetHardware("sensor_silent", 0);
+			}
 		}
 	}
 }
