@@ -374,6 +374,7 @@ namespace ZalneNo
 				this.Config.WriteValue("ATImaxClock", ATImaxClockMCLK, 26000L);
 			}
 			text = this.Config.ReadValue("ATImaxClock", "ATImaxClockEnable", "");
+			flag = false;
 			try
 			{
 				byte b = System.Convert.ToByte(text);
@@ -425,7 +426,7 @@ namespace ZalneNo
 		{
 			if (this.Throttle.DeviceFound)
 			{
-				if ((this.Throttle.Frequencies.HighEngineClock != this.Throttle.Clock.DefaultEngineClock) && (this.Throttle.Frequencies.HighMemoryClock != this.Throttle.Clock.DefaultMemoryClock))
+				if ((this.Throttle.Frequencies.HighEngineClock != this.Throttle.Clock.DefaultEngineClock) || (this.Throttle.Frequencies.HighMemoryClock != this.Throttle.Clock.DefaultMemoryClock))
 				{
 					this.RevertClockSettings();
 				}

@@ -53,5 +53,29 @@ namespace ZalneNo.Tests
 				Directory.Delete(folder, true);
 			}
 		}
+
+		// An invalid memory clock is replaced and leaves a valid stored max clock switch as it was
+		[Fact]
+		public void AnInvalidMemoryClockKeepsTheMaxClocksEnabled()
+		{
+			string folder = Program.CopyProgram(new[] { "[ATImaxClock]", "ATImaxClockXCLK=40000", "ATImaxClockMCLK=33000", "ATImaxClockEnable=1", "[AutoUpdate]", "AutoUpdateEnable=0" }, new string[0]);
+			Process program = Program.StartCopy(folder);
+			try
+			{
+				ConfigStore2 settings = new ConfigStore2(Path.Combine(folder, "settings.ini"));
+				for (int i = 0; i < 120 && settings.ReadValue("AutoStart", "AutoStartEnable", "") == ""; i++)
+				{
+					Thread.Sleep(500);
+				}
+				Assert.Equal("26000", settings.ReadValue("ATImaxClock", "ATImaxClockMCLK", ""));
+				Assert.Equal("1", settings.ReadValue("ATImaxClock", "ATImaxClockEnable", ""));
+			}
+			finally
+			{
+				program.Kill();
+				program.WaitForExit(10000);
+				Directory.Delete(folder, true);
+			}
+		}
 	}
 }
