@@ -537,6 +537,8 @@ namespace ZalneNo
                     MainForm.DestroyIcon(this.TrayHandle);
                 }
                 this.TrayHandle = this.iconBitmap.GetHicon();
+                this.graphics.Dispose();
+                this.iconBitmap.Dispose();
                 Icon trayIconImage = Icon.FromHandle(this.TrayHandle);
                 this.trayIconImage = trayIconImage;
                 this.TrayIcon.Icon = this.trayIconImage;
@@ -555,6 +557,8 @@ namespace ZalneNo
                 MainForm.DestroyIcon(this.windowHandle);
             }
             this.windowHandle = this.iconBitmap.GetHicon();
+            this.graphics.Dispose();
+            this.iconBitmap.Dispose();
             this.altIcon = Icon.FromHandle(this.windowHandle);
             this.trayIconC.Icon = this.altIcon;
         }

@@ -21,6 +21,7 @@ namespace ZalneNo
                 {
                     runKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
                     runKey.SetValue("AutoStartEntry", "\"" + CpuCheckProcess.MainModule.FileName + "\"");
+                    runKey.Close();
                 }
                 catch
                 {
@@ -33,6 +34,7 @@ namespace ZalneNo
                 {
                     runKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
                     runKey.DeleteValue("AutoStartEntry", false);
+                    runKey.Close();
                 }
                 catch
                 {
@@ -71,11 +73,13 @@ namespace ZalneNo
 
         private void OnWebLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            WebLinkPicture.Image.Dispose();
             WebLinkPicture.Image = new Bitmap(GetType(), "Icon_About_Hot.png");
         }
 
         private void OnWebLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            WebLinkPicture.Image.Dispose();
             WebLinkPicture.Image = new Bitmap(GetType(), "Icon_About.png");
         }
 
@@ -86,11 +90,13 @@ namespace ZalneNo
 
         private void OnForumLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            ForumLinkPicture.Image.Dispose();
             ForumLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
         }
 
         private void OnForumLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            ForumLinkPicture.Image.Dispose();
             ForumLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
         }
 
@@ -101,11 +107,13 @@ namespace ZalneNo
 
         private void OnDonateLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            DonateLinkPicture.Image.Dispose();
             DonateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
         }
 
         private void OnDonateLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            DonateLinkPicture.Image.Dispose();
             DonateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
         }
 
@@ -116,11 +124,13 @@ namespace ZalneNo
 
         private void OnSupportLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            SupportLinkPicture.Image.Dispose();
             SupportLinkPicture.Image = new Bitmap(GetType(), "Icon_Support_Hot.png");
         }
 
         private void OnSupportLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            SupportLinkPicture.Image.Dispose();
             SupportLinkPicture.Image = new Bitmap(GetType(), "Icon_Support.png");
         }
 
@@ -131,11 +141,13 @@ namespace ZalneNo
 
         private void OnUpdateLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            UpdateLinkPicture.Image.Dispose();
             UpdateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
         }
 
         private void OnUpdateLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            UpdateLinkPicture.Image.Dispose();
             UpdateLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
         }
 
@@ -146,11 +158,13 @@ namespace ZalneNo
 
         private void OnHelpLinkEnter(object objectSender, MouseEventArgs eventArgs)
         {
+            HelpLinkPicture.Image.Dispose();
             HelpLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator_Hot.png");
         }
 
         private void OnHelpLinkLeave(object objectSender, EventArgs eventArgs)
         {
+            HelpLinkPicture.Image.Dispose();
             HelpLinkPicture.Image = new Bitmap(GetType(), "Icon_Calculator.png");
         }
 

@@ -619,6 +619,7 @@ namespace ZalneNo
 				// and the label keeps its previous text.
 				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + this.Activity.ActivePowerProfile.ToString());
 				this.acousticLabelD.Text = registryKey.GetValue("Name").ToString();
+				registryKey.Close();
 			}
 			catch
 			{

@@ -29,6 +29,7 @@ Activity.ActivePowerProfile.ToString()+
     string zb="";
 
     zb=sk1.GetValue(split,"").ToString();
+    sk1.Close();
     string val; val=zb;
 
     zeta=Convert.ToByte(val);
@@ -52,6 +53,7 @@ private void WritePolicyValue(string split,byte val)// Internal, writes a settin
 Activity.ActivePowerProfile.ToString()+@"\ProcessorPolicy";
     rk=r.CreateSubKey(pp);
     rk.SetValue(split, val.ToString());
+    rk.Close();
   }
   catch{}
 }

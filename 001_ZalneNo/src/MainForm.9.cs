@@ -232,6 +232,7 @@ namespace ZalneNo
 				{
 					RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + Activity.ActivePowerProfile.ToString());
 					acousticLabelD.Text = registryKey.GetValue("Name").ToString();
+					registryKey.Close();
 				}
 				catch
 				{
