@@ -95,7 +95,14 @@ namespace ZalneNo_CPU_Check
 			{
 				return 0;
 			}
-			childProcess = Process.GetProcessById(num);
+			try
+			{
+				childProcess = Process.GetProcessById(num);
+			}
+			catch
+			{
+				return 0;
+			}
 			childProcess.Exited += cpu_check_processExited;
 			childProcess.EnableRaisingEvents = true;
 			startThreads = new Thread(cpu_check_startThreads);
