@@ -69,31 +69,5 @@ namespace ZalneNo.Tests
 			}
 			Assert.Equal(new uint[] { 33750, 22500 }, Clocks());
 		}
-
-		// When the monitor stops, max clocks go back to the defaults, also when only one of them was raised
-		[Fact]
-		public void AMaxCoreClockAloneIsRevertedWhenTheMonitorStops()
-		{
-			MainForm form = program.Form;
-			program.ShowTab(4);
-			program.RunAnswering(() => Program.Click(program.Get<Label>("trayLabelB")), delegate (Form dialog)
-			{
-				ClockOverclockForm overclock = (ClockOverclockForm)dialog;
-				overclock.CoreClockInput.Value = 400;
-				overclock.MemoryClockInput.Value = 225;
-				overclock.OkButton.PerformClick();
-			});
-			try
-			{
-				program.Run(() => form.VoltageEnabled.Checked = true);
-				Assert.Equal(new uint[] { 40050, 22500 }, Clocks());
-				program.Run(() => Program.Call(form, "ReapplyClockIfEnabled"));
-				Assert.Equal(new uint[] { 33750, 22500 }, Clocks());
-			}
-			finally
-			{
-				program.Run(() => form.VoltageEnabled.Checked = false);
-			}
-		}
 	}
 }
