@@ -37,7 +37,7 @@ namespace ZalneNo
 			CoreClockInput.Minimum = MainForm.ClockLimitLow / 100;
 			CoreClockInput.Maximum = MainForm.ClockLimitTop / 100;
 			CoreClockInput.Increment = 5;
-			CoreClockInput.Value = mainForm.Throttle.Frequencies.MaxCoreClock / 100;
+			CoreClockInput.Value = mainForm.Tuner.Frequencies.MaxCoreClock / 100;
 			memoryLabel.Location = new Point(12, 44);
 			memoryLabel.Name = "memoryLabel";
 			memoryLabel.Size = new Size(150, 16);
@@ -48,7 +48,7 @@ namespace ZalneNo
 			MemoryClockInput.Minimum = MainForm.ClockLimitLowDc / 100;
 			MemoryClockInput.Maximum = MainForm.ClockLimitMax / 100;
 			MemoryClockInput.Increment = 5;
-			MemoryClockInput.Value = mainForm.Throttle.Frequencies.MaxMemoryClock / 100;
+			MemoryClockInput.Value = mainForm.Tuner.Frequencies.MaxMemoryClock / 100;
 			OkButton.Location = new Point(92, 76);
 			OkButton.Name = "OkButton";
 			OkButton.Size = new Size(75, 23);
@@ -86,14 +86,14 @@ namespace ZalneNo
 
 		private void OnOkClick(object sender, EventArgs e)
 		{
-			mainForm.Throttle.Frequencies.MaxCoreClock = ToClockUnits(CoreClockInput.Value);
-			mainForm.Throttle.Frequencies.MaxMemoryClock = ToClockUnits(MemoryClockInput.Value);
-			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockXCLK, mainForm.Throttle.Frequencies.MaxCoreClock);
-			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockMCLK, mainForm.Throttle.Frequencies.MaxMemoryClock);
+			mainForm.Tuner.Frequencies.MaxCoreClock = ToClockUnits(CoreClockInput.Value);
+			mainForm.Tuner.Frequencies.MaxMemoryClock = ToClockUnits(MemoryClockInput.Value);
+			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockXCLK, mainForm.Tuner.Frequencies.MaxCoreClock);
+			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockMCLK, mainForm.Tuner.Frequencies.MaxMemoryClock);
 			if (mainForm.VoltageEnabled.CheckState == CheckState.Checked)
 			{
 				mainForm.ApplyClockSettings();
-				mainForm.Throttle.RefreshClockDisplay();
+				mainForm.Tuner.RefreshClockDisplay();
 			}
 			DialogResult = DialogResult.OK;
 		}

@@ -74,7 +74,7 @@ namespace ZalneNo
 		}
 		private void EnableFanControl()
 		{
-			this.Throttle.ThermalAlarm = true;
+			this.Tuner.ThermalAlarm = true;
 			if (!this.AutoStartEnabled)
 			{
 				this.AutoStartEnabled = true;
@@ -89,7 +89,7 @@ namespace ZalneNo
 		}
 		private void DisableFanControl()
 		{
-			this.Throttle.ThermalAlarm = false;
+			this.Tuner.ThermalAlarm = false;
 			if (this.AutoStartEnabled)
 			{
 				this.AutoStartEnabled = false;
@@ -120,7 +120,7 @@ namespace ZalneNo
 				this.Config.WriteValue("FanTemp", FancntlEnable, "1");
 				return;
 			}
-			this.Throttle.ResetSmbusDevice();
+			this.Tuner.ResetSmbusDevice();
 			this.DisableFanControl();
 			this.Config.WriteValue("FanTemp", FancntlEnable, "0");
 		}
@@ -253,7 +253,7 @@ namespace ZalneNo
 			{
 				this.Config.WriteValue(ATIcntl, "ATIcntlEnable", "0");
 			}
-			this.Throttle.RefreshClockDisplay();
+			this.Tuner.RefreshClockDisplay();
 		}
 		private void SyncFanControlState()
 		{
@@ -287,12 +287,12 @@ namespace ZalneNo
 			if (this.StartMinimized)
 			{
 				this.Config.WriteValue(ATIcntl, ATIcntlClkDown, "1");
-				this.Throttle.UpdateIndicator();
+				this.Tuner.UpdateIndicator();
 			}
 			else
 			{
 				this.Config.WriteValue(ATIcntl, ATIcntlClkDown, "0");
-				this.Throttle.RefreshClockDisplay();
+				this.Tuner.RefreshClockDisplay();
 			}
 		}
 		private void UpdateIdleControls()
@@ -338,7 +338,7 @@ namespace ZalneNo
 				else
 				{
 					flag = false;
-					this.Throttle.Frequencies.MaxCoreClock = num;
+					this.Tuner.Frequencies.MaxCoreClock = num;
 				}
 			}
 			catch
@@ -347,7 +347,7 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				this.Throttle.Frequencies.MaxCoreClock = 45000u;
+				this.Tuner.Frequencies.MaxCoreClock = 45000u;
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockXCLK", 45000L);
 			}
 			text = this.Config.ReadValue("ATImaxClock", ATImaxClockMCLK, "");
@@ -361,7 +361,7 @@ namespace ZalneNo
 				else
 				{
 					flag = false;
-					this.Throttle.Frequencies.MaxMemoryClock = num;
+					this.Tuner.Frequencies.MaxMemoryClock = num;
 				}
 			}
 			catch
@@ -370,7 +370,7 @@ namespace ZalneNo
 			}
 			if (flag)
 			{
-				this.Throttle.Frequencies.MaxMemoryClock = ClockLimitHigh;
+				this.Tuner.Frequencies.MaxMemoryClock = ClockLimitHigh;
 				this.Config.WriteValue("ATImaxClock", ATImaxClockMCLK, 26000L);
 			}
 			text = this.Config.ReadValue("ATImaxClock", "ATImaxClockEnable", "");
@@ -412,25 +412,25 @@ namespace ZalneNo
 		}
 		public void ApplyClockSettings()
 		{
-			this.Throttle.Frequencies.HighEngineClock = this.Throttle.Frequencies.MaxCoreClock;
-			this.Throttle.Frequencies.HighMemoryClock = this.Throttle.Frequencies.MaxMemoryClock;
-			this.Throttle.Clock.LastHighPll = 0u;
+			this.Tuner.Frequencies.HighEngineClock = this.Tuner.Frequencies.MaxCoreClock;
+			this.Tuner.Frequencies.HighMemoryClock = this.Tuner.Frequencies.MaxMemoryClock;
+			this.Tuner.Clock.LastHighPll = 0u;
 		}
 		private void RevertClockSettings()
 		{
-			this.Throttle.Frequencies.HighEngineClock = this.Throttle.Clock.DefaultEngineClock;
-			this.Throttle.Frequencies.HighMemoryClock = this.Throttle.Clock.DefaultMemoryClock;
-			this.Throttle.Clock.LastHighPll = 0u;
+			this.Tuner.Frequencies.HighEngineClock = this.Tuner.Clock.DefaultEngineClock;
+			this.Tuner.Frequencies.HighMemoryClock = this.Tuner.Clock.DefaultMemoryClock;
+			this.Tuner.Clock.LastHighPll = 0u;
 		}
 		private void ReapplyClockIfEnabled()
 		{
-			if (this.Throttle.DeviceFound)
+			if (this.Tuner.DeviceFound)
 			{
-				if ((this.Throttle.Frequencies.HighEngineClock != this.Throttle.Clock.DefaultEngineClock) || (this.Throttle.Frequencies.HighMemoryClock != this.Throttle.Clock.DefaultMemoryClock))
+				if ((this.Tuner.Frequencies.HighEngineClock != this.Tuner.Clock.DefaultEngineClock) || (this.Tuner.Frequencies.HighMemoryClock != this.Tuner.Clock.DefaultMemoryClock))
 				{
 					this.RevertClockSettings();
 				}
-				this.Throttle.RefreshClockDisplay();
+				this.Tuner.RefreshClockDisplay();
 			}
 		}
 		private void OnMaxClockCheckChanged(object sender, EventArgs e)
@@ -439,13 +439,13 @@ namespace ZalneNo
 			{
 				this.TrayMenuItemA.Checked = false;
 				this.RevertClockSettings();
-				this.Throttle.RefreshClockDisplay();
+				this.Tuner.RefreshClockDisplay();
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
 				return;
 			}
 			this.TrayMenuItemA.Checked = true;
 			this.ApplyClockSettings();
-			this.Throttle.RefreshClockDisplay();
+			this.Tuner.RefreshClockDisplay();
 			this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "1");
 		}
 		private void ToggleMaxClockCheck(object sender, EventArgs e)
@@ -469,11 +469,11 @@ namespace ZalneNo
 		private void RefreshClockLabel()
 		{
 			Label label = this.trayLabelB;
-			uint num = this.Throttle.Frequencies.MaxCoreClock;
+			uint num = this.Tuner.Frequencies.MaxCoreClock;
 			uint num2 = num / 100u;
 			string text = "(" + num2.ToString();
 			string separator = ".00 MHz / ";
-			uint num3 = this.Throttle.Frequencies.MaxMemoryClock;
+			uint num3 = this.Tuner.Frequencies.MaxMemoryClock;
 			label.Text = text + separator + (num3 / 100u).ToString() + ".00 MHz)";
 		}
 		private void LoadColorSettings()

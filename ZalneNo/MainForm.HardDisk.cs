@@ -21,7 +21,7 @@ namespace ZalneNo
 			{
 				if (this.Core0ComboB.Enabled && this.Core0ComboB.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[0])
+					if (this.VoltageControl.TableValid[0])
 					{
 						this.ApplyFlag(0);
 					}
@@ -32,7 +32,7 @@ namespace ZalneNo
 				}
 				if (this.Core1ComboA.Enabled && this.Core1ComboA.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[1])
+					if (this.VoltageControl.TableValid[1])
 					{
 						this.ApplyFlag(1);
 					}
@@ -43,7 +43,7 @@ namespace ZalneNo
 				}
 				if (this.Core2ComboA.Enabled && this.Core2ComboA.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[2])
+					if (this.VoltageControl.TableValid[2])
 					{
 						this.ApplyFlag(2);
 					}
@@ -54,7 +54,7 @@ namespace ZalneNo
 				}
 				if (this.Core3ComboA.Enabled && this.Core3ComboA.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[3])
+					if (this.VoltageControl.TableValid[3])
 					{
 						this.ApplyFlag(3);
 					}
@@ -65,7 +65,7 @@ namespace ZalneNo
 				}
 				if (this.Core4ComboA.Enabled && this.Core4ComboA.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[4])
+					if (this.VoltageControl.TableValid[4])
 					{
 						this.ApplyFlag(4);
 					}
@@ -76,7 +76,7 @@ namespace ZalneNo
 				}
 				if (this.Core5ComboA.Enabled && this.Core5ComboA.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[5])
+					if (this.VoltageControl.TableValid[5])
 					{
 						this.ApplyFlag(5);
 					}
@@ -87,7 +87,7 @@ namespace ZalneNo
 				}
 				if (this.Core6ComboB.Enabled && this.Core6ComboB.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[6])
+					if (this.VoltageControl.TableValid[6])
 					{
 						this.ApplyFlag(6);
 					}
@@ -98,7 +98,7 @@ namespace ZalneNo
 				}
 				if (this.Core7ComboB.Enabled && this.Core7ComboB.ForeColor == Color.ForestGreen)
 				{
-					if (this.HardDisk.TableValid[7])
+					if (this.VoltageControl.TableValid[7])
 					{
 						this.ApplyFlag(7);
 					}
@@ -113,20 +113,20 @@ namespace ZalneNo
 
 		private void ApplyFlag(int index)
 		{
-			this.SetComboSelection(index, this.HardDisk.VidTable[index], this.HardDisk.VidTableOffsets[index]);
+			this.SetComboSelection(index, this.VoltageControl.VidTable[index], this.VoltageControl.VidTableOffsets[index]);
 			this.SetComboGray(index);
 		}
 
 		private void InitializeControls()
 		{
-			this.ProfileLabelB.Text = this.PowerPlan.DriveModel;
+			this.ProfileLabelB.Text = this.DiskDrive.DriveModel;
 			string[] details = new string[6];
 			details[0] = "Physical Hard Drive 0 details\n  Model: ";
-			details[1] = this.PowerPlan.DriveModel;
+			details[1] = this.DiskDrive.DriveModel;
 			details[2] = "\n  Serial Number: ";
-			details[3] = this.PowerPlan.DriveSerial;
+			details[3] = this.DiskDrive.DriveSerial;
 			details[4] = DriveFirmwarePrefix;
-			details[5] = this.PowerPlan.DriveFirmware;
+			details[5] = this.DiskDrive.DriveFirmware;
 			this.toolTip.SetToolTip(this.profilePictureBoxE, string.Concat(details));
 			string text = this.Config.ReadValue("HDControl", HDidleTimeOnlie, "");
 			bool invalid = false;
@@ -142,12 +142,12 @@ namespace ZalneNo
 			}
 			if (invalid)
 			{
-				this.PowerPlan.IdleTimeAc = 0;
+				this.DiskDrive.IdleTimeAc = 0;
 				this.Config.WriteValue("HDControl", HDidleTimeOnlie, "0");
 			}
 			else
 			{
-				this.PowerPlan.IdleTimeAc = b;
+				this.DiskDrive.IdleTimeAc = b;
 			}
 			text = this.Config.ReadValue("HDControl", HDidleTimeBattery, "");
 			invalid = false;
@@ -163,23 +163,23 @@ namespace ZalneNo
 			}
 			if (!invalid)
 			{
-				this.PowerPlan.IdleTimeBattery = b;
+				this.DiskDrive.IdleTimeBattery = b;
 			}
 			else
 			{
 				// An unreadable or invalid battery idle value falls back to 241, while a bad mains
 				// value falls back to 0.
-				this.PowerPlan.IdleTimeBattery = 241;
+				this.DiskDrive.IdleTimeBattery = 241;
 				this.Config.WriteValue("HDControl", HDidleTimeBattery, "241");
 			}
-			this.voltageComboA.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeAc);
-			this.voltageComboB.SelectedIndex = (int)this.ToComboIndex(this.PowerPlan.IdleTimeBattery);
+			this.voltageComboA.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeAc);
+			this.voltageComboB.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeBattery);
 			// Handlers are attached only after the initial selections are made, so loading the
 			// stored settings does not write them back or re-apply them.
 			this.voltageComboA.SelectedIndexChanged += new EventHandler(this.OnDriveIdleChanged);
 			this.voltageComboB.SelectedIndexChanged += new EventHandler(this.OnDriveAcousticChanged);
-			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.PowerPlan.DriveModel + DriveIdleTimeHintEnd);
-			if (this.PowerPlan.AcousticState != 255)
+			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.DiskDrive.DriveModel + DriveIdleTimeHintEnd);
+			if (this.DiskDrive.AcousticState != 255)
 			{
 				text = this.Config.ReadValue("HDControl", HDacousticManagement, "");
 				invalid = false;
@@ -200,14 +200,14 @@ namespace ZalneNo
 				}
 				if (invalid)
 				{
-					this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+					this.Config.WriteValue("HDControl", HDacousticManagement, this.DiskDrive.AcousticLevel.ToString());
 				}
-				else if (this.PowerPlan.AcousticLevel != b && !this.PowerPlan.SetAcousticLevel(b))
+				else if (this.DiskDrive.AcousticLevel != b && !this.DiskDrive.SetAcousticLevel(b))
 				{
-					this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+					this.Config.WriteValue("HDControl", HDacousticManagement, this.DiskDrive.AcousticLevel.ToString());
 				}
-				this.voltageComboC.Items.Insert(0, "default (" + this.PowerPlan.DefaultAcousticLevel + ")");
-				switch (this.PowerPlan.AcousticState)
+				this.voltageComboC.Items.Insert(0, "default (" + this.DiskDrive.DefaultAcousticLevel + ")");
+				switch (this.DiskDrive.AcousticState)
 				{
 				case 0:
 					this.apmValue = 0;
@@ -226,25 +226,25 @@ namespace ZalneNo
 				// index 3. apmValue is 2 here, so a later failed change falls back to item 2, not
 				// to the custom item.
 				default:
-					this.voltageComboC.Items.Insert(3, "custom (" + this.PowerPlan.AcousticLevel + ")");
+					this.voltageComboC.Items.Insert(3, "custom (" + this.DiskDrive.AcousticLevel + ")");
 					this.apmValue = 2;
 					this.voltageComboC.SelectedIndex = 3;
-					this.PowerPlan.CustomAcousticLevel = this.PowerPlan.AcousticLevel;
+					this.DiskDrive.CustomAcousticLevel = this.DiskDrive.AcousticLevel;
 					break;
 				}
 				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
-				this.toolTip.SetToolTip(this.acousticPictureA, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + AcousticManagementHelp);
+				this.toolTip.SetToolTip(this.acousticPictureA, "Change the Physical Drive 0 (" + this.DiskDrive.DriveModel + AcousticManagementHelp);
 			}
 			else
 			{
 				this.VoltageValueLabel.Enabled = false;
 				this.voltageComboC.Enabled = false;
-				this.toolTip.SetToolTip(this.acousticPictureA, "Physical Drive 0 (" + this.PowerPlan.DriveModel + ") doesn't support Acoustic Management.");
+				this.toolTip.SetToolTip(this.acousticPictureA, "Physical Drive 0 (" + this.DiskDrive.DriveModel + ") doesn't support Acoustic Management.");
 			}
-			if (!this.PowerPlan.ApmSupported)
+			if (!this.DiskDrive.ApmSupported)
 			{
 				this.apmComboBox.Enabled = false;
-				this.toolTip.SetToolTip(this.apmPictureBox, "Physical Drive 0 (" + this.PowerPlan.DriveModel + DriveNoApmSuffix);
+				this.toolTip.SetToolTip(this.apmPictureBox, "Physical Drive 0 (" + this.DiskDrive.DriveModel + DriveNoApmSuffix);
 			}
 			else
 			{
@@ -268,12 +268,12 @@ namespace ZalneNo
 				if (invalid)
 				{
 					this.apmComboBox.SelectedIndex = 1;
-					this.PowerPlan.ApmLevel = 128;
+					this.DiskDrive.ApmLevel = 128;
 					this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", "128");
 				}
 				else
 				{
-					this.PowerPlan.ApmLevel = b;
+					this.DiskDrive.ApmLevel = b;
 					switch (b)
 					{
 					case 1:
@@ -286,7 +286,7 @@ namespace ZalneNo
 						this.apmComboBox.SelectedIndex = 2;
 						break;
 					default:
-						this.PowerPlan.CustomApmLevel = b;
+						this.DiskDrive.CustomApmLevel = b;
 						// A nonstandard APM level becomes a fourth combo entry.
 						// OnAdvancedPowerChanged reads it back from CustomApmLevel for any index
 						// of 3 or above.
@@ -296,7 +296,7 @@ namespace ZalneNo
 					}
 				}
 				this.apmComboBox.SelectedIndexChanged += new EventHandler(this.OnAdvancedPowerChanged);
-				this.toolTip.SetToolTip(this.apmPictureBox, "Change the Physical Drive 0 (" + this.PowerPlan.DriveModel + ApmHelpText);
+				this.toolTip.SetToolTip(this.apmPictureBox, "Change the Physical Drive 0 (" + this.DiskDrive.DriveModel + ApmHelpText);
 			}
 			this.ScheduleRefresh();
 		}
@@ -306,24 +306,24 @@ namespace ZalneNo
 			switch (this.apmComboBox.SelectedIndex)
 			{
 			case 0:
-				this.PowerPlan.ApmLevel = 1;
+				this.DiskDrive.ApmLevel = 1;
 				break;
 			case 1:
-				this.PowerPlan.ApmLevel = 128;
+				this.DiskDrive.ApmLevel = 128;
 				break;
 			case 2:
-				this.PowerPlan.ApmLevel = 254;
+				this.DiskDrive.ApmLevel = 254;
 				break;
 			default:
-				this.PowerPlan.ApmLevel = this.PowerPlan.CustomApmLevel;
+				this.DiskDrive.ApmLevel = this.DiskDrive.CustomApmLevel;
 				break;
 			}
-			this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", (int)this.PowerPlan.ApmLevel);
-			this.CpuHelper.RestartTimer();
+			this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", (int)this.DiskDrive.ApmLevel);
+			this.PowerSource.RestartTimer();
 			this.policyLevel = 3;
-			this.PowerPlan.Busy = true;
+			this.DiskDrive.Busy = true;
 			this.ScheduleRefresh();
-			this.PowerPlan.Busy = false;
+			this.DiskDrive.Busy = false;
 		}
 
 		/// <summary>
@@ -456,24 +456,24 @@ namespace ZalneNo
 			}
 			if (x)
 			{
-				this.PowerPlan.IdleTimeBattery = b;
+				this.DiskDrive.IdleTimeBattery = b;
 				this.Config.WriteValue("HDControl", HDidleTimeBattery, b.ToString());
 			}
 			else
 			{
-				this.PowerPlan.IdleTimeAc = b;
+				this.DiskDrive.IdleTimeAc = b;
 				this.Config.WriteValue("HDControl", HDidleTimeOnlie, b.ToString());
 			}
-			this.CpuHelper.RestartTimer();
+			this.PowerSource.RestartTimer();
 			this.policyLevel = 3;
-			this.PowerPlan.Busy = true;
+			this.DiskDrive.Busy = true;
 			this.ScheduleRefresh();
-			this.PowerPlan.Busy = false;
+			this.DiskDrive.Busy = false;
 		}
 
 		private void ScheduleRefresh()
 		{
-			if (this.CpuHelper.OnAcPower)
+			if (this.PowerSource.OnAcPower)
 			{
 				// policyLevel records which power source's idle time was last applied (1 = mains,
 				// 0 = battery), so a repeat call on the same source returns without touching the
@@ -483,7 +483,7 @@ namespace ZalneNo
 				{
 					return;
 				}
-				if (this.PowerPlan.SetIdleTime(this.PowerPlan.IdleTimeAc))
+				if (this.DiskDrive.SetIdleTime(this.DiskDrive.IdleTimeAc))
 				{
 					this.policyLevel = 1;
 					this.acousticMode = 0;
@@ -506,7 +506,7 @@ namespace ZalneNo
 				{
 					return;
 				}
-				if (this.PowerPlan.SetIdleTime(this.PowerPlan.IdleTimeBattery))
+				if (this.DiskDrive.SetIdleTime(this.DiskDrive.IdleTimeBattery))
 				{
 					this.policyLevel = 0;
 					this.acousticMode = 0;
@@ -527,7 +527,7 @@ namespace ZalneNo
 			switch (this.voltageComboC.SelectedIndex)
 			{
 			case 0:
-				b = this.PowerPlan.DefaultAcousticLevel;
+				b = this.DiskDrive.DefaultAcousticLevel;
 				break;
 			case 1:
 				b = 128;
@@ -536,13 +536,13 @@ namespace ZalneNo
 				b = 254;
 				break;
 			default:
-				b = this.PowerPlan.CustomAcousticLevel;
+				b = this.DiskDrive.CustomAcousticLevel;
 				break;
 			}
 			// Busy is set only for the duration of the drive call.
-			this.PowerPlan.Busy = true;
-			bool flag = this.PowerPlan.SetAcousticLevel(b);
-			this.PowerPlan.Busy = false;
+			this.DiskDrive.Busy = true;
+			bool flag = this.DiskDrive.SetAcousticLevel(b);
+			this.DiskDrive.Busy = false;
 			if (!flag)
 			{
 				// On failure the selection is reverted to the last accepted index. The handler is
@@ -554,31 +554,31 @@ namespace ZalneNo
 				return;
 			}
 			this.apmValue = this.voltageComboC.SelectedIndex;
-			this.Config.WriteValue("HDControl", HDacousticManagement, this.PowerPlan.AcousticLevel.ToString());
+			this.Config.WriteValue("HDControl", HDacousticManagement, this.DiskDrive.AcousticLevel.ToString());
 		}
 
 		private void LoadProcessorSettings()
 		{
 			string text = "";
 			byte b = 0;
-			this.Activity.LoadPolicy();
+			this.PolicyManager.LoadPolicy();
 			if (this.TryReadPolicyByte("ProcessorThrottleAC", ref b))
 			{
-				this.Activity.TargetState = b;
+				this.PolicyManager.TargetState = b;
 			}
 			else
 			{
-				this.Activity.TargetState = this.Activity.CurrentPolicy.AcSettings.Level;
-				this.Config.WriteValue("ProcessorPolicy", "ProcessorThrottleAC", (int)this.Activity.TargetState);
+				this.PolicyManager.TargetState = this.PolicyManager.CurrentPolicy.AcSettings.Level;
+				this.Config.WriteValue("ProcessorPolicy", "ProcessorThrottleAC", (int)this.PolicyManager.TargetState);
 			}
 			if (this.TryReadPolicyByte(ProcessorThrottleDC, ref b))
 			{
-				this.Activity.CurrentState = b;
+				this.PolicyManager.CurrentState = b;
 			}
 			else
 			{
-				this.Activity.CurrentState = this.Activity.CurrentPolicy.DcSettings.Level;
-				this.Config.WriteValue("ProcessorPolicy", ProcessorThrottleDC, (int)this.Activity.CurrentState);
+				this.PolicyManager.CurrentState = this.PolicyManager.CurrentPolicy.DcSettings.Level;
+				this.Config.WriteValue("ProcessorPolicy", ProcessorThrottleDC, (int)this.PolicyManager.CurrentState);
 			}
 			text = this.Config.ReadValue("ProcessorPolicy", ShowCPUspeedIcon, "");
 			// Any stored value other than "0" or "1", including a missing entry, turns the tray
@@ -606,18 +606,18 @@ namespace ZalneNo
 			text = this.Config.ReadValue("ProcessorPolicy", "DefPowerSchemeNumber", "");
 			try
 			{
-				this.Activity.DefaultSchemeId = Convert.ToUInt32(text);
+				this.PolicyManager.DefaultSchemeId = Convert.ToUInt32(text);
 			}
 			catch
 			{
-				this.Activity.DefaultSchemeId = this.Activity.ActivePowerProfile;
-				this.Config.WriteValue("ProcessorPolicy", "DefPowerSchemeNumber", (long)((ulong)this.Activity.ActivePowerProfile));
+				this.PolicyManager.DefaultSchemeId = this.PolicyManager.ActivePowerProfile;
+				this.Config.WriteValue("ProcessorPolicy", "DefPowerSchemeNumber", (long)((ulong)this.PolicyManager.ActivePowerProfile));
 			}
 			try
 			{
 				// If the key or its "Name" value is missing, the resulting exception is swallowed
 				// and the label keeps its previous text.
-				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + this.Activity.ActivePowerProfile.ToString());
+				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + this.PolicyManager.ActivePowerProfile.ToString());
 				this.acousticLabelD.Text = registryKey.GetValue("Name").ToString();
 				registryKey.Close();
 			}
@@ -626,30 +626,30 @@ namespace ZalneNo
 			}
 			if (this.TryReadPolicyValue(DefaultProcessorThrottleAC, 3, ref b))
 			{
-				this.Activity.MinimumState = b;
+				this.PolicyManager.MinimumState = b;
 			}
 			else
 			{
-				this.Activity.MinimumState = this.Activity.TargetState;
-				this.WritePolicyValue(DefaultProcessorThrottleAC, this.Activity.TargetState);
+				this.PolicyManager.MinimumState = this.PolicyManager.TargetState;
+				this.WritePolicyValue(DefaultProcessorThrottleAC, this.PolicyManager.TargetState);
 			}
 			if (this.TryReadPolicyValue("DefaultProcessorThrottleDC", 3, ref b))
 			{
-				this.Activity.MaximumState = b;
+				this.PolicyManager.MaximumState = b;
 			}
 			else
 			{
-				this.Activity.MaximumState = this.Activity.CurrentState;
-				this.WritePolicyValue("DefaultProcessorThrottleDC", this.Activity.CurrentState);
+				this.PolicyManager.MaximumState = this.PolicyManager.CurrentState;
+				this.WritePolicyValue("DefaultProcessorThrottleDC", this.PolicyManager.CurrentState);
 			}
 			this.FillThrottleCombos(true);
-			this.acousticComboB.SelectedIndex = (int)this.Activity.TargetState;
-			this.acousticComboA.SelectedIndex = (int)this.Activity.CurrentState;
+			this.acousticComboB.SelectedIndex = (int)this.PolicyManager.TargetState;
+			this.acousticComboA.SelectedIndex = (int)this.PolicyManager.CurrentState;
 			this.acousticComboB.SelectedIndexChanged += new EventHandler(this.OnAcThrottleChanged);
 			this.acousticComboA.SelectedIndexChanged += new EventHandler(this.OnDcThrottleChanged);
 			// A CpuModel of 0 skips the custom multiplier settings entirely, so their handler is
 			// never attached.
-			if (this.HardDisk.CpuModel == 0)
+			if (this.VoltageControl.CpuModel == 0)
 			{
 				return;
 			}
@@ -657,19 +657,19 @@ namespace ZalneNo
 			if (text == "1")
 			{
 				this.AcousticEnabled.CheckState = CheckState.Checked;
-				this.HardDisk.PendingApply = true;
+				this.VoltageControl.PendingApply = true;
 				this.DisableCustomControls();
 			}
 			else if (text == "0")
 			{
 				this.AcousticEnabled.CheckState = CheckState.Unchecked;
-				this.HardDisk.PendingApply = false;
+				this.VoltageControl.PendingApply = false;
 				this.UpdateCustomControlStates();
 			}
 			else
 			{
 				this.AcousticEnabled.CheckState = CheckState.Unchecked;
-				this.HardDisk.PendingApply = false;
+				this.VoltageControl.PendingApply = false;
 				this.UpdateCustomControlStates();
 				this.Config.WriteValue("ProcessorPolicy", ProcessorCustomMultiplier, "0");
 			}

@@ -221,19 +221,19 @@ namespace ZalneNo
                 configValue = Config.ReadValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "");
                 if (configValue == "1")
                 {
-                    HardDisk.TableValid[CheckBoxID] = true;
+                    VoltageControl.TableValid[CheckBoxID] = true;
                 }
                 else if (configValue == "0")
                 {
-                    HardDisk.TableValid[CheckBoxID] = false;
+                    VoltageControl.TableValid[CheckBoxID] = false;
                 }
                 else
                 {
                     Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
-                    HardDisk.TableValid[CheckBoxID] = false;
+                    VoltageControl.TableValid[CheckBoxID] = false;
                 }
 
-                if (!HardDisk.TableValid[CheckBoxID])
+                if (!VoltageControl.TableValid[CheckBoxID])
                 {
                     ResetEnableCheckBox(CheckBoxID);
                     continue;
@@ -245,15 +245,15 @@ namespace ZalneNo
                 {
                     multiplier = Convert.ToByte(configValue);
                     value = Convert.ToByte(voltageValue);
-                    if (multiplier < HardDisk.MinVid)
+                    if (multiplier < VoltageControl.MinVid)
                     {
                         invalid = true;
                     }
-                    else if (multiplier > HardDisk.MaxVid)
+                    else if (multiplier > VoltageControl.MaxVid)
                     {
                         invalid = true;
                     }
-                    else if (value > HardDisk.StartIndex)
+                    else if (value > VoltageControl.StartIndex)
                     {
                         invalid = true;
                     }
@@ -269,7 +269,7 @@ namespace ZalneNo
 
                 if (invalid)
                 {
-                    HardDisk.TableValid[CheckBoxID] = false;
+                    VoltageControl.TableValid[CheckBoxID] = false;
                     ResetEnableCheckBox(CheckBoxID);
                 }
                 else
@@ -278,17 +278,17 @@ namespace ZalneNo
                     SetEnableCheckBox(CheckBoxID);
                     EnableCoreControls(CheckBoxID);
                     StoreComboValues(CheckBoxID);
-                    HardDisk.TableValid[CheckBoxID] = true;
+                    VoltageControl.TableValid[CheckBoxID] = true;
                 }
             }
         }
 
         /// <summary>
-        /// This functions sets the ComboBox_SelectedIndex based on HardDisk.VidTable and HardDisk.VidTableOffsets
+        /// This functions sets the ComboBox_SelectedIndex based on VoltageControl.VidTable and VoltageControl.VidTableOffsets
         /// </summary>
         /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
-        /// <param name="BusSpeedIndex">Input as byte based on HardDisk.VidTable</param>
-        /// <param name="BusVoltageIndex">Input as byte based on HardDisk.VidTableOffsets</param>
+        /// <param name="BusSpeedIndex">Input as byte based on VoltageControl.VidTable</param>
+        /// <param name="BusVoltageIndex">Input as byte based on VoltageControl.VidTableOffsets</param>
         private void SetComboSelection(int CheckBoxID, byte BusSpeedIndex, byte BusVoltageIndex)
         {
             int InputValue = CheckBoxID;
@@ -296,42 +296,42 @@ namespace ZalneNo
             {
                 case 0:
                     Core0ComboB.SelectedIndex = BusSpeedIndex;
-                    Core0ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core0ComboA.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 1:
                     Core1ComboA.SelectedIndex = BusSpeedIndex;
-                    Core1ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core1ComboB.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 2:
                     Core2ComboA.SelectedIndex = BusSpeedIndex;
-                    Core2ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core2ComboB.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 3:
                     Core3ComboA.SelectedIndex = BusSpeedIndex;
-                    Core3ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core3ComboB.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 4:
                     Core4ComboA.SelectedIndex = BusSpeedIndex;
-                    Core4ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core4ComboB.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 5:
                     Core5ComboA.SelectedIndex = BusSpeedIndex;
-                    Core5ComboB.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core5ComboB.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 6:
                     Core6ComboB.SelectedIndex = BusSpeedIndex;
-                    Core6ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core6ComboA.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 case 7:
                     Core7ComboB.SelectedIndex = BusSpeedIndex;
-                    Core7ComboA.SelectedIndex = BusVoltageIndex - HardDisk.MinVid;
+                    Core7ComboA.SelectedIndex = BusVoltageIndex - VoltageControl.MinVid;
                     return;
 
                 default:
@@ -414,7 +414,7 @@ namespace ZalneNo
         }
 
         /// <summary>
-        /// This functions stores the ComboBox values of the CheckBoxID in HardDisk.VidTable and HardDisk.VidTableOffsets
+        /// This functions stores the ComboBox values of the CheckBoxID in VoltageControl.VidTable and VoltageControl.VidTableOffsets
         /// </summary>
         /// <param name="InputValue">Input as int based on the CheckBoxNumber from 0 to 7</param>
         private void StoreComboValues(int InputValue)
@@ -422,36 +422,36 @@ namespace ZalneNo
             switch (InputValue)
             {
                 case 0:
-                    HardDisk.VidTable[0] = (byte)Core0ComboB.SelectedIndex;
-                    HardDisk.VidTableOffsets[0] = (byte)(Core0ComboA.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[0] = (byte)Core0ComboB.SelectedIndex;
+                    VoltageControl.VidTableOffsets[0] = (byte)(Core0ComboA.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 1:
-                    HardDisk.VidTable[1] = (byte)Core1ComboA.SelectedIndex;
-                    HardDisk.VidTableOffsets[1] = (byte)(Core1ComboB.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[1] = (byte)Core1ComboA.SelectedIndex;
+                    VoltageControl.VidTableOffsets[1] = (byte)(Core1ComboB.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 2:
-                    HardDisk.VidTable[2] = (byte)Core2ComboA.SelectedIndex;
-                    HardDisk.VidTableOffsets[2] = (byte)(Core2ComboB.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[2] = (byte)Core2ComboA.SelectedIndex;
+                    VoltageControl.VidTableOffsets[2] = (byte)(Core2ComboB.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 3:
-                    HardDisk.VidTable[3] = (byte)Core3ComboA.SelectedIndex;
-                    HardDisk.VidTableOffsets[3] = (byte)(Core3ComboB.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[3] = (byte)Core3ComboA.SelectedIndex;
+                    VoltageControl.VidTableOffsets[3] = (byte)(Core3ComboB.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 4:
-                    HardDisk.VidTable[4] = (byte)Core4ComboA.SelectedIndex;
-                    HardDisk.VidTableOffsets[4] = (byte)(Core4ComboB.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[4] = (byte)Core4ComboA.SelectedIndex;
+                    VoltageControl.VidTableOffsets[4] = (byte)(Core4ComboB.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 5:
-                    HardDisk.VidTable[5] = (byte)Core5ComboA.SelectedIndex;
-                    HardDisk.VidTableOffsets[5] = (byte)(Core5ComboB.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[5] = (byte)Core5ComboA.SelectedIndex;
+                    VoltageControl.VidTableOffsets[5] = (byte)(Core5ComboB.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 6:
-                    HardDisk.VidTable[6] = (byte)Core6ComboB.SelectedIndex;
-                    HardDisk.VidTableOffsets[6] = (byte)(Core6ComboA.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[6] = (byte)Core6ComboB.SelectedIndex;
+                    VoltageControl.VidTableOffsets[6] = (byte)(Core6ComboA.SelectedIndex + VoltageControl.MinVid);
                     return;
                 case 7:
-                    HardDisk.VidTable[7] = (byte)Core7ComboB.SelectedIndex;
-                    HardDisk.VidTableOffsets[7] = (byte)(Core7ComboA.SelectedIndex + HardDisk.MinVid);
+                    VoltageControl.VidTable[7] = (byte)Core7ComboB.SelectedIndex;
+                    VoltageControl.VidTableOffsets[7] = (byte)(Core7ComboA.SelectedIndex + VoltageControl.MinVid);
                     return;
                 default:
                     return;
@@ -464,14 +464,14 @@ namespace ZalneNo
         /// <param name="CheckBoxID">Input as int based on the CheckBoxNumber from 0 to 7</param>
         private void SaveVoltageToConfig(int CheckBoxID)
         {
-            if (!HardDisk.TableValid[CheckBoxID])
+            if (!VoltageControl.TableValid[CheckBoxID])
             {
                 Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "0");
                 return;
             }
             Config.WriteValue(CPUVoltage, "CPUVoltageEnable" + CheckBoxID.ToString(), "1");
-            Config.WriteValue(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), HardDisk.VidTableOffsets[CheckBoxID].ToString());
-            Config.WriteValue(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), HardDisk.VidTable[CheckBoxID].ToString());
+            Config.WriteValue(CPUVoltage, CPUVoltageMultiplier + CheckBoxID.ToString(), VoltageControl.VidTableOffsets[CheckBoxID].ToString());
+            Config.WriteValue(CPUVoltage, "CPUVoltageValue" + CheckBoxID.ToString(), VoltageControl.VidTable[CheckBoxID].ToString());
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ZalneNo
 
 		public void ShowMainWindow()
 		{
-			bool flag = this.HardDisk.CpuModel != 0;
+			bool flag = this.VoltageControl.CpuModel != 0;
 			if (flag)
 			{
 				this.UpdateMultiplierLabels();
@@ -57,7 +57,7 @@ namespace ZalneNo
                 this.FanControlProcess.Exited -= this.OnExitClick;
                 this.FanControlProcess.Kill();
                 this.FanControlProcess.Close();
-                this.Processor = null;
+                this.Messenger = null;
             }
             catch
             {
@@ -68,10 +68,10 @@ namespace ZalneNo
         private void OnMonitorTick(object sender, EventArgs e)
         {
             this.updateTimer.Enabled = false;
-            bool hasCpuModel = this.HardDisk.CpuModel != 0;
+            bool hasCpuModel = this.VoltageControl.CpuModel != 0;
             if (hasCpuModel)
             {
-                this.HardDisk.ApplyVidChanges();
+                this.VoltageControl.ApplyVidChanges();
             }
             this.fanOffLevel += 1;
             if (this.fanOffLevel < 4)
@@ -82,13 +82,13 @@ namespace ZalneNo
             this.fanOffLevel = 0;
             try
             {
-                bool deviceFound = this.Throttle.DeviceFound;
+                bool deviceFound = this.Tuner.DeviceFound;
                 if (deviceFound)
                 {
                     bool startMinimized = this.StartMinimized;
                     if (startMinimized)
                     {
-                        this.Throttle.UpdateIndicator();
+                        this.Tuner.UpdateIndicator();
                     }
                     else
                     {
@@ -97,32 +97,32 @@ namespace ZalneNo
                         {
                             if (this.IdleTimeMilliseconds() > this.IdleMinutes)
                             {
-                                this.Throttle.UpdateIndicator();
+                                this.Tuner.UpdateIndicator();
                             }
                             else
                             {
-                                this.Throttle.RefreshClockDisplay();
+                                this.Tuner.RefreshClockDisplay();
                             }
                         }
                         else
                         {
-                            this.Throttle.LoadClockState();
+                            this.Tuner.LoadClockState();
                         }
                     }
                 }
-                bool probeSucceeded = this.Throttle.ProbeSucceeded;
+                bool probeSucceeded = this.Tuner.ProbeSucceeded;
                 if (probeSucceeded)
                 {
-                    bool thermalAlarm = this.Throttle.ThermalAlarm;
+                    bool thermalAlarm = this.Tuner.ThermalAlarm;
                     if (thermalAlarm)
                     {
-                        this.Throttle.RecordSmbusResult(this.FanOffTemperatureValue, this.FanOnTemperatureValue);
-                        this.Processor.SignalShutdownWindow();
+                        this.Tuner.RecordSmbusResult(this.FanOffTemperatureValue, this.FanOnTemperatureValue);
+                        this.Messenger.SignalShutdownWindow();
                         this.UpdateTooltip();
                     }
                     else
                     {
-                        this.Throttle.ReadThermalSensors();
+                        this.Tuner.ReadThermalSensors();
                     }
                     this.UpdateTrayIcon();
                 }
@@ -136,13 +136,13 @@ namespace ZalneNo
                 if (this.idleLimit > 5)
                 {
                     this.idleLimit = 0;
-                    this.CpuHelper.UpdatePowerStatus();
-                    bool refreshNeeded = this.PowerPlan.ProfileChanged;
+                    this.PowerSource.UpdatePowerStatus();
+                    bool refreshNeeded = this.DiskDrive.ProfileChanged;
                     if (refreshNeeded)
                     {
                         this.ScheduleRefresh();
                     }
-                    bool canWritePolicy = this.Activity.CanWritePolicy;
+                    bool canWritePolicy = this.PolicyManager.CanWritePolicy;
                     if (canWritePolicy)
                     {
                         this.LoadCPUSpeed(false);
@@ -154,15 +154,15 @@ namespace ZalneNo
                     bool flag2 = this.fanOnLevel == 101;
                     if (flag2)
                     {
-                        bool cz = this.PowerPlan.SmartAvailable;
+                        bool cz = this.DiskDrive.SmartAvailable;
                         if (cz)
                         {
-                            bool flag3 = !this.PowerPlan.SmartEnabled;
+                            bool flag3 = !this.DiskDrive.SmartEnabled;
                             if (flag3)
                             {
-                                this.PowerPlan.EnableSmart();
+                                this.DiskDrive.EnableSmart();
                             }
-                            this.PowerPlan.CheckSmartStatus();
+                            this.DiskDrive.CheckSmartStatus();
                         }
                     }
                     else
@@ -188,18 +188,18 @@ namespace ZalneNo
         }
         private void RefreshDisplay()
         {
-            bool probeSucceeded = this.Throttle.ProbeSucceeded;
+            bool probeSucceeded = this.Tuner.ProbeSucceeded;
             if (probeSucceeded)
             {
                 this.UpdateTemperatureLabels();
             }
-            bool flag = this.HardDisk.CpuModel != 0;
+            bool flag = this.VoltageControl.CpuModel != 0;
             if (flag)
             {
                 this.CopyLabelStyle();
             }
             this.UpdateCpuLabels();
-            bool deviceFound = this.Throttle.DeviceFound;
+            bool deviceFound = this.Tuner.DeviceFound;
             if (deviceFound)
             {
                 this.UpdateBusSpeedLabel();
@@ -207,17 +207,17 @@ namespace ZalneNo
         }
         private void UpdateTemperatureLabels()
         {
-            this.generalLabelA.ForeColor = this.GetHeatColor((uint)this.Throttle.Temperature, 40u, 60u);
-            this.generalLabelA.Text = this.Throttle.Temperature.ToString() + "°C";
-            this.generalLabelB.ForeColor = this.GetHeatColor((uint)this.Throttle.SensorReading, 40u, 60u);
-            this.generalLabelB.Text = this.Throttle.SensorReading.ToString() + "°C";
+            this.generalLabelA.ForeColor = this.GetHeatColor((uint)this.Tuner.Temperature, 40u, 60u);
+            this.generalLabelA.Text = this.Tuner.Temperature.ToString() + "°C";
+            this.generalLabelB.ForeColor = this.GetHeatColor((uint)this.Tuner.SensorReading, 40u, 60u);
+            this.generalLabelB.Text = this.Tuner.SensorReading.ToString() + "°C";
         }
         public uint QueryCpuLoad() //takes cpu usage
         {
             uint result;
             try
             {
-                result = (uint)Config2.Query();
+                result = (uint)CpuLoad.Query();
                 return result;
             }
             catch
@@ -228,8 +228,8 @@ namespace ZalneNo
         }
         private void UpdateCpuLabels()
         {
-            bool needsReapply = this.Activity.NeedsReapply;
-            if (!needsReapply || this.HardDisk.PendingApply || this.checkWindow != null)
+            bool needsReapply = this.PolicyManager.NeedsReapply;
+            if (!needsReapply || this.VoltageControl.PendingApply || this.checkWindow != null)
             {
                 this.CpuSpeed = this.QueryCpuLoad();
             }
@@ -244,23 +244,23 @@ namespace ZalneNo
             this.apmLabelQ.Text = this.profileLabelH.Text;
             this.apmLabelP.ForeColor = this.profileLabelH.ForeColor;
             this.apmLabelP.Text = this.profileLabelH.Text;
-            bool hasCpuModel = this.HardDisk.CpuModel != 0;
+            bool hasCpuModel = this.VoltageControl.CpuModel != 0;
             if (hasCpuModel)
             {
                 uint multiplier = (this.lastSpeed.Edx + 25u) / 100u;
                 this.profileLabelH.Text = this.profileLabelH.Text + " (" + multiplier + "x)";
             }
-            bool canWritePolicy = this.Activity.CanWritePolicy;
+            bool canWritePolicy = this.PolicyManager.CanWritePolicy;
             if (canWritePolicy)
             {
-                bool onAcPower = this.CpuHelper.OnAcPower;
+                bool onAcPower = this.PowerSource.OnAcPower;
                 if (onAcPower)
                 {
-                    this.profileLabelG.Text = this.GetPowerModeName(this.Activity.TargetState);
+                    this.profileLabelG.Text = this.GetPowerModeName(this.PolicyManager.TargetState);
                 }
                 else
                 {
-                    this.profileLabelG.Text = this.GetPowerModeName(this.Activity.CurrentState);
+                    this.profileLabelG.Text = this.GetPowerModeName(this.PolicyManager.CurrentState);
                 }
             }
             this.apmLabelB.Text = this.profileLabelG.Text;
@@ -302,22 +302,22 @@ namespace ZalneNo
         }
         public void UpdateMultiplierLabels()
         {
-            this.StatusLabel.ForeColor = this.GetHeatColor(this.HardDisk.VidCode, 0u, this.HardDisk.StartIndex);
-            this.StatusLabel.Text = this.HardDisk.GetVoltageText(this.HardDisk.VidCode);
+            this.StatusLabel.ForeColor = this.GetHeatColor(this.VoltageControl.VidCode, 0u, this.VoltageControl.StartIndex);
+            this.StatusLabel.Text = this.VoltageControl.GetVoltageText(this.VoltageControl.VidCode);
             this.SettingsLabelL.ForeColor = this.StatusLabel.ForeColor;
             this.SettingsLabelL.Text = this.StatusLabel.Text;
-            this.ApmValueLabel.ForeColor = this.GetHeatColor(this.HardDisk.StepCode, this.HardDisk.MinVid, this.HardDisk.MaxVid);
-            this.ApmValueLabel.Text = this.HardDisk.StepCode.ToString() + "x";
+            this.ApmValueLabel.ForeColor = this.GetHeatColor(this.VoltageControl.StepCode, this.VoltageControl.MinVid, this.VoltageControl.MaxVid);
+            this.ApmValueLabel.Text = this.VoltageControl.StepCode.ToString() + "x";
             this.SettingsLabelN.ForeColor = this.ApmValueLabel.ForeColor;
             this.SettingsLabelN.Text = this.ApmValueLabel.Text;
         }
         private void UpdateTooltip()
         {
-            bool flag = this.hddLimit != this.Throttle.ThrottleLevel;
+            bool flag = this.hddLimit != this.Tuner.ThrottleLevel;
             if (flag)
             {
-                this.hddLimit = this.Throttle.ThrottleLevel;
-                bool flag2 = this.Throttle.ThrottleLevel == 0;
+                this.hddLimit = this.Tuner.ThrottleLevel;
+                bool flag2 = this.Tuner.ThrottleLevel == 0;
                 if (flag2)
                 {
                     this.toolTip.SetToolTip(this.trayPictureBoxD, FanStoppedStatus);
@@ -343,42 +343,42 @@ namespace ZalneNo
                     this.lastCheckTime = this.lastSpeed.Edx;
                     this.statusMessage = "Clock: " + this.lastSpeed.Edx.ToString() + "MHz";
                     this.speedValue = (this.lastSpeed.Edx + 25u) / 100u;
-                    bool hasCpuModel = this.HardDisk.CpuModel != 0;
+                    bool hasCpuModel = this.VoltageControl.CpuModel != 0;
                     if (hasCpuModel)
                     {
                         this.statusMessage = this.statusMessage + " (" + this.speedValue + "x)";
                     }
                     this.trayShown = true;
                 }
-                bool flag2 = this.HardDisk.CpuModel != 0 && this.voltageLevel != this.HardDisk.VidCode;
+                bool flag2 = this.VoltageControl.CpuModel != 0 && this.voltageLevel != this.VoltageControl.VidCode;
                 if (flag2)
                 {
-                    this.voltageLevel = this.HardDisk.VidCode;
-                    this.iniPath = "\nVoltage: " + this.HardDisk.GetVoltageText(this.HardDisk.VidCode);
+                    this.voltageLevel = this.VoltageControl.VidCode;
+                    this.iniPath = "\nVoltage: " + this.VoltageControl.GetVoltageText(this.VoltageControl.VidCode);
                     this.trayShown = true;
                 }
-                bool deviceFound = this.Throttle.DeviceFound;
+                bool deviceFound = this.Tuner.DeviceFound;
                 if (deviceFound)
                 {
-                    bool flag4 = this.checkInterval != this.Throttle.Clock.EngineClock || this.countdownSeconds != this.Throttle.Clock.MemoryClock;
+                    bool flag4 = this.checkInterval != this.Tuner.Clock.EngineClock || this.countdownSeconds != this.Tuner.Clock.MemoryClock;
                     if (flag4)
                     {
-                        this.checkInterval = this.Throttle.Clock.EngineClock;
-                        this.countdownSeconds = this.Throttle.Clock.MemoryClock;
-                        this.helpPath = "\nATI: " + this.Throttle.Clock.EngineClock / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.EngineClock % 100u) + " / " + this.Throttle.Clock.MemoryClock / 100u + "." + string.Format("{0:D2}", this.Throttle.Clock.MemoryClock % 100u) + " MHz";
+                        this.checkInterval = this.Tuner.Clock.EngineClock;
+                        this.countdownSeconds = this.Tuner.Clock.MemoryClock;
+                        this.helpPath = "\nATI: " + this.Tuner.Clock.EngineClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + " / " + this.Tuner.Clock.MemoryClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + " MHz";
                         this.trayShown = true;
                     }
                 }
                 bool smartWarningShown = this.smartWarningShown;
                 if (smartWarningShown)
                 {
-                    bool thermalAlarm = this.Throttle.ThermalAlarm;
+                    bool thermalAlarm = this.Tuner.ThermalAlarm;
                     if (thermalAlarm)
                     {
-                        bool flag7 = this.profileIndex != this.Throttle.ThrottleLevel;
+                        bool flag7 = this.profileIndex != this.Tuner.ThrottleLevel;
                         if (flag7)
                         {
-                            this.profileIndex = this.Throttle.ThrottleLevel;
+                            this.profileIndex = this.Tuner.ThrottleLevel;
                             bool flag8 = this.profileIndex == 0;
                             if (flag8)
                             {
@@ -400,7 +400,7 @@ namespace ZalneNo
                     bool flag9 = this.smartWarningShown;
                     if (flag9)
                     {
-                        bool thermalAlarm2 = this.Throttle.ThermalAlarm;
+                        bool thermalAlarm2 = this.Tuner.ThermalAlarm;
                         if (thermalAlarm2)
                         {
                             this.trayIconC.Text = this.statusMessage + this.iniPath + this.versionText;
@@ -412,28 +412,28 @@ namespace ZalneNo
                         this.UpdateClockIcon(this.speedValue);
                     }
                 }
-                bool canWritePolicy = this.Activity.CanWritePolicy;
+                bool canWritePolicy = this.PolicyManager.CanWritePolicy;
                 if (canWritePolicy)
                 {
-                    bool flag6 = this.checkRunningFlag != this.CpuHelper.OnAcPower || (this.acousticLevel != this.Activity.TargetState || this.apmLevel != this.Activity.CurrentState);
+                    bool flag6 = this.checkRunningFlag != this.PowerSource.OnAcPower || (this.acousticLevel != this.PolicyManager.TargetState || this.apmLevel != this.PolicyManager.CurrentState);
                     if (flag6)
                     {
-                        this.checkRunningFlag = this.CpuHelper.OnAcPower;
-                        this.acousticLevel = this.Activity.TargetState;
-                        this.apmLevel = this.Activity.CurrentState;
-                        bool onAcPower = this.CpuHelper.OnAcPower;
+                        this.checkRunningFlag = this.PowerSource.OnAcPower;
+                        this.acousticLevel = this.PolicyManager.TargetState;
+                        this.apmLevel = this.PolicyManager.CurrentState;
+                        bool onAcPower = this.PowerSource.OnAcPower;
                         if (onAcPower)
                         {
-                            this.trayIconB.Text = "AC: " + this.GetPowerModeName(this.Activity.TargetState) + "  <-- \nDC: " + this.GetPowerModeName(this.Activity.CurrentState);
+                            this.trayIconB.Text = "AC: " + this.GetPowerModeName(this.PolicyManager.TargetState) + "  <-- \nDC: " + this.GetPowerModeName(this.PolicyManager.CurrentState);
                         }
                         else
                         {
                             this.trayIconB.Text = string.Concat(new string[]
                             {
                                 "AC: ",
-                                this.GetPowerModeName(this.Activity.TargetState),
+                                this.GetPowerModeName(this.PolicyManager.TargetState),
                                 "\nDC: ",
-                                this.GetPowerModeName(this.Activity.CurrentState),
+                                this.GetPowerModeName(this.PolicyManager.CurrentState),
                                 "  <-- "
                             });
                         }
@@ -447,10 +447,10 @@ namespace ZalneNo
         }
         private void UpdateBusSpeedLabel()
         {
-            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.EngineClock, 10500u, 45000u);
-            this.speedStatusLabel.Text = (this.Throttle.Clock.EngineClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.EngineClock % 100u) + "MHz";
-            this.voltageLabel.ForeColor = this.GetHeatColor(this.Throttle.Clock.MemoryClock, 10500u, ClockLimitHigh);
-            this.voltageLabel.Text = (this.Throttle.Clock.MemoryClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Throttle.Clock.MemoryClock % 100u) + "MHz";
+            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.EngineClock, 10500u, 45000u);
+            this.speedStatusLabel.Text = (this.Tuner.Clock.EngineClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + "MHz";
+            this.voltageLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.MemoryClock, 10500u, ClockLimitHigh);
+            this.voltageLabel.Text = (this.Tuner.Clock.MemoryClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + "MHz";
         }
         public Color GetHeatColor(uint value, uint x, uint max)
         {
@@ -522,15 +522,15 @@ namespace ZalneNo
         }
         private void UpdateTrayIcon()
         {
-            bool flag = this.iconFlag != this.Throttle.Temperature;
+            bool flag = this.iconFlag != this.Tuner.Temperature;
             if (flag)
             {
-                this.iconFlag = this.Throttle.Temperature;
+                this.iconFlag = this.Tuner.Temperature;
                 this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
                 this.graphics = Graphics.FromImage(this.iconBitmap);
                 this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-                this.graphics.DrawString((this.Throttle.Temperature / 10).ToString() + "", this.fontDialog.Font, this.brush, -3f, 2f);
-                this.graphics.DrawString(this.Throttle.Temperature % 10 + "°", this.fontDialog.Font, this.brush, 3f, 2f);
+                this.graphics.DrawString((this.Tuner.Temperature / 10).ToString() + "", this.fontDialog.Font, this.brush, -3f, 2f);
+                this.graphics.DrawString(this.Tuner.Temperature % 10 + "°", this.fontDialog.Font, this.brush, 3f, 2f);
                 bool flag2 = this.TrayHandle != IntPtr.Zero;
                 if (flag2)
                 {

@@ -21,7 +21,7 @@ private bool TryReadPolicyValue(string split,byte maximum,ref byte zeta)// Inter
     k1=Registry.CurrentUser;
     string path="";
     path="Control Panel\\PowerCfg\\PowerPolicies\\"+
-Activity.ActivePowerProfile.ToString()+
+PolicyManager.ActivePowerProfile.ToString()+
 @"\ProcessorPolicy";
     RegistryKey sk1;
     sk1=k1.CreateSubKey(path);
@@ -50,7 +50,7 @@ private void WritePolicyValue(string split,byte val)// Internal, writes a settin
     r=Registry.CurrentUser;
     string pp="";
     pp="Control Panel\\PowerCfg\\PowerPolicies\\"+
-Activity.ActivePowerProfile.ToString()+@"\ProcessorPolicy";
+PolicyManager.ActivePowerProfile.ToString()+@"\ProcessorPolicy";
     rk=r.CreateSubKey(pp);
     rk.SetValue(split, val.ToString());
     rk.Close();
@@ -63,14 +63,14 @@ private void OnAcThrottleChanged(object sender, System.EventArgs e)
 {
  if (acousticComboB.SelectedIndex<4)
  {
-  Activity.TargetState=(byte)acousticComboB.SelectedIndex;
-  CpuHelper.UpdatePowerStatus();
+  PolicyManager.TargetState=(byte)acousticComboB.SelectedIndex;
+  PowerSource.UpdatePowerStatus();
   LoadCPUSpeed(true);
-  Config.WriteValue("ProcessorPolicy","ProcessorThrottleAC",(int)Activity.TargetState);
+  Config.WriteValue("ProcessorPolicy","ProcessorThrottleAC",(int)PolicyManager.TargetState);
  }
  else
  {
-  acousticComboB.SelectedIndex=(int)Activity.MinimumState;
+  acousticComboB.SelectedIndex=(int)PolicyManager.MinimumState;
  }
 }
 
@@ -78,14 +78,14 @@ private void OnDcThrottleChanged(object sender, System.EventArgs e)
 {
  if (acousticComboA.SelectedIndex<4)
  {
-  Activity.CurrentState=(byte)acousticComboA.SelectedIndex;
-  CpuHelper.UpdatePowerStatus();
+  PolicyManager.CurrentState=(byte)acousticComboA.SelectedIndex;
+  PowerSource.UpdatePowerStatus();
   LoadCPUSpeed(true);
-  Config.WriteValue("ProcessorPolicy",ProcessorThrottleDC,(int)Activity.CurrentState);
+  Config.WriteValue("ProcessorPolicy",ProcessorThrottleDC,(int)PolicyManager.CurrentState);
  }
  else
  {
-  acousticComboA.SelectedIndex=(int)Activity.MaximumState;
+  acousticComboA.SelectedIndex=(int)PolicyManager.MaximumState;
  }
 }
 
@@ -112,8 +112,8 @@ private void OnLevel3Click(object sender, System.EventArgs e)
 // Internal, handles selection of power scheme
 private void ApplyThrottleIndex(int a8)
 {
- CpuHelper.UpdatePowerStatus();
- if (CpuHelper.OnAcPower)
+ PowerSource.UpdatePowerStatus();
+ if (PowerSource.OnAcPower)
  {
   acousticComboB.SelectedIndex=a8;
  }
@@ -128,13 +128,13 @@ private void OnCustomCheckChanged(object sender, System.EventArgs e)
 {
  if (AcousticEnabled.CheckState==CheckState.Checked)
  {
-  HardDisk.PendingApply=true;
+  VoltageControl.PendingApply=true;
   DisableCustomControls();
   Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"1");
  }
  else
  {
-  HardDisk.PendingApply=false;
+  VoltageControl.PendingApply=false;
   UpdateCustomControlStates();
   Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"0");
   ApplyProcessorThrottle();
@@ -224,18 +224,18 @@ private void UpdateCustomControlStates()
 private void ApplyProcessorThrottle()
 {
  byte state;
- if (CpuHelper.OnAcPower)
+ if (PowerSource.OnAcPower)
  {
-  state=Activity.TargetState;
+  state=PolicyManager.TargetState;
  }
  else
  {
-  state=Activity.CurrentState;
+  state=PolicyManager.CurrentState;
  }
 
  if (state==0)
  {
-  HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+  VoltageControl.WriteMsrPair(VoltageControl.StartIndex,VoltageControl.MaxVid);
   return;
  }
  if (state==3)
@@ -243,13 +243,13 @@ private void ApplyProcessorThrottle()
   CpuSpeed=QueryCpuLoad();
   if (CpuSpeed<75)
   {
-   HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+   VoltageControl.WriteMsrPair(VoltageControl.CurrentVid,VoltageControl.MinVid);
    return;
   }
-  HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+  VoltageControl.WriteMsrPair(VoltageControl.StartIndex,VoltageControl.MaxVid);
   return;
  }
- HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+ VoltageControl.WriteMsrPair(VoltageControl.CurrentVid,VoltageControl.MinVid);
 }
 
 private void SetTrayIcon(byte color)// Internal, sets active Tray Icon
@@ -328,15 +328,15 @@ private void OnTrayCheckChanged(object sender, System.EventArgs e)
 private void ApplyCustomPolicyIfEnabled()
 {
  // Internal, Sets the MSR-Bank
- if ((HardDisk.CpuModel!=0)&&(Activity.CanWritePolicy))
+ if ((VoltageControl.CpuModel!=0)&&(PolicyManager.CanWritePolicy))
  {
-  if (CpuHelper.OnAcPower)
+  if (PowerSource.OnAcPower)
   {
-   ApplyPolicyLevel(Activity.TargetState);
+   ApplyPolicyLevel(PolicyManager.TargetState);
   }
   else
   {
-   ApplyPolicyLevel(Activity.CurrentState);
+   ApplyPolicyLevel(PolicyManager.CurrentState);
   }
  }
 }
@@ -344,20 +344,20 @@ private void ApplyCustomPolicyIfEnabled()
 // Internal, Serviceroutine to ApplyCustomPolicyIfEnabled
 private void ApplyPolicyLevel(byte s)
 {
- HardDisk.ReadMsrRegisters();
+ VoltageControl.ReadMsrRegisters();
  switch (s)
  {
   case 0:
-   if (HardDisk.StepCode!=HardDisk.MaxVid)
+   if (VoltageControl.StepCode!=VoltageControl.MaxVid)
    {
-    HardDisk.WriteMsrPair(HardDisk.StartIndex,HardDisk.MaxVid);
+    VoltageControl.WriteMsrPair(VoltageControl.StartIndex,VoltageControl.MaxVid);
    }
    return;
   case 1:
   case 2:
-   if (HardDisk.StepCode!=HardDisk.MinVid)
+   if (VoltageControl.StepCode!=VoltageControl.MinVid)
    {
-    HardDisk.WriteMsrPair(HardDisk.CurrentVid,HardDisk.MinVid);
+    VoltageControl.WriteMsrPair(VoltageControl.CurrentVid,VoltageControl.MinVid);
    }
    return;
   default:
@@ -372,19 +372,19 @@ private void InitializeCustomSettings()
  string xx;
  bool err=false;
 
- Activity.ApplyMode();
+ PolicyManager.ApplyMode();
  x=Config.ReadValue(CustDynSwitch,"CustDynSwitchEnable","");
  if (x=="1")
  {
-  Activity.IsSwitchPending=true;
+  PolicyManager.IsSwitchPending=true;
  }
  else if (x=="0")
  {
-  Activity.IsSwitchPending=false;
+  PolicyManager.IsSwitchPending=false;
  }
  else
  {
-  Activity.IsSwitchPending=false;
+  PolicyManager.IsSwitchPending=false;
   Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","0");
  }
 
@@ -392,9 +392,9 @@ private void InitializeCustomSettings()
  xx=Config.ReadValue(CustDynSwitch,"CustDynSwitchMaxMulti","");
  try
  {
-  Activity.LowThreshold=Convert.ToByte(x);
-  Activity.HighThreshold=Convert.ToByte(xx);
-  if (Activity.ContainsBothLevels(Activity.LowThreshold,Activity.HighThreshold))
+  PolicyManager.LowThreshold=Convert.ToByte(x);
+  PolicyManager.HighThreshold=Convert.ToByte(xx);
+  if (PolicyManager.ContainsBothLevels(PolicyManager.LowThreshold,PolicyManager.HighThreshold))
   {
    err=false;
   }
@@ -409,19 +409,19 @@ private void InitializeCustomSettings()
  }
  if (err)
  {
-  Config.WriteValue(CustDynSwitch,CustDynSwitchMinMulti,HardDisk.MinVid.ToString());
-  Config.WriteValue(CustDynSwitch,"CustDynSwitchMaxMulti",HardDisk.MaxVid.ToString());
-  Activity.LowThreshold=HardDisk.MinVid;
-  Activity.HighThreshold=HardDisk.MaxVid;
+  Config.WriteValue(CustDynSwitch,CustDynSwitchMinMulti,VoltageControl.MinVid.ToString());
+  Config.WriteValue(CustDynSwitch,"CustDynSwitchMaxMulti",VoltageControl.MaxVid.ToString());
+  PolicyManager.LowThreshold=VoltageControl.MinVid;
+  PolicyManager.HighThreshold=VoltageControl.MaxVid;
  }
 
  x=Config.ReadValue(CustDynSwitch,CustDynSwitchMinLoad,"");
  xx=Config.ReadValue(CustDynSwitch,"CustDynSwitchMaxLoad","");
  try
  {
-  Activity.MinRatio=Convert.ToByte(x);
-  Activity.MaxRatio=Convert.ToByte(xx);
-  if (Activity.IsValidRange(Activity.MinRatio,Activity.MaxRatio))
+  PolicyManager.MinRatio=Convert.ToByte(x);
+  PolicyManager.MaxRatio=Convert.ToByte(xx);
+  if (PolicyManager.IsValidRange(PolicyManager.MinRatio,PolicyManager.MaxRatio))
   {
    err=false;
   }
@@ -438,17 +438,17 @@ private void InitializeCustomSettings()
  {
   Config.WriteValue(CustDynSwitch,CustDynSwitchMinLoad,"40");
   Config.WriteValue(CustDynSwitch,"CustDynSwitchMaxLoad","80");
-  Activity.MinRatio=40;
-  Activity.MaxRatio=80;
+  PolicyManager.MinRatio=40;
+  PolicyManager.MaxRatio=80;
  }
 
- Activity.BuildStepsReport();
+ PolicyManager.BuildStepsReport();
  RefreshCustomLabels();
- if (Activity.IsSwitchPending)
+ if (PolicyManager.IsSwitchPending)
  {
   acousticCheckBoxB.CheckState=CheckState.Checked;
-  CpuHelper.UpdatePowerStatus();
-  Activity.ApplyPolicy();
+  PowerSource.UpdatePowerStatus();
+  PolicyManager.ApplyPolicy();
   SetCustomControlsEnabled(true);
  }
  else
@@ -482,20 +482,20 @@ private void SetCustomControlsEnabled(bool boy)
 // Internal, Registry handling for the dynamic switch Checkbox
 private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
 {
- CpuHelper.UpdatePowerStatus();
+ PowerSource.UpdatePowerStatus();
  if (acousticCheckBoxB.CheckState==CheckState.Unchecked)
  {
-  Activity.IsSwitchPending=false;
-  Activity.NeedsReapply=false;
-  Activity.ApplyPolicy();
+  PolicyManager.IsSwitchPending=false;
+  PolicyManager.NeedsReapply=false;
+  PolicyManager.ApplyPolicy();
   SetCustomControlsEnabled(false);
   Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","0");
  }
  else
  {
-  Activity.IsSwitchPending=true;
-  Activity.BuildStepsReport();
-  Activity.ApplyPolicy();
+  PolicyManager.IsSwitchPending=true;
+  PolicyManager.BuildStepsReport();
+  PolicyManager.ApplyPolicy();
   SetCustomControlsEnabled(true);
   Config.WriteValue(CustDynSwitch,"CustDynSwitchEnable","1");
  }
@@ -504,10 +504,10 @@ private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
 // Internal, show and refresh the dynamic switch values
 private void RefreshCustomLabels()
 {
-SettingsLabelD.Text=Activity.LowThreshold.ToString()+"x";
-SettingsLabelE.Text=Activity.HighThreshold.ToString()+"x";
-SettingsLabelH.Text=Activity.MinRatio.ToString()+"%";
-LabelAnchor.Text=Activity.MaxRatio.ToString()+"%";
+SettingsLabelD.Text=PolicyManager.LowThreshold.ToString()+"x";
+SettingsLabelE.Text=PolicyManager.HighThreshold.ToString()+"x";
+SettingsLabelH.Text=PolicyManager.MinRatio.ToString()+"%";
+LabelAnchor.Text=PolicyManager.MaxRatio.ToString()+"%";
 }
 
 // Internal, Setup of the lower multiplier - Label-Click
@@ -524,14 +524,14 @@ private void OnLoadListClick(object sender, System.EventArgs e)
  profileCombo.Width=40;
  profileCombo.Items.Clear();
  int selected=0;
- for (int i=0;i<Activity.LoadSamples.Length;i++)
+ for (int i=0;i<PolicyManager.LoadSamples.Length;i++)
  {
-  if (Activity.LoadSamples[i]==Activity.HighThreshold)
+  if (PolicyManager.LoadSamples[i]==PolicyManager.HighThreshold)
   {
    break;
   }
-  profileCombo.Items.Add(Activity.LoadSamples[i]);
-  if (Activity.LoadSamples[i]==Activity.LowThreshold)
+  profileCombo.Items.Add(PolicyManager.LoadSamples[i]);
+  if (PolicyManager.LoadSamples[i]==PolicyManager.LowThreshold)
   {
    selected=i;
   }
@@ -556,13 +556,13 @@ private void OnMinLoadClick(object sender, System.EventArgs e)
  profileCombo.Items.Clear();
  int selected=0;
  int count=0;
- for (int i=1;i<Activity.LoadSamples.Length;i++)
+ for (int i=1;i<PolicyManager.LoadSamples.Length;i++)
  {
-  if (Activity.LoadSamples[i]>Activity.LowThreshold)
+  if (PolicyManager.LoadSamples[i]>PolicyManager.LowThreshold)
   {
-   profileCombo.Items.Add(Activity.LoadSamples[i]);
+   profileCombo.Items.Add(PolicyManager.LoadSamples[i]);
    count++;
-   if (Activity.LoadSamples[i]==Activity.HighThreshold)
+   if (PolicyManager.LoadSamples[i]==PolicyManager.HighThreshold)
    {
     selected=count-1;
    }
@@ -587,11 +587,11 @@ private void OnMaxLoadClick(object sender, System.EventArgs e)
  profileCombo.Width=45;
  profileCombo.Items.Clear();
  int selected=0;
- int last=Activity.MaxRatio-10;
+ int last=PolicyManager.MaxRatio-10;
  for (int i=0;i<=last;i++)
  {
   profileCombo.Items.Add(i);
-  if (i==Activity.MinRatio)
+  if (i==PolicyManager.MinRatio)
   {
    selected=i;
   }

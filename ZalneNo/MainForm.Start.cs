@@ -21,17 +21,17 @@ namespace ZalneNo
 			// No policy state shown yet: the first tray update sets the menu checks and the flag
 			hddAlert = 255;
 			CpuCheckProcess = Process.GetCurrentProcess();
-			Config = new ConfigStore2(SettingsFileName);
-			Config2 = new ConfigStore();
-			CpuHelper = new PowerMonitor();
+			Config = new ConfigStore(SettingsFileName);
+			CpuLoad = new CpuLoadCounter();
+			PowerSource = new PowerMonitor();
 			Balloon = new TrayIcon(TrayIcon);
-			HardDisk = new VoltageController();
-			Throttle = new ClockTuner();
-			Activity = new ProcessorPowerManager();
-			PowerPlan = new PowerPlanWatcher();
+			VoltageControl = new VoltageController();
+			Tuner = new ClockTuner();
+			PolicyManager = new ProcessorPowerManager();
+			DiskDrive = new PhysicalDrive();
 			for (byte i = 0; i < 64; i++)
 			{
-				string voltage = HardDisk.GetVoltageText(i);
+				string voltage = VoltageControl.GetVoltageText(i);
 				Core0ComboB.Items.Add(voltage);
 				Core1ComboA.Items.Add(voltage);
 				Core2ComboA.Items.Add(voltage);
@@ -41,17 +41,17 @@ namespace ZalneNo
 				Core6ComboB.Items.Add(voltage);
 				Core7ComboB.Items.Add(voltage);
 			}
-			if (HardDisk.CpuModel != 0)
+			if (VoltageControl.CpuModel != 0)
 			{
-				HardDisk.RefreshVoltageControls();
+				VoltageControl.RefreshVoltageControls();
 				LoadVoltages();
-				pendingCounter = HardDisk.MaxVid * 100u;
+				pendingCounter = VoltageControl.MaxVid * 100u;
 			}
 			AttachVoltageTableHandlers();
-			Throttle.ScanPciDevices();
-			if (Throttle.DeviceFound)
+			Tuner.ScanPciDevices();
+			if (Tuner.DeviceFound)
 			{
-				Throttle.RunStartupChecks();
+				Tuner.RunStartupChecks();
 				LoadAtiSettings();
 				LoadMaxClock();
 			}
@@ -60,9 +60,9 @@ namespace ZalneNo
 				powerTab.Enabled = false;
 				TrayMenuItemA.Enabled = TrayMenuItemB.Enabled = TrayMenuItemC.Enabled = false;
 			}
-			if (Throttle.ProbeSucceeded)
+			if (Tuner.ProbeSucceeded)
 			{
-				Throttle.DetectThermalAlarm();
+				Tuner.DetectThermalAlarm();
 				LoadFanSettings();
 			}
 			else
@@ -70,15 +70,15 @@ namespace ZalneNo
 				fanTab.Enabled = false;
 				TrayMenuItemD.Enabled = false;
 			}
-			if (Activity.CanWritePolicy)
+			if (PolicyManager.CanWritePolicy)
 			{
 				LoadProcessorSettings();
-				if (HardDisk.CpuModel != 0)
+				if (VoltageControl.CpuModel != 0)
 				{
 					InitializeCustomSettings();
 				}
 			}
-			if (PowerPlan.ProfileChanged)
+			if (DiskDrive.ProfileChanged)
 			{
 				InitializeControls();
 				LoadSmartSettings();
@@ -139,13 +139,13 @@ namespace ZalneNo
 			{
 				FanControlProcess = new Process();
 				FanControlProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, EscortExeName);
-				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + CpuCheckProcess.Id + " " + SmbusAddressArg + Throttle.PciInfo.SmbusBase;
+				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + CpuCheckProcess.Id + " " + SmbusAddressArg + Tuner.PciInfo.SmbusBase;
 				FanControlProcess.StartInfo.UseShellExecute = false;
 				FanControlProcess.EnableRaisingEvents = true;
 				FanControlProcess.SynchronizingObject = this;
 				FanControlProcess.Exited += OnExitClick;
 				FanControlProcess.Start();
-				Processor = new WindowMessenger();
+				Messenger = new WindowMessenger();
 			}
 			catch
 			{
@@ -161,10 +161,10 @@ namespace ZalneNo
 		{
 			errorIndex = row;
 			saveFlag = false;
-			HardDisk.ReadMsrRegisters();
-			byte previousVid = HardDisk.VidCode;
-			byte previousMultiplier = HardDisk.StepCode;
-			HardDisk.WriteMsrPair(vid, (byte)(multiplierIndex + HardDisk.MinVid));
+			VoltageControl.ReadMsrRegisters();
+			byte previousVid = VoltageControl.VidCode;
+			byte previousMultiplier = VoltageControl.StepCode;
+			VoltageControl.WriteMsrPair(vid, (byte)(multiplierIndex + VoltageControl.MinVid));
 			checkWindow = new CheckWindow();
 			checkWindow.Closing += new CancelEventHandler(OnFormClosing2);
 			RefreshTimer = new System.Windows.Forms.Timer();
@@ -203,34 +203,34 @@ namespace ZalneNo
 			}
 			checkWindow.Dispose();
 			checkWindow = null;
-			HardDisk.WriteMsrPair(previousVid, previousMultiplier);
+			VoltageControl.WriteMsrPair(previousVid, previousMultiplier);
 		}
 
 		// Re-checks the processor policy: a new active power profile brings its default throttle
 		// states; the policy is applied when forced or changed, and the tray shows the state in force
 		private void LoadCPUSpeed(bool force)
 		{
-			uint previousProfile = Activity.ActivePowerProfile;
-			Activity.LoadPolicy();
-			bool changed = Activity.ActivePowerProfile != previousProfile;
+			uint previousProfile = PolicyManager.ActivePowerProfile;
+			PolicyManager.LoadPolicy();
+			bool changed = PolicyManager.ActivePowerProfile != previousProfile;
 			if (changed)
 			{
 				byte b = 0;
 				if (!TryReadPolicyValue(DefaultProcessorThrottleAC, 3, ref b))
 				{
-					b = Activity.CurrentPolicy.AcSettings.Level;
+					b = PolicyManager.CurrentPolicy.AcSettings.Level;
 					WritePolicyValue(DefaultProcessorThrottleAC, b);
 				}
-				Activity.MinimumState = b;
+				PolicyManager.MinimumState = b;
 				if (!TryReadPolicyValue(DefaultProcessorThrottleDC, 3, ref b))
 				{
-					b = Activity.CurrentPolicy.DcSettings.Level;
+					b = PolicyManager.CurrentPolicy.DcSettings.Level;
 					WritePolicyValue(DefaultProcessorThrottleDC, b);
 				}
-				Activity.MaximumState = b;
+				PolicyManager.MaximumState = b;
 				try
 				{
-					RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + Activity.ActivePowerProfile.ToString());
+					RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + PolicyManager.ActivePowerProfile.ToString());
 					acousticLabelD.Text = registryKey.GetValue("Name").ToString();
 					registryKey.Close();
 				}
@@ -245,9 +245,9 @@ namespace ZalneNo
 			}
 			if (force || changed)
 			{
-				Activity.ApplyPolicy();
+				PolicyManager.ApplyPolicy();
 			}
-			byte state = CpuHelper.OnAcPower ? Activity.TargetState : Activity.CurrentState;
+			byte state = PowerSource.OnAcPower ? PolicyManager.TargetState : PolicyManager.CurrentState;
 			UpdateTrayState(state);
 			if (changed)
 			{
@@ -268,8 +268,8 @@ namespace ZalneNo
 				acousticComboA.Items.Add("");
 				acousticComboB.Items.Add("");
 			}
-			acousticComboB.Items[4] = "Profile default (" + GetPowerModeName(Activity.MinimumState) + ")";
-			acousticComboA.Items[4] = "Profile default (" + GetPowerModeName(Activity.MaximumState) + ")";
+			acousticComboB.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MinimumState) + ")";
+			acousticComboA.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MaximumState) + ")";
 		}
 
 		private void AttachComboHandlers()
@@ -303,7 +303,7 @@ namespace ZalneNo
 
 		private void LoadFanSettings()
 		{
-			bool sensorFound = Throttle.ThermalAlarm;
+			bool sensorFound = Tuner.ThermalAlarm;
 			byte off = ReadTemperatureSetting(FanTemp, FanOffTemp, 20, 46, DefaultFanOffTemperature);
 			byte on = ReadTemperatureSetting(FanTemp, FanOnTemp, off, 60, DefaultFanOnTemperature);
 			DisplayCpuTemperature(off);
@@ -328,21 +328,21 @@ namespace ZalneNo
 
 		private void LoadSmartSettings()
 		{
-			PowerPlan.TemperatureLimit = ReadTemperatureSetting(SMART, HDTempLimit, 0, 80, DefaultHddTemperatureLimit);
-			maxTempLabel.Text = "(max. " + PowerPlan.TemperatureLimit + "°C)";
+			DiskDrive.TemperatureLimit = ReadTemperatureSetting(SMART, HDTempLimit, 0, 80, DefaultHddTemperatureLimit);
+			maxTempLabel.Text = "(max. " + DiskDrive.TemperatureLimit + "°C)";
 			string text = Config.ReadValue(SMART, ShowSmartError, "");
-			PowerPlan.SmartBalloonEnabled = text != "0";
+			DiskDrive.SmartBalloonEnabled = text != "0";
 			if (text != "0" && text != "1")
 			{
 				Config.WriteValue(SMART, ShowSmartError, "1");
 			}
-			if (PowerPlan.SmartAvailable)
+			if (DiskDrive.SmartAvailable)
 			{
-				if (!PowerPlan.SmartEnabled)
+				if (!DiskDrive.SmartEnabled)
 				{
-					PowerPlan.EnableSmart();
+					DiskDrive.EnableSmart();
 				}
-				PowerPlan.CheckSmartStatus();
+				DiskDrive.CheckSmartStatus();
 			}
 		}
 	}

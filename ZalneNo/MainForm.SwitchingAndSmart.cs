@@ -19,11 +19,11 @@ namespace ZalneNo
             this.profileCombo.Width = 0x2d;
             this.profileCombo.Items.Clear();
             int selected = 0;
-            int num = this.Activity.MinRatio + 10;
+            int num = this.PolicyManager.MinRatio + 10;
             for (int i = num; i <= 100; i++)
             {
                 this.profileCombo.Items.Add(i);
-                if (i == this.Activity.MaxRatio)
+                if (i == this.PolicyManager.MaxRatio)
                 {
                     selected = i - num;
                 }
@@ -55,26 +55,26 @@ namespace ZalneNo
                 this.DetachComboHandlers();
                 if (this.pendingAction == 1)
                 {
-                    this.Activity.LowThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinMulti, this.Activity.LowThreshold.ToString());
+                    this.PolicyManager.LowThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinMulti, this.PolicyManager.LowThreshold.ToString());
                 }
                 else if (this.pendingAction == 2)
                 {
-                    this.Activity.HighThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxMulti", this.Activity.HighThreshold.ToString());
+                    this.PolicyManager.HighThreshold = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxMulti", this.PolicyManager.HighThreshold.ToString());
                 }
                 else if (this.pendingAction == 3)
                 {
-                    this.Activity.MinRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinLoad, this.Activity.MinRatio.ToString());
+                    this.PolicyManager.MinRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.WriteValue(CustDynSwitch, CustDynSwitchMinLoad, this.PolicyManager.MinRatio.ToString());
                 }
                 else if (this.pendingAction == 4)
                 {
-                    this.Activity.MaxRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
-                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxLoad", this.Activity.MaxRatio.ToString());
+                    this.PolicyManager.MaxRatio = Convert.ToByte(this.profileCombo.Items[this.profileCombo.SelectedIndex]);
+                    this.Config.WriteValue(CustDynSwitch, "CustDynSwitchMaxLoad", this.PolicyManager.MaxRatio.ToString());
                 }
                 this.pendingAction = 0;
-                this.Activity.BuildStepsReport();
+                this.PolicyManager.BuildStepsReport();
             }
             else
             {
@@ -94,27 +94,27 @@ namespace ZalneNo
 
         private void ApplyIfDirty()
         {
-            if (this.Activity.CanWritePolicy)
+            if (this.PolicyManager.CanWritePolicy)
             {
-                Activity.BuildStepsReport();
+                PolicyManager.BuildStepsReport();
             }
         }
 
         private void ShowInfo(object sender, EventArgs e)
         {
-            MessageBox.Show(this.Activity.StepsReport, base.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(this.PolicyManager.StepsReport, base.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
         public void SetSmartErrorVisible(bool visible)
         {
             if (visible)
             {
-                this.PowerPlan.SmartBalloonEnabled = true;
+                this.DiskDrive.SmartBalloonEnabled = true;
                 this.Config.WriteValue(SMART, "ShowSmartError", "1");
             }
             else
             {
-                this.PowerPlan.SmartBalloonEnabled = false;
+                this.DiskDrive.SmartBalloonEnabled = false;
                 this.Config.WriteValue(SMART, "ShowSmartError", "0");
             }
         }
@@ -125,7 +125,7 @@ namespace ZalneNo
             byte num = 0;
             try
             {
-                string text1 = InputDialog.Prompt(HardDiskTemperatureHint, "(Default: " + 0x37 + "°C)", "Set the maximum Hard Disk temperature.", this.PowerPlan.TemperatureLimit.ToString());
+                string text1 = InputDialog.Prompt(HardDiskTemperatureHint, "(Default: " + 0x37 + "°C)", "Set the maximum Hard Disk temperature.", this.DiskDrive.TemperatureLimit.ToString());
                 if (text1 == "")
                 {
                     num = 0x37;
@@ -149,18 +149,18 @@ namespace ZalneNo
             }
             else
             {
-                this.PowerPlan.TemperatureLimit = num;
+                this.DiskDrive.TemperatureLimit = num;
                 this.Config.WriteValue(SMART, HDTempLimit, num);
                 this.maxTempLabel.Text = "(max. " + num + "°C)";
                 this.RefreshTempLabels();
-                this.PowerPlan.CheckSmartStatus();
+                this.DiskDrive.CheckSmartStatus();
             }
         }
 
         public void RefreshTempLabels()
         {
-            this.currentTempLabel.Text = this.PowerPlan.Temperature + "°C";
-            this.currentTempLabel.ForeColor = GetHeatColor(this.PowerPlan.Temperature, 20, this.PowerPlan.TemperatureLimit);
+            this.currentTempLabel.Text = this.DiskDrive.Temperature + "°C";
+            this.currentTempLabel.ForeColor = GetHeatColor(this.DiskDrive.Temperature, 20, this.DiskDrive.TemperatureLimit);
             if (this.ShowCpuSpeed)
             {
                 this.SmartDialog.UpdateSmartInfo();

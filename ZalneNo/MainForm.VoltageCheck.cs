@@ -48,7 +48,7 @@ namespace ZalneNo
 			}
 
 			startButton.Enabled=true;
-			HardDisk.HasVidTable=true;
+			VoltageControl.HasVidTable=true;
 		}
 
 		private void OnCore0CheckChanged(object sender, System.EventArgs ea)
@@ -118,31 +118,31 @@ namespace ZalneNo
 				return;
 			}
 
-			HardDisk.TableValid[index]=false;
+			VoltageControl.TableValid[index]=false;
 			DisableCoreControls(index);
 
 			bool anyValid=false;
 			for(int i=0;i<8;i++)
 			{
-				if(HardDisk.TableValid[i]){anyValid=true;}
+				if(VoltageControl.TableValid[i]){anyValid=true;}
 			}
 			if(!anyValid)
 			{
 				startButton.Enabled=false;
-				HardDisk.HasVidTable=false;
+				VoltageControl.HasVidTable=false;
 			}
 
 			if(index==0)
 			{
-				HardDisk.VidTable[index]=HardDisk.CurrentVid;
-				HardDisk.VidTableOffsets[index]=HardDisk.MinVid;
-				SetComboSelection(index,HardDisk.CurrentVid,HardDisk.MinVid);
+				VoltageControl.VidTable[index]=VoltageControl.CurrentVid;
+				VoltageControl.VidTableOffsets[index]=VoltageControl.MinVid;
+				SetComboSelection(index,VoltageControl.CurrentVid,VoltageControl.MinVid);
 			}
 			else
 			{
-				HardDisk.VidTable[index]=HardDisk.StartIndex;
-				HardDisk.VidTableOffsets[index]=HardDisk.MaxVid;
-				SetComboSelection(index,HardDisk.StartIndex,HardDisk.MaxVid);
+				VoltageControl.VidTable[index]=VoltageControl.StartIndex;
+				VoltageControl.VidTableOffsets[index]=VoltageControl.MaxVid;
+				SetComboSelection(index,VoltageControl.StartIndex,VoltageControl.MaxVid);
 			}
 
 			ApplyProcessorThrottle();
@@ -154,7 +154,7 @@ namespace ZalneNo
 				AcousticEnabled.CheckedChanged-=new EventHandler(this.OnCustomCheckChanged);
 				AcousticEnabled.CheckState=CheckState.Unchecked;
 				AcousticEnabled.CheckedChanged+=new EventHandler(this.OnCustomCheckChanged);
-				HardDisk.PendingApply=false;
+				VoltageControl.PendingApply=false;
 				UpdateCustomControlStates();
 				Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"0");
 			}
@@ -216,7 +216,7 @@ namespace ZalneNo
 				CheckCoreSetting(0,(byte)Core0ComboB.SelectedIndex,(byte)Core0ComboA.SelectedIndex);
 				if(coreFlags[0]==0)
 				{
-					HardDisk.TableValid[0]=true;
+					VoltageControl.TableValid[0]=true;
 					SetComboGray(0);
 					AcousticEnabled.Enabled=true;
 					ApmHelpLabel.Enabled=true;
@@ -225,37 +225,37 @@ namespace ZalneNo
 			if(Core1CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(1,(byte)Core1ComboA.SelectedIndex,(byte)Core1ComboB.SelectedIndex);
-				if(coreFlags[1]==0){HardDisk.TableValid[1]=true;SetComboGray(1);}
+				if(coreFlags[1]==0){VoltageControl.TableValid[1]=true;SetComboGray(1);}
 			}
 			if(Core2CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(2,(byte)Core2ComboA.SelectedIndex,(byte)Core2ComboB.SelectedIndex);
-				if(coreFlags[2]==0){HardDisk.TableValid[2]=true;SetComboGray(2);}
+				if(coreFlags[2]==0){VoltageControl.TableValid[2]=true;SetComboGray(2);}
 			}
 			if(Core3CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(3,(byte)Core3ComboA.SelectedIndex,(byte)Core3ComboB.SelectedIndex);
-				if(coreFlags[3]==0){HardDisk.TableValid[3]=true;SetComboGray(3);}
+				if(coreFlags[3]==0){VoltageControl.TableValid[3]=true;SetComboGray(3);}
 			}
 			if(Core4CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(4,(byte)Core4ComboA.SelectedIndex,(byte)Core4ComboB.SelectedIndex);
-				if(coreFlags[4]==0){HardDisk.TableValid[4]=true;SetComboGray(4);}
+				if(coreFlags[4]==0){VoltageControl.TableValid[4]=true;SetComboGray(4);}
 			}
 			if(Core5CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(5,(byte)Core5ComboA.SelectedIndex,(byte)Core5ComboB.SelectedIndex);
-				if(coreFlags[5]==0){HardDisk.TableValid[5]=true;SetComboGray(5);}
+				if(coreFlags[5]==0){VoltageControl.TableValid[5]=true;SetComboGray(5);}
 			}
 			if(Core6CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(6,(byte)Core6ComboB.SelectedIndex,(byte)Core6ComboA.SelectedIndex);
-				if(coreFlags[6]==0){HardDisk.TableValid[6]=true;SetComboGray(6);}
+				if(coreFlags[6]==0){VoltageControl.TableValid[6]=true;SetComboGray(6);}
 			}
 			if(Core7CheckBox.CheckState==CheckState.Checked)
 			{
 				CheckCoreSetting(7,(byte)Core7ComboB.SelectedIndex,(byte)Core7ComboA.SelectedIndex);
-				if(coreFlags[7]==0){HardDisk.TableValid[7]=true;SetComboGray(7);}
+				if(coreFlags[7]==0){VoltageControl.TableValid[7]=true;SetComboGray(7);}
 			}
 
 			for(int i=0;i<8;i++)
@@ -459,7 +459,7 @@ namespace ZalneNo
 		{
 			try
 			{
-				byte aux = HardDisk.CpuModel;
+				byte aux = VoltageControl.CpuModel;
 				switch(aux)
 				{
 					case 1:

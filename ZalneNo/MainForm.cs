@@ -213,15 +213,15 @@ public partial class MainForm : System.Windows.Forms.Form
     private byte fanLevel;
 
     public TrayIcon Balloon;
-    public ClockTuner Throttle;
-    public ConfigStore2 Config;
-    public VoltageController HardDisk;
-    public PowerPlanWatcher PowerPlan;
-    public WindowMessenger Processor;
-    public PowerMonitor CpuHelper;
-    public ProcessorPowerManager Activity;
+    public ClockTuner Tuner;
+    public ConfigStore Config;
+    public VoltageController VoltageControl;
+    public PhysicalDrive DiskDrive;
+    public WindowMessenger Messenger;
+    public PowerMonitor PowerSource;
+    public ProcessorPowerManager PolicyManager;
     public SmartForm SmartDialog;
-    private static ConfigStore Config2;
+    private static CpuLoadCounter CpuLoad;
     public CheckWindow checkWindow;
 
     private Label titleLabel;
@@ -604,7 +604,7 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
 
         TrayIcon.Visible = true;
         Balloon.FindTrayWindow();
-        if (Activity.CanWritePolicy && balloonEnabled) trayIconB.Visible = true;
+        if (PolicyManager.CanWritePolicy && balloonEnabled) trayIconB.Visible = true;
         if (smartWarningShown) 
         {
         trayIconC.Visible = true;
@@ -614,9 +614,9 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
     private void StopMonitoring()
     {
         updateTimer.Enabled=false;
-        Activity.ReapplyIfPending();
+        PolicyManager.ReapplyIfPending();
         ReapplyClockIfEnabled();
-        Throttle.ResetSmbusDevice();
+        Tuner.ResetSmbusDevice();
         try
         {
             WorkerThread.Abort();
@@ -694,12 +694,12 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
                     case PowerEventResumeSuspend:
                     case PowerEventResumeAuto:
                     case PowerEventOther:
-                        CpuHelper.UpdatePowerStatus();
+                        PowerSource.UpdatePowerStatus();
                         ApplyFanPolicy();
                         RefreshTrayState();
                         break;
                     case PowerEventResumeCritical:
-                        CpuHelper.UpdatePowerStatus();
+                        PowerSource.UpdatePowerStatus();
                         RefreshTrayState();
                         break;
                 }
@@ -713,19 +713,19 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
     private void ApplyFanPolicy()
     {
         policyLevel=3;
-        if(Activity.CanWritePolicy)
+        if(PolicyManager.CanWritePolicy)
         {
-            if(HardDisk.CpuModel != 0)
+            if(VoltageControl.CpuModel != 0)
             {
                 ApplyCustomPolicyIfEnabled();
             }
-            else if(CpuHelper.OnAcPower)
+            else if(PowerSource.OnAcPower)
             {
-                if(Activity.TargetState==2)
+                if(PolicyManager.TargetState==2)
                 {
-                    Activity.TargetState=3;
+                    PolicyManager.TargetState=3;
                     LoadCPUSpeed(true);
-                    Activity.TargetState=2;
+                    PolicyManager.TargetState=2;
                     LoadCPUSpeed(true);
                 }
             }
@@ -736,19 +736,19 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
     private void RestartAfterResume()
     {
         updateTimer.Enabled=false;
-        if (Throttle.ThermalAlarm)
+        if (Tuner.ThermalAlarm)
         {
-            Throttle.ResetSmbusDevice();
+            Tuner.ResetSmbusDevice();
         }
     }
 
     private void RefreshTrayState()
     {
-        if (Activity.CanWritePolicy)
+        if (PolicyManager.CanWritePolicy)
         {
             LoadCPUSpeed(false);
         }
-        if (PowerPlan.ProfileChanged)
+        if (DiskDrive.ProfileChanged)
         {
             ScheduleRefresh();
         }

@@ -136,7 +136,7 @@ namespace ZalneNo
 					NeedsReapply = false;
 					if (IsSwitchPending)
 					{
-						if (mainForm.CpuHelper.OnAcPower)
+						if (mainForm.PowerSource.OnAcPower)
 						{
 							if (TargetState == 3)
 								NeedsReapply = true;
@@ -164,12 +164,12 @@ namespace ZalneNo
 				{
 					if (IsSwitchPending)
 					{
-						if (mainForm.CpuHelper.OnAcPower && TargetState == 3)
+						if (mainForm.PowerSource.OnAcPower && TargetState == 3)
 						{
 							CurrentPolicy.AcSettings.Level = 0;
 							CurrentPolicy.DcSettings.Level = CurrentState;
 						}
-						else if (!mainForm.CpuHelper.OnAcPower && CurrentState == 3)
+						else if (!mainForm.PowerSource.OnAcPower && CurrentState == 3)
 						{
 							CurrentPolicy.AcSettings.Level = TargetState;
 							CurrentPolicy.DcSettings.Level = 0;
@@ -190,7 +190,7 @@ namespace ZalneNo
 					if (!NeedsReapply)
 					{
 						bool reset = false;
-						if (mainForm.CpuHelper.OnAcPower)
+						if (mainForm.PowerSource.OnAcPower)
 						{
 							if (TargetState == 3 && (CurrentPolicy.AcSettings.Level == 2 ||
 								CurrentPolicy.AcSettings.Level == 1))
@@ -233,15 +233,15 @@ namespace ZalneNo
 		#region Calculare C-states
 		public void ApplyMode()
 		{
-			if (mainForm.HardDisk.CpuModel == 1)
+			if (mainForm.VoltageControl.CpuModel == 1)
 				LoadFirstFamilySteps();
-			else if (mainForm.HardDisk.CpuModel == 2)
+			else if (mainForm.VoltageControl.CpuModel == 2)
 				LoadSecondFamilySteps();
 		}
 
 		private void LoadSecondFamilySteps()
 		{
-			switch (mainForm.HardDisk.MaxVid)
+			switch (mainForm.VoltageControl.MaxVid)
 			{
 				case 10:
 					LoadSamples = new byte[] { 6, 8, 9, 10 };
@@ -257,7 +257,7 @@ namespace ZalneNo
 					return;
 				case 15:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 15 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 26, 30, 36 };
@@ -274,7 +274,7 @@ namespace ZalneNo
 					}
 				case 16:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 26, 29, 33, 36 };
@@ -291,7 +291,7 @@ namespace ZalneNo
 					}
 				case 17:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 17 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 22, 25, 28, 32, 36 };
@@ -308,7 +308,7 @@ namespace ZalneNo
 					}
 				case 18:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 21, 24, 27, 30, 33, 36 };
@@ -325,7 +325,7 @@ namespace ZalneNo
 					}
 				case 20:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18, 20 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 36:
 							StepCodes = new byte[] { 18, 21, 24, 26, 29, 31, 34, 36 };
@@ -342,7 +342,7 @@ namespace ZalneNo
 					}
 				default:
 					LoadSamples = new byte[] { 6, 8, 10, 12, 14, 16, 18, 21 };
-					switch (mainForm.HardDisk.StartIndex)
+					switch (mainForm.VoltageControl.StartIndex)
 					{
 						case 38:
 							StepCodes = new byte[] { 18, 21, 24, 26, 29, 32, 34, 38 };
@@ -362,7 +362,7 @@ namespace ZalneNo
 
 		private void LoadFirstFamilySteps()
 		{
-			switch (mainForm.HardDisk.MaxVid)
+			switch (mainForm.VoltageControl.MaxVid)
 			{
 				case 9:
 					LoadSamples = new byte[] { 6, 8, 9 };
@@ -454,10 +454,10 @@ namespace ZalneNo
 				bool flag = false;
 				for (int j = 0; j < 8; ++j)
 				{
-					if (mainForm.HardDisk.TableValid[j] &&
-						mainForm.HardDisk.VidTableOffsets[j] == LoadSamples[i])
+					if (mainForm.VoltageControl.TableValid[j] &&
+						mainForm.VoltageControl.VidTableOffsets[j] == LoadSamples[i])
 					{
-						LabelCodes[count] = mainForm.HardDisk.VidTable[j];
+						LabelCodes[count] = mainForm.VoltageControl.VidTable[j];
 						flag = true;
 						break;
 					}

@@ -455,8 +455,8 @@ namespace ZalneNo
 
 		private void smart_Load(object sender, System.EventArgs e)
 		{
-			DriveNameLabel.Text = mainForm.PowerPlan.DriveName + " (" + mainForm.PowerPlan.DriveSize + ")";
-			if (mainForm.PowerPlan.SmartBalloonEnabled)
+			DriveNameLabel.Text = mainForm.DiskDrive.DriveName + " (" + mainForm.DiskDrive.DriveSize + ")";
+			if (mainForm.DiskDrive.SmartBalloonEnabled)
 			{
 				checkBox_ShowBalloonMessage.CheckState = CheckState.Checked;
 			}
@@ -489,11 +489,11 @@ namespace ZalneNo
 
 		public void UpdateSmartInfo()
 		{
-			PowerPlanWatcher drive = mainForm.PowerPlan;
+			PhysicalDrive drive = mainForm.DiskDrive;
 			listView1.BeginUpdate();
 			listView1.Items.Clear();
 			ulong powerOnHours = 0;
-			foreach (PowerPlanWatcher.SmartAttribute attribute in drive.Attributes)
+			foreach (PhysicalDrive.SmartAttribute attribute in drive.Attributes)
 			{
 				bool failing = attribute.Threshold != 0 && attribute.Value <= attribute.Threshold;
 				ListViewItem item = new ListViewItem(attribute.Id.ToString());

@@ -177,17 +177,17 @@ namespace ZalneNo
                     this.WriteMsrPair(this.VidTable[0], this.VidTableOffsets[0]);
                 }
             }
-            else if (this.form.Activity.NeedsReapply
-                && ((this.form.Activity.TargetState == 3 && this.form.CpuHelper.OnAcPower)
-                    || (this.form.Activity.CurrentState == 3 && !this.form.CpuHelper.OnAcPower)))
+            else if (this.form.PolicyManager.NeedsReapply
+                && ((this.form.PolicyManager.TargetState == 3 && this.form.PowerSource.OnAcPower)
+                    || (this.form.PolicyManager.CurrentState == 3 && !this.form.PowerSource.OnAcPower)))
             {
                 this.form.CpuSpeed = this.form.QueryCpuLoad();
-                int last = this.form.Activity.RatioTable.Length - 1;
+                int last = this.form.PolicyManager.RatioTable.Length - 1;
                 int index = last;
-                if (this.form.CpuSpeed < this.form.Activity.RatioTable[last])
+                if (this.form.CpuSpeed < this.form.PolicyManager.RatioTable[last])
                 {
                     index = 0;
-                    while (index < last && this.form.CpuSpeed >= this.form.Activity.RatioTable[index])
+                    while (index < last && this.form.CpuSpeed >= this.form.PolicyManager.RatioTable[index])
                     {
                         index++;
                     }
@@ -196,9 +196,9 @@ namespace ZalneNo
                         return;
                     }
                 }
-                if (this.StepCode != this.form.Activity.FrequencyTable[index] || this.VidCode != this.form.Activity.LabelCodes[index])
+                if (this.StepCode != this.form.PolicyManager.FrequencyTable[index] || this.VidCode != this.form.PolicyManager.LabelCodes[index])
                 {
-                    this.WriteMsrPair(this.form.Activity.LabelCodes[index], this.form.Activity.FrequencyTable[index]);
+                    this.WriteMsrPair(this.form.PolicyManager.LabelCodes[index], this.form.PolicyManager.FrequencyTable[index]);
                 }
             }
             else if (this.HasVidTable)

@@ -15,7 +15,7 @@ namespace ZalneNo.Tests
 
 		private uint[] Clocks()
 		{
-			return program.Run(() => new uint[] { program.Form.Throttle.Clock.EngineClock, program.Form.Throttle.Clock.MemoryClock });
+			return program.Run(() => new uint[] { program.Form.Tuner.Clock.EngineClock, program.Form.Tuner.Clock.MemoryClock });
 		}
 
 		[Fact]

@@ -58,9 +58,9 @@ namespace ZalneNo.Tests
 				program.Tick();
 				program.Run(delegate ()
 				{
-					form.HardDisk.ReadMsrRegisters();
-					Assert.Equal(8, form.HardDisk.StepCode);
-					Assert.Equal(form.Activity.LabelCodes[0], form.HardDisk.VidCode);
+					form.VoltageControl.ReadMsrRegisters();
+					Assert.Equal(8, form.VoltageControl.StepCode);
+					Assert.Equal(form.PolicyManager.LabelCodes[0], form.VoltageControl.VidCode);
 				});
 			}
 			finally

@@ -17,8 +17,8 @@ namespace ZalneNo.Tests
 
 		private byte SensorRegister(byte register)
 		{
-			object[] arguments = new object[] { program.Form.Throttle.PciInfo.SmbusBase, register, (byte)0x4C, (byte)0 };
-			Assert.True((bool)Program.Call(program.Form.Throttle, "TrySmbusRead", arguments));
+			object[] arguments = new object[] { program.Form.Tuner.PciInfo.SmbusBase, register, (byte)0x4C, (byte)0 };
+			Assert.True((bool)Program.Call(program.Form.Tuner, "TrySmbusRead", arguments));
 			return (byte)arguments[3];
 		}
 
@@ -51,7 +51,7 @@ namespace ZalneNo.Tests
 			Assert.Equal("1", program.Setting("FanTemp", "FancntlEnable"));
 			Process escort = program.Get<Process>("FanControlProcess");
 			Assert.False(escort.HasExited);
-			Assert.Equal("SP35CPID=" + Process.GetCurrentProcess().Id + " SMBADR=" + form.Throttle.PciInfo.SmbusBase, escort.StartInfo.Arguments);
+			Assert.Equal("SP35CPID=" + Process.GetCurrentProcess().Id + " SMBADR=" + form.Tuner.PciInfo.SmbusBase, escort.StartInfo.Arguments);
 			program.Run(() => Assert.True(program.Get<MenuItem>("TrayMenuItemD").Checked));
 
 			// Below the ON temperature the sensor's limit is the ON temperature; from it on, the OFF one

@@ -17,7 +17,7 @@ namespace ZalneNo.Tests
 		private int IdentifyWord(int word)
 		{
 			byte[] data = new byte[512];
-			Assert.True((bool)Program.Call(program.Form.PowerPlan, "SendCommand", (byte)0xEC, (byte)0, (byte)1, data));
+			Assert.True((bool)Program.Call(program.Form.DiskDrive, "SendCommand", (byte)0xEC, (byte)0, (byte)1, data));
 			return data[word * 2] | data[word * 2 + 1] << 8;
 		}
 

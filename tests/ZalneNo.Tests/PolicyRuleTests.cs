@@ -16,7 +16,7 @@ namespace ZalneNo.Tests
 		[Fact]
 		public void SwitchingMultipliersMustBeStepsAndLoadsTenPercentApart()
 		{
-			ProcessorPowerManager activity = program.Form.Activity;
+			ProcessorPowerManager activity = program.Form.PolicyManager;
 			program.Run(delegate ()
 			{
 				Assert.True(activity.ContainsBothLevels(6, 20));

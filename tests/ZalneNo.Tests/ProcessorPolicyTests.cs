@@ -17,7 +17,7 @@ namespace ZalneNo.Tests
 		private ProcessorPowerManager.ProcessorPowerPolicy ActivePolicy()
 		{
 			ProcessorPowerManager.ProcessorPowerPolicy policy = new ProcessorPowerManager.ProcessorPowerPolicy();
-			ProcessorPowerManager.ReadProcessorPwrScheme(program.Form.Activity.ActivePowerProfile, ref policy);
+			ProcessorPowerManager.ReadProcessorPwrScheme(program.Form.PolicyManager.ActivePowerProfile, ref policy);
 			return policy;
 		}
 
@@ -31,7 +31,7 @@ namespace ZalneNo.Tests
 				ComboBox ac = program.Get<ComboBox>("acousticComboB");
 				ComboBox dc = program.Get<ComboBox>("acousticComboA");
 				ac.SelectedIndex = 2;
-				Assert.Equal(2, form.Activity.TargetState);
+				Assert.Equal(2, form.PolicyManager.TargetState);
 				Assert.Equal(2, ActivePolicy().AcSettings.Level);
 				Assert.True(program.Get<MenuItem>("profileMenuItemC").Checked);
 				dc.SelectedIndex = 1;
@@ -46,7 +46,7 @@ namespace ZalneNo.Tests
 
 				// The profile default entry selects the scheme's own default state
 				ac.SelectedIndex = 4;
-				Assert.Equal(form.Activity.MinimumState, ac.SelectedIndex);
+				Assert.Equal(form.PolicyManager.MinimumState, ac.SelectedIndex);
 				ac.SelectedIndex = 0;
 			});
 			Assert.Equal("0", program.Setting("ProcessorPolicy", "ProcessorThrottleAC"));
@@ -66,10 +66,10 @@ namespace ZalneNo.Tests
 				program.Run(() => Program.Call(form, "LoadCPUSpeed", false));
 				program.Run(delegate ()
 				{
-					Assert.Equal(3u, form.Activity.ActivePowerProfile);
+					Assert.Equal(3u, form.PolicyManager.ActivePowerProfile);
 					// Scheme 3 of the stand-in runs the degrade level on mains and battery
-					Assert.Equal(2, form.Activity.TargetState);
-					Assert.Equal(2, form.Activity.CurrentState);
+					Assert.Equal(2, form.PolicyManager.TargetState);
+					Assert.Equal(2, form.PolicyManager.CurrentState);
 					Assert.Equal(2, program.Get<ComboBox>("acousticComboB").SelectedIndex);
 					Assert.True(program.Get<MenuItem>("profileMenuItemC").Checked);
 				});

@@ -22,7 +22,7 @@ namespace ZalneNo.Tests
 			program.ShowTab(5);
 			Program.SetHardware("drive_temp", 41);
 			Program.SetHardware("power_on_hours", 1500);
-			program.Run(() => form.PowerPlan.CheckSmartStatus());
+			program.Run(() => form.DiskDrive.CheckSmartStatus());
 			form.Config.WriteValue("SMART", "CorrectionValue", "2");
 			Dictionary<string, string> shown = new Dictionary<string, string>();
 			List<string> seen = program.RunAnswering(() => Program.Click(program.Get<Label>("ProfileLabelE")), delegate (Form dialog)
@@ -69,20 +69,20 @@ namespace ZalneNo.Tests
 			try
 			{
 				Program.SetHardware("drive_temp", 45);
-				program.Run(() => form.PowerPlan.CheckSmartStatus());
+				program.Run(() => form.DiskDrive.CheckSmartStatus());
 				Assert.Equal(0, balloons);
 				program.Run(() => Assert.Equal("45°C", program.Get<Label>("currentTempLabel").Text));
 				Program.SetHardware("smart_status", 1);
-				program.Run(() => form.PowerPlan.CheckSmartStatus());
+				program.Run(() => form.DiskDrive.CheckSmartStatus());
 				Assert.Equal(1, balloons);
-				Assert.False(form.PowerPlan.SmartStatusOk);
+				Assert.False(form.DiskDrive.SmartStatusOk);
 				Program.SetHardware("smart_status", 0);
 				Program.SetHardware("drive_temp", 55);
-				program.Run(() => form.PowerPlan.CheckSmartStatus());
+				program.Run(() => form.DiskDrive.CheckSmartStatus());
 				Program.SetHardware("drive_temp", 45);
-				program.Run(() => form.PowerPlan.CheckSmartStatus());
+				program.Run(() => form.DiskDrive.CheckSmartStatus());
 				Program.SetHardware("drive_temp", 56);
-				program.Run(() => form.PowerPlan.CheckSmartStatus());
+				program.Run(() => form.DiskDrive.CheckSmartStatus());
 				Assert.Equal(2, balloons);
 			}
 			finally

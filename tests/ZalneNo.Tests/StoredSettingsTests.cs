@@ -10,13 +10,13 @@ namespace ZalneNo.Tests
 	public class StoredSettingsTests
 	{
 		// Starts a copy of the program with these settings and checks them once its start has gone through them
-		private static void CheckAfterStart(string[] stored, Action<ConfigStore2> check)
+		private static void CheckAfterStart(string[] stored, Action<ConfigStore> check)
 		{
 			string folder = Program.CopyProgram(stored, new string[0]);
 			Process program = Program.StartCopy(folder);
 			try
 			{
-				ConfigStore2 settings = new ConfigStore2(Path.Combine(folder, "settings.ini"));
+				ConfigStore settings = new ConfigStore(Path.Combine(folder, "settings.ini"));
 				for (int i = 0; i < 120 && settings.ReadValue("AutoStart", "AutoStartEnable", "") == ""; i++)
 				{
 					Thread.Sleep(500);
@@ -44,7 +44,7 @@ namespace ZalneNo.Tests
 				"[CustDynSwitch]", "CustDynSwitchMinMulti=7", "CustDynSwitchMaxMulti=20", "CustDynSwitchMinLoad=75", "CustDynSwitchMaxLoad=80",
 				"[SMART]", "HDTempLimit=85",
 				"[AutoUpdate]", "AutoUpdateEnable=0"
-			}, delegate (ConfigStore2 settings)
+			}, delegate (ConfigStore settings)
 			{
 				Assert.Equal("1", settings.ReadValue("AutoStart", "AutoStartEnable", ""));
 				Assert.Equal("45000", settings.ReadValue("ATImaxClock", "ATImaxClockXCLK", ""));
@@ -67,7 +67,7 @@ namespace ZalneNo.Tests
 		[Fact]
 		public void AnInvalidMemoryClockKeepsTheMaxClocksEnabled()
 		{
-			CheckAfterStart(new[] { "[ATImaxClock]", "ATImaxClockXCLK=40000", "ATImaxClockMCLK=33000", "ATImaxClockEnable=1", "[AutoUpdate]", "AutoUpdateEnable=0" }, delegate (ConfigStore2 settings)
+			CheckAfterStart(new[] { "[ATImaxClock]", "ATImaxClockXCLK=40000", "ATImaxClockMCLK=33000", "ATImaxClockEnable=1", "[AutoUpdate]", "AutoUpdateEnable=0" }, delegate (ConfigStore settings)
 			{
 				Assert.Equal("26000", settings.ReadValue("ATImaxClock", "ATImaxClockMCLK", ""));
 				Assert.Equal("1", settings.ReadValue("ATImaxClock", "ATImaxClockEnable", ""));

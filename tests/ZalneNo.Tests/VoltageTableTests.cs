@@ -38,9 +38,9 @@ namespace ZalneNo.Tests
 					Application.DoEvents();
 					Thread.Sleep(100);
 				}
-				form.HardDisk.ReadMsrRegisters();
-				during[0] = form.HardDisk.StepCode;
-				during[1] = form.HardDisk.VidCode;
+				form.VoltageControl.ReadMsrRegisters();
+				during[0] = form.VoltageControl.StepCode;
+				during[1] = form.VoltageControl.VidCode;
 				window.Close();
 			});
 		}
@@ -50,11 +50,11 @@ namespace ZalneNo.Tests
 		{
 			MainForm form = program.Form;
 			UseFixedPolicy();
-			int[] before = program.Run(() => { form.HardDisk.ReadMsrRegisters(); return new int[] { form.HardDisk.StepCode, form.HardDisk.VidCode }; });
+			int[] before = program.Run(() => { form.VoltageControl.ReadMsrRegisters(); return new int[] { form.VoltageControl.StepCode, form.VoltageControl.VidCode }; });
 			program.Run(delegate ()
 			{
 				form.Core1CheckBox.Checked = true;
-				form.Core1ComboB.SelectedIndex = 12 - form.HardDisk.MinVid;
+				form.Core1ComboB.SelectedIndex = 12 - form.VoltageControl.MinVid;
 				form.Core1ComboA.SelectedIndex = 25;
 			});
 			int[] during = new int[2];
@@ -62,20 +62,20 @@ namespace ZalneNo.Tests
 			Assert.Equal(new[] { 12, 25 }, during);
 			program.Run(delegate ()
 			{
-				form.HardDisk.ReadMsrRegisters();
-				Assert.Equal(before, new int[] { form.HardDisk.StepCode, form.HardDisk.VidCode });
+				form.VoltageControl.ReadMsrRegisters();
+				Assert.Equal(before, new int[] { form.VoltageControl.StepCode, form.VoltageControl.VidCode });
 			});
 			Assert.Equal("1", program.Setting("CPUVoltage", "CPUVoltageEnable1"));
 			Assert.Equal("12", program.Setting("CPUVoltage", "CPUVoltageMultiplier1"));
 			Assert.Equal("25", program.Setting("CPUVoltage", "CPUVoltageValue1"));
 
 			// The monitor puts the row's VID on whenever the CPU runs at the row's multiplier
-			program.Run(() => form.HardDisk.WriteMsrPair(33, 12));
+			program.Run(() => form.VoltageControl.WriteMsrPair(33, 12));
 			program.Tick();
 			program.Run(delegate ()
 			{
-				form.HardDisk.ReadMsrRegisters();
-				Assert.Equal(25, form.HardDisk.VidCode);
+				form.VoltageControl.ReadMsrRegisters();
+				Assert.Equal(25, form.VoltageControl.VidCode);
 				form.Core1ComboA.SelectedIndex = 30;
 				// The monitor runs as in the program: it leaves the pair being checked alone
 				program.Get<System.Windows.Forms.Timer>("updateTimer").Enabled = true;
@@ -89,12 +89,12 @@ namespace ZalneNo.Tests
 				form.Core1CheckBox.Checked = false;
 			});
 			Assert.Equal("0", program.Setting("CPUVoltage", "CPUVoltageEnable1"));
-			program.Run(() => form.HardDisk.WriteMsrPair(33, 12));
+			program.Run(() => form.VoltageControl.WriteMsrPair(33, 12));
 			program.Tick();
 			program.Run(delegate ()
 			{
-				form.HardDisk.ReadMsrRegisters();
-				Assert.Equal(33, form.HardDisk.VidCode);
+				form.VoltageControl.ReadMsrRegisters();
+				Assert.Equal(33, form.VoltageControl.VidCode);
 			});
 		}
 
@@ -106,7 +106,7 @@ namespace ZalneNo.Tests
 			program.Run(delegate ()
 			{
 				form.Core0CheckBox.Checked = true;
-				form.Core0ComboA.SelectedIndex = 8 - form.HardDisk.MinVid;
+				form.Core0ComboA.SelectedIndex = 8 - form.VoltageControl.MinVid;
 				form.Core0ComboB.SelectedIndex = 20;
 			});
 			int[] during = new int[2];
@@ -121,15 +121,15 @@ namespace ZalneNo.Tests
 			program.Tick();
 			program.Run(delegate ()
 			{
-				form.HardDisk.ReadMsrRegisters();
-				Assert.Equal(8, form.HardDisk.StepCode);
-				Assert.Equal(20, form.HardDisk.VidCode);
+				form.VoltageControl.ReadMsrRegisters();
+				Assert.Equal(8, form.VoltageControl.StepCode);
+				Assert.Equal(20, form.VoltageControl.VidCode);
 				Assert.False(form.Core1CheckBox.Enabled);
 				form.AcousticEnabled.Checked = false;
 				// Maximum performance on mains: the highest multiplier and VID again
-				form.HardDisk.ReadMsrRegisters();
-				Assert.Equal(form.HardDisk.MaxVid, form.HardDisk.StepCode);
-				Assert.Equal(form.HardDisk.StartIndex, form.HardDisk.VidCode);
+				form.VoltageControl.ReadMsrRegisters();
+				Assert.Equal(form.VoltageControl.MaxVid, form.VoltageControl.StepCode);
+				Assert.Equal(form.VoltageControl.StartIndex, form.VoltageControl.VidCode);
 				form.Core0CheckBox.Checked = false;
 			});
 			Assert.Equal("0", program.Setting("ProcessorPolicy", "ProcessorCustomMultiplier"));

@@ -28,7 +28,7 @@ namespace ZalneNo.Tests
 		private int StandbyTimer()
 		{
 			byte[] data = new byte[512];
-			Program.Call(program.Form.PowerPlan, "SendCommand", (byte)0xEC, (byte)0, (byte)1, data);
+			Program.Call(program.Form.DiskDrive, "SendCommand", (byte)0xEC, (byte)0, (byte)1, data);
 			return data[258];
 		}
 
@@ -41,7 +41,7 @@ namespace ZalneNo.Tests
 			PowerEvent(4);
 			program.Run(() => Assert.False(monitor.Enabled));
 			// The drive forgot its standby timer while suspended
-			program.Run(() => Program.Call(form.PowerPlan, "SendCommand", (byte)0xE3, (byte)0, (byte)0, null));
+			program.Run(() => Program.Call(form.DiskDrive, "SendCommand", (byte)0xE3, (byte)0, (byte)0, null));
 			Assert.Equal(0, StandbyTimer());
 			PowerEvent(7);
 			program.Run(delegate ()
@@ -49,7 +49,7 @@ namespace ZalneNo.Tests
 				Assert.True(monitor.Enabled);
 				monitor.Enabled = false;
 			});
-			Assert.Equal(form.PowerPlan.IdleTimeAc, StandbyTimer());
+			Assert.Equal(form.DiskDrive.IdleTimeAc, StandbyTimer());
 
 			// On battery after a power status change the tray shows the battery state
 			program.Run(() => program.Get<ComboBox>("acousticComboA").SelectedIndex = 2);
@@ -59,7 +59,7 @@ namespace ZalneNo.Tests
 				PowerEvent(10);
 				program.Run(delegate ()
 				{
-					Assert.False(form.CpuHelper.OnAcPower);
+					Assert.False(form.PowerSource.OnAcPower);
 					Assert.True(program.Get<MenuItem>("profileMenuItemC").Checked);
 				});
 			}
@@ -68,7 +68,7 @@ namespace ZalneNo.Tests
 				Program.SetHardware("ac_line", 1);
 				PowerEvent(10);
 			}
-			program.Run(() => Assert.True(form.CpuHelper.OnAcPower));
+			program.Run(() => Assert.True(form.PowerSource.OnAcPower));
 		}
 
 		[Fact]

@@ -8,7 +8,7 @@ namespace ZalneNo
 	/// Physical drive 0 through ATA pass-through: its identity, the standby timer, advanced power
 	/// and acoustic management, and its SMART data, temperature and status.
 	/// </summary>
-	public class PowerPlanWatcher
+	public class PhysicalDrive
 	{
 		public struct SmartAttribute
 		{
@@ -80,7 +80,7 @@ namespace ZalneNo
 		public byte TemperatureLimit = 55;
 		private bool warningShown;
 
-		public PowerPlanWatcher()
+		public PhysicalDrive()
 		{
 			ProfileChanged = Identify();
 		}
