@@ -90,7 +90,7 @@ namespace ZalneNo
 			mainForm.Tuner.Frequencies.MaxMemoryClock = ToClockUnits(MemoryClockInput.Value);
 			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockXCLK, mainForm.Tuner.Frequencies.MaxCoreClock);
 			mainForm.Config.WriteValue(MainForm.ATImaxClock, MainForm.ATImaxClockMCLK, mainForm.Tuner.Frequencies.MaxMemoryClock);
-			if (mainForm.VoltageEnabled.CheckState == CheckState.Checked)
+			if (mainForm.MaxClockCheckBox.CheckState == CheckState.Checked)
 			{
 				mainForm.ApplyClockSettings();
 				mainForm.Tuner.RefreshClockDisplay();

@@ -37,7 +37,7 @@ namespace ZalneNo
 				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(ZalneNo_CPU_Check.StringDecoder.Decode("", 1640386157)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
 				return;
 			}
-			this.DisplayCpuTemperature(b);
+			this.DisplayFanOffTemperature(b);
 			this.Config.WriteValue("FanTemp", FanOffTemp, b.ToString());
 		}
 		private void ApplyFanOnTemperature(object sender, EventArgs e)
@@ -69,7 +69,7 @@ namespace ZalneNo
 				MessageBox.Show("ERROR -> Wrong temperature input!", string.Intern(ZalneNo_CPU_Check.StringDecoder.Decode("", 1648071121)), MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
 				return;
 			}
-			this.DisplaySecondTemperature(b);
+			this.DisplayFanOnTemperature(b);
 			this.Config.WriteValue("FanTemp", "FanOnTemp", b.ToString());
 		}
 		private void EnableFanControl()
@@ -81,11 +81,11 @@ namespace ZalneNo
 				this.StartEscortProcess();
 			}
 			this.cpuLabelD.Enabled = true;
-			this.countdownLabel.Enabled = true;
+			this.fanOffTemperatureLabel.Enabled = true;
 			this.cpuLabelC.Enabled = true;
-			this.versionLabel.Enabled = true;
-			this.TrayMenuItemD.Checked = true;
-			this.trayShown = true;
+			this.fanOnTemperatureLabel.Enabled = true;
+			this.fanControlMenuItem.Checked = true;
+			this.trayTextChanged = true;
 		}
 		private void DisableFanControl()
 		{
@@ -96,25 +96,25 @@ namespace ZalneNo
 				this.StopEscortProcess();
 			}
 			this.cpuLabelD.Enabled = false;
-			this.countdownLabel.Enabled = false;
+			this.fanOffTemperatureLabel.Enabled = false;
 			this.cpuLabelC.Enabled = false;
-			this.versionLabel.Enabled = false;
-			this.TrayMenuItemD.Checked = false;
-			this.trayShown = true;
+			this.fanOnTemperatureLabel.Enabled = false;
+			this.fanControlMenuItem.Checked = false;
+			this.trayTextChanged = true;
 			this.toolTip.SetToolTip(this.trayPictureBoxD, "Notebook FAN control");
 		}
 		private void MirrorFanCheckState(object sender, EventArgs e)
 		{
-			if (!this.TrayMenuItemD.Checked)
+			if (!this.fanControlMenuItem.Checked)
 			{
-				this.voltageCheckBox.CheckState = CheckState.Checked;
+				this.fanControlCheckBox.CheckState = CheckState.Checked;
 				return;
 			}
-			this.voltageCheckBox.CheckState = CheckState.Unchecked;
+			this.fanControlCheckBox.CheckState = CheckState.Unchecked;
 		}
 		private void OnFanCheckChanged(object sender, EventArgs e)
 		{
-			if (this.voltageCheckBox.CheckState != CheckState.Unchecked)
+			if (this.fanControlCheckBox.CheckState != CheckState.Unchecked)
 			{
 				this.EnableFanControl();
 				this.Config.WriteValue("FanTemp", FancntlEnable, "1");
@@ -142,11 +142,11 @@ namespace ZalneNo
 			}
 			if (!this.ShowTrayIcon)
 			{
-				this.startCheckBox.Checked = false;
+				this.atiControlCheckBox.Checked = false;
 			}
 			else
 			{
-				this.startCheckBox.Checked = true;
+				this.atiControlCheckBox.Checked = true;
 			}
 			bool flag = false;
 			ushort num = 0;
@@ -184,11 +184,11 @@ namespace ZalneNo
 			}
 			if (this.StartMinimized)
 			{
-				this.StartWithWindows.Checked = true;
+				this.ClockDownCheckBox.Checked = true;
 			}
 			else
 			{
-				this.StartWithWindows.Checked = false;
+				this.ClockDownCheckBox.Checked = false;
 			}
 		}
 		private void ShowIdleTime(ushort x)
@@ -235,12 +235,12 @@ namespace ZalneNo
 		}
 		private void SyncMenuCheckState(object sender, EventArgs e)
 		{
-			if (!this.TrayMenuItemB.Checked)
+			if (!this.atiControlMenuItem.Checked)
 			{
-				this.startCheckBox.CheckState = CheckState.Checked;
+				this.atiControlCheckBox.CheckState = CheckState.Checked;
 				return;
 			}
-			this.startCheckBox.CheckState = CheckState.Unchecked;
+			this.atiControlCheckBox.CheckState = CheckState.Unchecked;
 		}
 		private void ToggleAtiControl(object sender, EventArgs e)
 		{
@@ -257,29 +257,29 @@ namespace ZalneNo
 		}
 		private void SyncFanControlState()
 		{
-			if (this.startCheckBox.Checked)
+			if (this.atiControlCheckBox.Checked)
 			{
 				this.ShowTrayIcon = true;
 				this.hddLabel.Enabled = true;
 				this.idleLabel.Enabled = true;
-				this.TrayMenuItemB.Checked = true;
+				this.atiControlMenuItem.Checked = true;
 			}
 			else
 			{
 				this.ShowTrayIcon = false;
 				this.hddLabel.Enabled = false;
 				this.idleLabel.Enabled = false;
-				this.TrayMenuItemB.Checked = false;
+				this.atiControlMenuItem.Checked = false;
 			}
 		}
 		private void SyncKeyCheckState(object sender, EventArgs e)
 		{
-			if (!this.TrayMenuItemC.Checked)
+			if (!this.clockDownMenuItem.Checked)
 			{
-				this.StartWithWindows.CheckState = CheckState.Checked;
+				this.ClockDownCheckBox.CheckState = CheckState.Checked;
 				return;
 			}
-			this.StartWithWindows.CheckState = CheckState.Unchecked;
+			this.ClockDownCheckBox.CheckState = CheckState.Unchecked;
 		}
 		private void ToggleIdleControl(object sender, EventArgs e)
 		{
@@ -297,31 +297,31 @@ namespace ZalneNo
 		}
 		private void UpdateIdleControls()
 		{
-			if (this.StartWithWindows.Checked)
+			if (this.ClockDownCheckBox.Checked)
 			{
 				this.StartMinimized = true;
-				this.startCheckBox.Enabled = false;
-				this.VoltageEnabled.Enabled = false;
+				this.atiControlCheckBox.Enabled = false;
+				this.MaxClockCheckBox.Enabled = false;
 				this.apmLabelM.Enabled = false;
 				this.trayLabelB.Enabled = false;
 				this.apmLabelL.Enabled = false;
 				this.hddLabel.Enabled = false;
 				this.idleLabel.Enabled = false;
-				this.TrayMenuItemC.Checked = true;
-				this.TrayMenuItemB.Enabled = false;
-				this.TrayMenuItemA.Enabled = false;
+				this.clockDownMenuItem.Checked = true;
+				this.atiControlMenuItem.Enabled = false;
+				this.maxClockMenuItem.Enabled = false;
 				return;
 			}
 			this.StartMinimized = false;
-			this.startCheckBox.Enabled = true;
-			this.TrayMenuItemC.Checked = false;
+			this.atiControlCheckBox.Enabled = true;
+			this.clockDownMenuItem.Checked = false;
 			this.apmLabelL.Enabled = true;
 			this.SyncFanControlState();
-			this.VoltageEnabled.Enabled = true;
+			this.MaxClockCheckBox.Enabled = true;
 			this.apmLabelM.Enabled = true;
 			this.trayLabelB.Enabled = true;
-			this.TrayMenuItemB.Enabled = true;
-			this.TrayMenuItemA.Enabled = true;
+			this.atiControlMenuItem.Enabled = true;
+			this.maxClockMenuItem.Enabled = true;
 		}
 		private void LoadMaxClock()
 		{
@@ -381,14 +381,14 @@ namespace ZalneNo
 				if (b == 1)
 				{
 					this.ApplyClockSettings();
-					this.VoltageEnabled.CheckState = CheckState.Checked;
-					this.TrayMenuItemA.Checked = true;
+					this.MaxClockCheckBox.CheckState = CheckState.Checked;
+					this.maxClockMenuItem.Checked = true;
 				}
 				else if (b == 0)
 				{
 					this.RevertClockSettings();
-					this.VoltageEnabled.CheckState = CheckState.Unchecked;
-					this.TrayMenuItemA.Checked = false;
+					this.MaxClockCheckBox.CheckState = CheckState.Unchecked;
+					this.maxClockMenuItem.Checked = false;
 				}
 				else
 				{
@@ -402,13 +402,13 @@ namespace ZalneNo
 			if (flag)
 			{
 				this.RevertClockSettings();
-				this.VoltageEnabled.CheckState = CheckState.Unchecked;
-				this.TrayMenuItemA.Checked = false;
+				this.MaxClockCheckBox.CheckState = CheckState.Unchecked;
+				this.maxClockMenuItem.Checked = false;
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
 			}
 			this.RefreshClockLabel();
-			this.VoltageEnabled.CheckedChanged += new EventHandler(this.OnMaxClockCheckChanged);
-			this.TrayMenuItemA.Click += new EventHandler(this.ToggleMaxClockCheck);
+			this.MaxClockCheckBox.CheckedChanged += new EventHandler(this.OnMaxClockCheckChanged);
+			this.maxClockMenuItem.Click += new EventHandler(this.ToggleMaxClockCheck);
 		}
 		public void ApplyClockSettings()
 		{
@@ -435,29 +435,29 @@ namespace ZalneNo
 		}
 		private void OnMaxClockCheckChanged(object sender, EventArgs e)
 		{
-			if (this.VoltageEnabled.CheckState == CheckState.Unchecked)
+			if (this.MaxClockCheckBox.CheckState == CheckState.Unchecked)
 			{
-				this.TrayMenuItemA.Checked = false;
+				this.maxClockMenuItem.Checked = false;
 				this.RevertClockSettings();
 				this.Tuner.RefreshClockDisplay();
 				this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "0");
 				return;
 			}
-			this.TrayMenuItemA.Checked = true;
+			this.maxClockMenuItem.Checked = true;
 			this.ApplyClockSettings();
 			this.Tuner.RefreshClockDisplay();
 			this.Config.WriteValue("ATImaxClock", "ATImaxClockEnable", "1");
 		}
 		private void ToggleMaxClockCheck(object sender, EventArgs e)
 		{
-			if (!this.TrayMenuItemA.Checked)
+			if (!this.maxClockMenuItem.Checked)
 			{
-				this.TrayMenuItemA.Checked = true;
-				this.VoltageEnabled.CheckState = CheckState.Checked;
+				this.maxClockMenuItem.Checked = true;
+				this.MaxClockCheckBox.CheckState = CheckState.Checked;
 				return;
 			}
-			this.TrayMenuItemA.Checked = false;
-			this.VoltageEnabled.CheckState = CheckState.Unchecked;
+			this.maxClockMenuItem.Checked = false;
+			this.MaxClockCheckBox.CheckState = CheckState.Unchecked;
 		}
 		private void OnAboutClick(object sender, EventArgs e)
 		{
@@ -505,19 +505,19 @@ namespace ZalneNo
 			text = this.Config.ReadValue(Taskbar, "ShowCPUclockIcon", "");
 			if (text == "1")
 			{
-				this.smartWarningShown = true;
-				this.trayCheckBoxB.CheckState = CheckState.Checked;
+				this.clockIconShown = true;
+				this.clockIconCheckBox.CheckState = CheckState.Checked;
 			}
 			else
 			{
-				this.smartWarningShown = false;
-				this.trayCheckBoxB.CheckState = CheckState.Unchecked;
+				this.clockIconShown = false;
+				this.clockIconCheckBox.CheckState = CheckState.Unchecked;
 				if (text != "0")
 				{
 					this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "0");
 				}
 			}
-			this.trayCheckBoxB.CheckedChanged += new EventHandler(this.OnCpuIconCheckChanged);
+			this.clockIconCheckBox.CheckedChanged += new EventHandler(this.OnCpuIconCheckChanged);
 		}
 		private void SaveColorSetting()
 		{
@@ -540,15 +540,15 @@ namespace ZalneNo
 		}
 		private void OnCpuIconCheckChanged(object sender, EventArgs e)
 		{
-			if (this.trayCheckBoxB.CheckState == CheckState.Checked)
+			if (this.clockIconCheckBox.CheckState == CheckState.Checked)
 			{
-				this.smartWarningShown = true;
+				this.clockIconShown = true;
 				this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "1");
 				this.trayIconC.Visible = true;
 				this.InitializeBrushes();
 				return;
 			}
-			this.smartWarningShown = false;
+			this.clockIconShown = false;
 			this.Config.WriteValue(Taskbar, "ShowCPUclockIcon", "0");
 			this.trayIconC.Visible = false;
 		}
@@ -558,24 +558,24 @@ namespace ZalneNo
 			if (text == "1")
 			{
 				this.updateCheckEnabled = true;
-				this.apmCheckBox.CheckState = CheckState.Checked;
+				this.autoUpdateCheckBox.CheckState = CheckState.Checked;
 			}
 			else if (text == "0")
 			{
 				this.updateCheckEnabled = false;
-				this.apmCheckBox.CheckState = CheckState.Unchecked;
+				this.autoUpdateCheckBox.CheckState = CheckState.Unchecked;
 			}
 			else
 			{
 				this.updateCheckEnabled = true;
-				this.apmCheckBox.CheckState = CheckState.Checked;
+				this.autoUpdateCheckBox.CheckState = CheckState.Checked;
 				this.Config.WriteValue("AutoUpdate", "AutoUpdateEnable", "1");
 			}
-			this.apmCheckBox.CheckedChanged += new EventHandler(this.OnAutoUpdateChanged);
+			this.autoUpdateCheckBox.CheckedChanged += new EventHandler(this.OnAutoUpdateChanged);
 		}
 		private void OnAutoUpdateChanged(object sender, EventArgs e)
 		{
-			if (this.apmCheckBox.CheckState == CheckState.Unchecked)
+			if (this.autoUpdateCheckBox.CheckState == CheckState.Unchecked)
 			{
 				this.updateCheckEnabled = false;
 				this.Config.WriteValue("AutoUpdate", "AutoUpdateEnable", "0");

@@ -172,12 +172,12 @@ namespace ZalneNo
 				this.DiskDrive.IdleTimeBattery = 241;
 				this.Config.WriteValue("HDControl", HDidleTimeBattery, "241");
 			}
-			this.voltageComboA.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeAc);
-			this.voltageComboB.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeBattery);
+			this.idleOnMainsCombo.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeAc);
+			this.idleOnBatteryCombo.SelectedIndex = (int)this.ToComboIndex(this.DiskDrive.IdleTimeBattery);
 			// Handlers are attached only after the initial selections are made, so loading the
 			// stored settings does not write them back or re-apply them.
-			this.voltageComboA.SelectedIndexChanged += new EventHandler(this.OnDriveIdleChanged);
-			this.voltageComboB.SelectedIndexChanged += new EventHandler(this.OnDriveAcousticChanged);
+			this.idleOnMainsCombo.SelectedIndexChanged += new EventHandler(this.OnDriveIdleChanged);
+			this.idleOnBatteryCombo.SelectedIndexChanged += new EventHandler(this.OnDriveAcousticChanged);
 			this.toolTip.SetToolTip(this.VoltageUnitLabel, "Set the idle time after which the Physical Drive 0 (" + this.DiskDrive.DriveModel + DriveIdleTimeHintEnd);
 			if (this.DiskDrive.AcousticState != 255)
 			{
@@ -206,40 +206,40 @@ namespace ZalneNo
 				{
 					this.Config.WriteValue("HDControl", HDacousticManagement, this.DiskDrive.AcousticLevel.ToString());
 				}
-				this.voltageComboC.Items.Insert(0, "default (" + this.DiskDrive.DefaultAcousticLevel + ")");
+				this.acousticCombo.Items.Insert(0, "default (" + this.DiskDrive.DefaultAcousticLevel + ")");
 				switch (this.DiskDrive.AcousticState)
 				{
 				case 0:
 					this.apmValue = 0;
-					this.voltageComboC.SelectedIndex = 0;
+					this.acousticCombo.SelectedIndex = 0;
 					break;
 				case 1:
 					this.apmValue = 1;
-					this.voltageComboC.SelectedIndex = 1;
+					this.acousticCombo.SelectedIndex = 1;
 					break;
 				case 2:
 					this.apmValue = 2;
-					this.voltageComboC.SelectedIndex = 2;
+					this.acousticCombo.SelectedIndex = 2;
 					break;
 				// AcousticState values above 2 are treated as a custom level. That level is added
 				// as a fourth combo item and remembered, so OnDriveModeChanged can reapply it from
 				// index 3. apmValue is 2 here, so a later failed change falls back to item 2, not
 				// to the custom item.
 				default:
-					this.voltageComboC.Items.Insert(3, "custom (" + this.DiskDrive.AcousticLevel + ")");
+					this.acousticCombo.Items.Insert(3, "custom (" + this.DiskDrive.AcousticLevel + ")");
 					this.apmValue = 2;
-					this.voltageComboC.SelectedIndex = 3;
+					this.acousticCombo.SelectedIndex = 3;
 					this.DiskDrive.CustomAcousticLevel = this.DiskDrive.AcousticLevel;
 					break;
 				}
-				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
-				this.toolTip.SetToolTip(this.acousticPictureA, "Change the Physical Drive 0 (" + this.DiskDrive.DriveModel + AcousticManagementHelp);
+				this.acousticCombo.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
+				this.toolTip.SetToolTip(this.acousticPictureBox, "Change the Physical Drive 0 (" + this.DiskDrive.DriveModel + AcousticManagementHelp);
 			}
 			else
 			{
 				this.VoltageValueLabel.Enabled = false;
-				this.voltageComboC.Enabled = false;
-				this.toolTip.SetToolTip(this.acousticPictureA, "Physical Drive 0 (" + this.DiskDrive.DriveModel + ") doesn't support Acoustic Management.");
+				this.acousticCombo.Enabled = false;
+				this.toolTip.SetToolTip(this.acousticPictureBox, "Physical Drive 0 (" + this.DiskDrive.DriveModel + ") doesn't support Acoustic Management.");
 			}
 			if (!this.DiskDrive.ApmSupported)
 			{
@@ -396,12 +396,12 @@ namespace ZalneNo
 
 		private void OnDriveIdleChanged(object sender, EventArgs e)
 		{
-			this.ApplyIdleSetting(false, this.voltageComboA.SelectedIndex);
+			this.ApplyIdleSetting(false, this.idleOnMainsCombo.SelectedIndex);
 		}
 
 		private void OnDriveAcousticChanged(object sender, EventArgs e)
 		{
-			this.ApplyIdleSetting(true, this.voltageComboB.SelectedIndex);
+			this.ApplyIdleSetting(true, this.idleOnBatteryCombo.SelectedIndex);
 		}
 
 		/// <summary>
@@ -524,7 +524,7 @@ namespace ZalneNo
 		private void OnDriveModeChanged(object sender, EventArgs e)
 		{
 			byte b;
-			switch (this.voltageComboC.SelectedIndex)
+			switch (this.acousticCombo.SelectedIndex)
 			{
 			case 0:
 				b = this.DiskDrive.DefaultAcousticLevel;
@@ -548,12 +548,12 @@ namespace ZalneNo
 				// On failure the selection is reverted to the last accepted index. The handler is
 				// detached while this happens so that the revert does not re-enter this method and
 				// retry.
-				this.voltageComboC.SelectedIndexChanged -= new EventHandler(this.OnDriveModeChanged);
-				this.voltageComboC.SelectedIndex = this.apmValue;
-				this.voltageComboC.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
+				this.acousticCombo.SelectedIndexChanged -= new EventHandler(this.OnDriveModeChanged);
+				this.acousticCombo.SelectedIndex = this.apmValue;
+				this.acousticCombo.SelectedIndexChanged += new EventHandler(this.OnDriveModeChanged);
 				return;
 			}
-			this.apmValue = this.voltageComboC.SelectedIndex;
+			this.apmValue = this.acousticCombo.SelectedIndex;
 			this.Config.WriteValue("HDControl", HDacousticManagement, this.DiskDrive.AcousticLevel.ToString());
 		}
 
@@ -587,22 +587,22 @@ namespace ZalneNo
 			{
 				if (!(text == "0"))
 				{
-					this.balloonEnabled = true;
-					this.trayCheckBox.CheckState = CheckState.Checked;
+					this.policyIconShown = true;
+					this.policyIconCheckBox.CheckState = CheckState.Checked;
 					this.Config.WriteValue("ProcessorPolicy", ShowCPUspeedIcon, "1");
 				}
 				else
 				{
-					this.balloonEnabled = false;
-					this.trayCheckBox.CheckState = CheckState.Unchecked;
+					this.policyIconShown = false;
+					this.policyIconCheckBox.CheckState = CheckState.Unchecked;
 				}
 			}
 			else
 			{
-				this.balloonEnabled = true;
-				this.trayCheckBox.CheckState = CheckState.Checked;
+				this.policyIconShown = true;
+				this.policyIconCheckBox.CheckState = CheckState.Checked;
 			}
-			this.trayCheckBox.CheckedChanged += new EventHandler(this.OnTrayCheckChanged);
+			this.policyIconCheckBox.CheckedChanged += new EventHandler(this.OnTrayCheckChanged);
 			text = this.Config.ReadValue("ProcessorPolicy", "DefPowerSchemeNumber", "");
 			try
 			{
@@ -643,10 +643,10 @@ namespace ZalneNo
 				this.WritePolicyValue("DefaultProcessorThrottleDC", this.PolicyManager.CurrentState);
 			}
 			this.FillThrottleCombos(true);
-			this.acousticComboB.SelectedIndex = (int)this.PolicyManager.TargetState;
-			this.acousticComboA.SelectedIndex = (int)this.PolicyManager.CurrentState;
-			this.acousticComboB.SelectedIndexChanged += new EventHandler(this.OnAcThrottleChanged);
-			this.acousticComboA.SelectedIndexChanged += new EventHandler(this.OnDcThrottleChanged);
+			this.acThrottleCombo.SelectedIndex = (int)this.PolicyManager.TargetState;
+			this.dcThrottleCombo.SelectedIndex = (int)this.PolicyManager.CurrentState;
+			this.acThrottleCombo.SelectedIndexChanged += new EventHandler(this.OnAcThrottleChanged);
+			this.dcThrottleCombo.SelectedIndexChanged += new EventHandler(this.OnDcThrottleChanged);
 			// A CpuModel of 0 skips the custom multiplier settings entirely, so their handler is
 			// never attached.
 			if (this.VoltageControl.CpuModel == 0)
@@ -656,24 +656,24 @@ namespace ZalneNo
 			text = this.Config.ReadValue("ProcessorPolicy", ProcessorCustomMultiplier, "");
 			if (text == "1")
 			{
-				this.AcousticEnabled.CheckState = CheckState.Checked;
+				this.CustomMultiplierCheckBox.CheckState = CheckState.Checked;
 				this.VoltageControl.PendingApply = true;
 				this.DisableCustomControls();
 			}
 			else if (text == "0")
 			{
-				this.AcousticEnabled.CheckState = CheckState.Unchecked;
+				this.CustomMultiplierCheckBox.CheckState = CheckState.Unchecked;
 				this.VoltageControl.PendingApply = false;
 				this.UpdateCustomControlStates();
 			}
 			else
 			{
-				this.AcousticEnabled.CheckState = CheckState.Unchecked;
+				this.CustomMultiplierCheckBox.CheckState = CheckState.Unchecked;
 				this.VoltageControl.PendingApply = false;
 				this.UpdateCustomControlStates();
 				this.Config.WriteValue("ProcessorPolicy", ProcessorCustomMultiplier, "0");
 			}
-			this.AcousticEnabled.CheckedChanged += new EventHandler(this.OnCustomCheckChanged);
+			this.CustomMultiplierCheckBox.CheckedChanged += new EventHandler(this.OnCustomCheckChanged);
 		}
 
 		private bool TryReadPolicyByte(string x, ref byte y)

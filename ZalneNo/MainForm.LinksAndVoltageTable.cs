@@ -20,7 +20,7 @@ namespace ZalneNo
                 try
                 {
                     runKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
-                    runKey.SetValue("AutoStartEntry", "\"" + CpuCheckProcess.MainModule.FileName + "\"");
+                    runKey.SetValue("AutoStartEntry", "\"" + ThisProcess.MainModule.FileName + "\"");
                     runKey.Close();
                 }
                 catch

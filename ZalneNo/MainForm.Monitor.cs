@@ -47,7 +47,7 @@ namespace ZalneNo
             bool flag = Environment.OSVersion.Platform == PlatformID.Win32NT;
             if (flag)
             {
-                MainForm.SetProcessWorkingSetSize(this.CpuCheckProcess.Handle, -1, -1);
+                MainForm.SetProcessWorkingSetSize(this.ThisProcess.Handle, -1, -1);
             }
         }
         private void StopEscortProcess()
@@ -73,13 +73,13 @@ namespace ZalneNo
             {
                 this.VoltageControl.ApplyVidChanges();
             }
-            this.fanOffLevel += 1;
-            if (this.fanOffLevel < 4)
+            this.monitorTicks += 1;
+            if (this.monitorTicks < 4)
             {
                 this.updateTimer.Enabled = true;
                 return;
             }
-            this.fanOffLevel = 0;
+            this.monitorTicks = 0;
             try
             {
                 bool deviceFound = this.Tuner.DeviceFound;
@@ -132,10 +132,10 @@ namespace ZalneNo
                     this.RefreshDisplay();
                 }
                 this.UpdateTrayText();
-                this.idleLimit += 1;
-                if (this.idleLimit > 5)
+                this.powerCheckPasses += 1;
+                if (this.powerCheckPasses > 5)
                 {
-                    this.idleLimit = 0;
+                    this.powerCheckPasses = 0;
                     this.PowerSource.UpdatePowerStatus();
                     bool refreshNeeded = this.DiskDrive.ProfileChanged;
                     if (refreshNeeded)
@@ -148,10 +148,10 @@ namespace ZalneNo
                         this.LoadCPUSpeed(false);
                     }
                 }
-                this.fanOnLevel += 1;
-                if (this.fanOnLevel > 100)
+                this.smartCheckPasses += 1;
+                if (this.smartCheckPasses > 100)
                 {
-                    bool flag2 = this.fanOnLevel == 101;
+                    bool flag2 = this.smartCheckPasses == 101;
                     if (flag2)
                     {
                         bool cz = this.DiskDrive.SmartAvailable;
@@ -168,7 +168,7 @@ namespace ZalneNo
                     else
                     {
                         this.TrimWorkingSet();
-                        this.fanOnLevel = 0;
+                        this.smartCheckPasses = 0;
                     }
                 }
             }
@@ -181,7 +181,7 @@ namespace ZalneNo
                 }
                 catch
                 {
-                    this.CpuCheckProcess.Kill();
+                    this.ThisProcess.Kill();
                 }
             }
             this.updateTimer.Enabled = true;
@@ -207,10 +207,10 @@ namespace ZalneNo
         }
         private void UpdateTemperatureLabels()
         {
-            this.generalLabelA.ForeColor = this.GetHeatColor((uint)this.Tuner.Temperature, 40u, 60u);
-            this.generalLabelA.Text = this.Tuner.Temperature.ToString() + "°C";
-            this.generalLabelB.ForeColor = this.GetHeatColor((uint)this.Tuner.SensorReading, 40u, 60u);
-            this.generalLabelB.Text = this.Tuner.SensorReading.ToString() + "°C";
+            this.cpuTemperatureLabel.ForeColor = this.GetHeatColor((uint)this.Tuner.Temperature, 40u, 60u);
+            this.cpuTemperatureLabel.Text = this.Tuner.Temperature.ToString() + "°C";
+            this.boardTemperatureLabel.ForeColor = this.GetHeatColor((uint)this.Tuner.SensorReading, 40u, 60u);
+            this.boardTemperatureLabel.Text = this.Tuner.SensorReading.ToString() + "°C";
         }
         public uint QueryCpuLoad() //takes cpu usage
         {
@@ -233,10 +233,10 @@ namespace ZalneNo
             {
                 this.CpuSpeed = this.QueryCpuLoad();
             }
-            this.generalLabelC.ForeColor = this.GetHeatColor((uint)this.CpuSpeed, 0u, 100u);
-            this.generalLabelC.Text = this.CpuSpeed.ToString() + "%";
-            this.SettingsLabelK.ForeColor = this.generalLabelC.ForeColor;
-            this.SettingsLabelK.Text = this.generalLabelC.Text;
+            this.cpuLoadLabel.ForeColor = this.GetHeatColor((uint)this.CpuSpeed, 0u, 100u);
+            this.cpuLoadLabel.Text = this.CpuSpeed.ToString() + "%";
+            this.SettingsLabelK.ForeColor = this.cpuLoadLabel.ForeColor;
+            this.SettingsLabelK.Text = this.cpuLoadLabel.Text;
             this.lastSpeed = cpuspeed(0);
             this.profileLabelH.ForeColor = this.GetHeatColor(this.lastSpeed.Edx, 600u, this.pendingCounter);
             this.profileLabelH.Text = this.lastSpeed.Edx.ToString() + "MHz";
@@ -313,10 +313,10 @@ namespace ZalneNo
         }
         private void UpdateTooltip()
         {
-            bool flag = this.hddLimit != this.Tuner.ThrottleLevel;
+            bool flag = this.tooltipFanState != this.Tuner.ThrottleLevel;
             if (flag)
             {
-                this.hddLimit = this.Tuner.ThrottleLevel;
+                this.tooltipFanState = this.Tuner.ThrottleLevel;
                 bool flag2 = this.Tuner.ThrottleLevel == 0;
                 if (flag2)
                 {
@@ -337,10 +337,10 @@ namespace ZalneNo
                 {
                     this.lastSpeed = cpuspeed(0);
                 }
-                bool flag = this.lastCheckTime != this.lastSpeed.Edx;
+                bool flag = this.lastClock != this.lastSpeed.Edx;
                 if (flag)
                 {
-                    this.lastCheckTime = this.lastSpeed.Edx;
+                    this.lastClock = this.lastSpeed.Edx;
                     this.statusMessage = "Clock: " + this.lastSpeed.Edx.ToString() + "MHz";
                     this.speedValue = (this.lastSpeed.Edx + 25u) / 100u;
                     bool hasCpuModel = this.VoltageControl.CpuModel != 0;
@@ -348,62 +348,62 @@ namespace ZalneNo
                     {
                         this.statusMessage = this.statusMessage + " (" + this.speedValue + "x)";
                     }
-                    this.trayShown = true;
+                    this.trayTextChanged = true;
                 }
-                bool flag2 = this.VoltageControl.CpuModel != 0 && this.voltageLevel != this.VoltageControl.VidCode;
+                bool flag2 = this.VoltageControl.CpuModel != 0 && this.lastVidCode != this.VoltageControl.VidCode;
                 if (flag2)
                 {
-                    this.voltageLevel = this.VoltageControl.VidCode;
-                    this.iniPath = "\nVoltage: " + this.VoltageControl.GetVoltageText(this.VoltageControl.VidCode);
-                    this.trayShown = true;
+                    this.lastVidCode = this.VoltageControl.VidCode;
+                    this.voltageText = "\nVoltage: " + this.VoltageControl.GetVoltageText(this.VoltageControl.VidCode);
+                    this.trayTextChanged = true;
                 }
                 bool deviceFound = this.Tuner.DeviceFound;
                 if (deviceFound)
                 {
-                    bool flag4 = this.checkInterval != this.Tuner.Clock.EngineClock || this.countdownSeconds != this.Tuner.Clock.MemoryClock;
+                    bool flag4 = this.lastEngineClock != this.Tuner.Clock.EngineClock || this.lastMemoryClock != this.Tuner.Clock.MemoryClock;
                     if (flag4)
                     {
-                        this.checkInterval = this.Tuner.Clock.EngineClock;
-                        this.countdownSeconds = this.Tuner.Clock.MemoryClock;
-                        this.helpPath = "\nATI: " + this.Tuner.Clock.EngineClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + " / " + this.Tuner.Clock.MemoryClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + " MHz";
-                        this.trayShown = true;
+                        this.lastEngineClock = this.Tuner.Clock.EngineClock;
+                        this.lastMemoryClock = this.Tuner.Clock.MemoryClock;
+                        this.atiClockText = "\nATI: " + this.Tuner.Clock.EngineClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + " / " + this.Tuner.Clock.MemoryClock / 100u + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + " MHz";
+                        this.trayTextChanged = true;
                     }
                 }
-                bool smartWarningShown = this.smartWarningShown;
-                if (smartWarningShown)
+                bool clockIconShown = this.clockIconShown;
+                if (clockIconShown)
                 {
                     bool thermalAlarm = this.Tuner.ThermalAlarm;
                     if (thermalAlarm)
                     {
-                        bool flag7 = this.profileIndex != this.Tuner.ThrottleLevel;
+                        bool flag7 = this.lastFanState != this.Tuner.ThrottleLevel;
                         if (flag7)
                         {
-                            this.profileIndex = this.Tuner.ThrottleLevel;
-                            bool flag8 = this.profileIndex == 0;
+                            this.lastFanState = this.Tuner.ThrottleLevel;
+                            bool flag8 = this.lastFanState == 0;
                             if (flag8)
                             {
-                                this.versionText = "\nNotebook FAN stopped";
+                                this.fanText = "\nNotebook FAN stopped";
                             }
                             else
                             {
-                                this.versionText = "\nNotebook FAN running";
+                                this.fanText = "\nNotebook FAN running";
                             }
-                            this.trayShown = true;
+                            this.trayTextChanged = true;
                         }
                     }
                 }
-                bool flag5 = this.trayShown;
+                bool flag5 = this.trayTextChanged;
                 if (flag5)
                 {
-                    this.trayShown = false;
-                    this.TrayIcon.Text = this.statusMessage + this.iniPath + this.helpPath;
-                    bool flag9 = this.smartWarningShown;
+                    this.trayTextChanged = false;
+                    this.TrayIcon.Text = this.statusMessage + this.voltageText + this.atiClockText;
+                    bool flag9 = this.clockIconShown;
                     if (flag9)
                     {
                         bool thermalAlarm2 = this.Tuner.ThermalAlarm;
                         if (thermalAlarm2)
                         {
-                            this.trayIconC.Text = this.statusMessage + this.iniPath + this.versionText;
+                            this.trayIconC.Text = this.statusMessage + this.voltageText + this.fanText;
                         }
                         else
                         {
@@ -415,12 +415,12 @@ namespace ZalneNo
                 bool canWritePolicy = this.PolicyManager.CanWritePolicy;
                 if (canWritePolicy)
                 {
-                    bool flag6 = this.checkRunningFlag != this.PowerSource.OnAcPower || (this.acousticLevel != this.PolicyManager.TargetState || this.apmLevel != this.PolicyManager.CurrentState);
+                    bool flag6 = this.lastOnAcPower != this.PowerSource.OnAcPower || (this.lastAcState != this.PolicyManager.TargetState || this.lastDcState != this.PolicyManager.CurrentState);
                     if (flag6)
                     {
-                        this.checkRunningFlag = this.PowerSource.OnAcPower;
-                        this.acousticLevel = this.PolicyManager.TargetState;
-                        this.apmLevel = this.PolicyManager.CurrentState;
+                        this.lastOnAcPower = this.PowerSource.OnAcPower;
+                        this.lastAcState = this.PolicyManager.TargetState;
+                        this.lastDcState = this.PolicyManager.CurrentState;
                         bool onAcPower = this.PowerSource.OnAcPower;
                         if (onAcPower)
                         {
@@ -442,15 +442,15 @@ namespace ZalneNo
             }
             catch
             {
-                this.trayShown = false;
+                this.trayTextChanged = false;
             }
         }
         private void UpdateBusSpeedLabel()
         {
-            this.speedStatusLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.EngineClock, 10500u, 45000u);
-            this.speedStatusLabel.Text = (this.Tuner.Clock.EngineClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + "MHz";
-            this.voltageLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.MemoryClock, 10500u, ClockLimitHigh);
-            this.voltageLabel.Text = (this.Tuner.Clock.MemoryClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + "MHz";
+            this.coreClockLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.EngineClock, 10500u, 45000u);
+            this.coreClockLabel.Text = (this.Tuner.Clock.EngineClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.EngineClock % 100u) + "MHz";
+            this.memoryClockLabel.ForeColor = this.GetHeatColor(this.Tuner.Clock.MemoryClock, 10500u, ClockLimitHigh);
+            this.memoryClockLabel.Text = (this.Tuner.Clock.MemoryClock / 100u).ToString() + "." + string.Format("{0:D2}", this.Tuner.Clock.MemoryClock % 100u) + "MHz";
         }
         public Color GetHeatColor(uint value, uint x, uint max)
         {
@@ -517,16 +517,16 @@ namespace ZalneNo
         private void InitializeBrushes()
         {
             this.brush = new SolidBrush(this.fontDialog.Color);
-            this.lastCheckTime = 255u;
-            this.iconFlag = 255;
+            this.lastClock = 255u;
+            this.lastIconTemperature = 255;
         }
         private void UpdateTrayIcon()
         {
-            bool flag = this.iconFlag != this.Tuner.Temperature;
+            bool flag = this.lastIconTemperature != this.Tuner.Temperature;
             if (flag)
             {
-                this.iconFlag = this.Tuner.Temperature;
-                this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
+                this.lastIconTemperature = this.Tuner.Temperature;
+                this.iconBitmap = new Bitmap((int)this.iconSize, (int)this.iconSize);
                 this.graphics = Graphics.FromImage(this.iconBitmap);
                 this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
                 this.graphics.DrawString((this.Tuner.Temperature / 10).ToString() + "", this.fontDialog.Font, this.brush, -3f, 2f);
@@ -546,33 +546,33 @@ namespace ZalneNo
         }
         private void UpdateClockIcon(uint x)
         {
-            this.iconBitmap = new Bitmap((int)this.fanLevel, (int)this.fanLevel);
+            this.iconBitmap = new Bitmap((int)this.iconSize, (int)this.iconSize);
             this.graphics = Graphics.FromImage(this.iconBitmap);
             this.graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-            this.graphics.DrawString(x / PowerEventResumeCritical + ". ", this.fontDialog.Font, this.brush, -2f, 2f);
-            this.graphics.DrawString(string.Concat(x % PowerEventResumeCritical), this.fontDialog.Font, this.brush, 6f, 2f);
-            bool flag = this.windowHandle != IntPtr.Zero;
+            this.graphics.DrawString(x / 10u + ". ", this.fontDialog.Font, this.brush, -2f, 2f);
+            this.graphics.DrawString(string.Concat(x % 10u), this.fontDialog.Font, this.brush, 6f, 2f);
+            bool flag = this.clockIconHandle != IntPtr.Zero;
             if (flag)
             {
-                MainForm.DestroyIcon(this.windowHandle);
+                MainForm.DestroyIcon(this.clockIconHandle);
             }
-            this.windowHandle = this.iconBitmap.GetHicon();
+            this.clockIconHandle = this.iconBitmap.GetHicon();
             this.graphics.Dispose();
             this.iconBitmap.Dispose();
-            this.altIcon = Icon.FromHandle(this.windowHandle);
+            this.altIcon = Icon.FromHandle(this.clockIconHandle);
             this.trayIconC.Icon = this.altIcon;
         }
-        private void DisplayCpuTemperature(byte temperature)
+        private void DisplayFanOffTemperature(byte temperature)
         {
             this.FanOffTemperatureValue = temperature;
-            this.countdownLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
-            this.countdownLabel.Text = temperature.ToString() + "°C";
+            this.fanOffTemperatureLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
+            this.fanOffTemperatureLabel.Text = temperature.ToString() + "°C";
         }
-        private void DisplaySecondTemperature(byte temperature)
+        private void DisplayFanOnTemperature(byte temperature)
         {
             this.FanOnTemperatureValue = temperature;
-            this.versionLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
-            this.versionLabel.Text = temperature.ToString() + "°C";
+            this.fanOnTemperatureLabel.ForeColor = this.GetHeatColor((uint)temperature, 40u, 60u);
+            this.fanOnTemperatureLabel.Text = temperature.ToString() + "°C";
         }
     }
 }

@@ -61,31 +61,31 @@ PolicyManager.ActivePowerProfile.ToString()+@"\ProcessorPolicy";
 // Internal, checks the selected throttle settings and writes them to the Registry
 private void OnAcThrottleChanged(object sender, System.EventArgs e)
 {
- if (acousticComboB.SelectedIndex<4)
+ if (acThrottleCombo.SelectedIndex<4)
  {
-  PolicyManager.TargetState=(byte)acousticComboB.SelectedIndex;
+  PolicyManager.TargetState=(byte)acThrottleCombo.SelectedIndex;
   PowerSource.UpdatePowerStatus();
   LoadCPUSpeed(true);
   Config.WriteValue("ProcessorPolicy","ProcessorThrottleAC",(int)PolicyManager.TargetState);
  }
  else
  {
-  acousticComboB.SelectedIndex=(int)PolicyManager.MinimumState;
+  acThrottleCombo.SelectedIndex=(int)PolicyManager.MinimumState;
  }
 }
 
 private void OnDcThrottleChanged(object sender, System.EventArgs e)
 {
- if (acousticComboA.SelectedIndex<4)
+ if (dcThrottleCombo.SelectedIndex<4)
  {
-  PolicyManager.CurrentState=(byte)acousticComboA.SelectedIndex;
+  PolicyManager.CurrentState=(byte)dcThrottleCombo.SelectedIndex;
   PowerSource.UpdatePowerStatus();
   LoadCPUSpeed(true);
   Config.WriteValue("ProcessorPolicy",ProcessorThrottleDC,(int)PolicyManager.CurrentState);
  }
  else
  {
-  acousticComboA.SelectedIndex=(int)PolicyManager.MaximumState;
+  dcThrottleCombo.SelectedIndex=(int)PolicyManager.MaximumState;
  }
 }
 
@@ -115,18 +115,18 @@ private void ApplyThrottleIndex(int a8)
  PowerSource.UpdatePowerStatus();
  if (PowerSource.OnAcPower)
  {
-  acousticComboB.SelectedIndex=a8;
+  acThrottleCombo.SelectedIndex=a8;
  }
  else
  {
-  acousticComboA.SelectedIndex=a8;
+  dcThrottleCombo.SelectedIndex=a8;
  }
 }
 
 // Internal, Registry handling for the custom multiplier Checkbox
 private void OnCustomCheckChanged(object sender, System.EventArgs e)
 {
- if (AcousticEnabled.CheckState==CheckState.Checked)
+ if (CustomMultiplierCheckBox.CheckState==CheckState.Checked)
  {
   VoltageControl.PendingApply=true;
   DisableCustomControls();
@@ -311,17 +311,17 @@ private void UpdateTrayState(byte x)
 private void OnTrayCheckChanged(object sender, System.EventArgs e)
 {
   
-   if (trayCheckBox.CheckState==CheckState.Checked)
+   if (policyIconCheckBox.CheckState==CheckState.Checked)
    {
     trayIconB.Visible=true;
     Config.WriteValue("ProcessorPolicy",ShowCPUspeedIcon, "1");
-    balloonEnabled=true;
+    policyIconShown=true;
    }
    else
    {
     trayIconB.Visible=false;
     Config.WriteValue("ProcessorPolicy",ShowCPUspeedIcon, "0");
-    balloonEnabled=false;
+    policyIconShown=false;
    }
 }
 
@@ -446,19 +446,19 @@ private void InitializeCustomSettings()
  RefreshCustomLabels();
  if (PolicyManager.IsSwitchPending)
  {
-  acousticCheckBoxB.CheckState=CheckState.Checked;
+  customSwitchingCheckBox.CheckState=CheckState.Checked;
   PowerSource.UpdatePowerStatus();
   PolicyManager.ApplyPolicy();
   SetCustomControlsEnabled(true);
  }
  else
  {
-  acousticCheckBoxB.CheckState=CheckState.Unchecked;
+  customSwitchingCheckBox.CheckState=CheckState.Unchecked;
   SetCustomControlsEnabled(false);
  }
  StyleVoltageCombo();
 
- acousticCheckBoxB.CheckedChanged+=new System.EventHandler(OnCustomEnabledChanged);
+ customSwitchingCheckBox.CheckedChanged+=new System.EventHandler(OnCustomEnabledChanged);
  SettingsLabelD.Click+=new System.EventHandler(OnLoadListClick);
  SettingsLabelE.Click+=new System.EventHandler(OnMinLoadClick);
  SettingsLabelH.Click+=new System.EventHandler(OnMaxLoadClick);
@@ -483,7 +483,7 @@ private void SetCustomControlsEnabled(bool boy)
 private void OnCustomEnabledChanged(object sender ,System.EventArgs e)
 {
  PowerSource.UpdatePowerStatus();
- if (acousticCheckBoxB.CheckState==CheckState.Unchecked)
+ if (customSwitchingCheckBox.CheckState==CheckState.Unchecked)
  {
   PolicyManager.IsSwitchPending=false;
   PolicyManager.NeedsReapply=false;

@@ -16,11 +16,11 @@ namespace ZalneNo
 			instance = this;
 			InitializeComponent();
 			baseUrl = VersionCheckUrl.Substring(0, VersionCheckUrl.LastIndexOf('/') + 1);
-			fanLevel = (byte)SystemInformation.SmallIconSize.Width;
+			iconSize = (byte)SystemInformation.SmallIconSize.Width;
 			coreFlags = new byte[8];
 			// No policy state shown yet: the first tray update sets the menu checks and the flag
 			hddAlert = 255;
-			CpuCheckProcess = Process.GetCurrentProcess();
+			ThisProcess = Process.GetCurrentProcess();
 			Config = new ConfigStore(SettingsFileName);
 			CpuLoad = new CpuLoadCounter();
 			PowerSource = new PowerMonitor();
@@ -58,7 +58,7 @@ namespace ZalneNo
 			else
 			{
 				powerTab.Enabled = false;
-				TrayMenuItemA.Enabled = TrayMenuItemB.Enabled = TrayMenuItemC.Enabled = false;
+				maxClockMenuItem.Enabled = atiControlMenuItem.Enabled = clockDownMenuItem.Enabled = false;
 			}
 			if (Tuner.ProbeSucceeded)
 			{
@@ -68,7 +68,7 @@ namespace ZalneNo
 			else
 			{
 				fanTab.Enabled = false;
-				TrayMenuItemD.Enabled = false;
+				fanControlMenuItem.Enabled = false;
 			}
 			if (PolicyManager.CanWritePolicy)
 			{
@@ -139,7 +139,7 @@ namespace ZalneNo
 			{
 				FanControlProcess = new Process();
 				FanControlProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, EscortExeName);
-				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + CpuCheckProcess.Id + " " + SmbusAddressArg + Tuner.PciInfo.SmbusBase;
+				FanControlProcess.StartInfo.Arguments = Sp35CpuIdArg + ThisProcess.Id + " " + SmbusAddressArg + Tuner.PciInfo.SmbusBase;
 				FanControlProcess.StartInfo.UseShellExecute = false;
 				FanControlProcess.EnableRaisingEvents = true;
 				FanControlProcess.SynchronizingObject = this;
@@ -172,14 +172,14 @@ namespace ZalneNo
 			RefreshTimer.Tick += new EventHandler(OnCountdownTick);
 			try
 			{
-				SmbusProcess = new Process();
-				SmbusProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CpuCheckExeName);
-				SmbusProcess.StartInfo.Arguments = ChcCpuIdArg + CpuCheckProcess.Id + " " + CheckTypeArg + CheckModeOne;
-				SmbusProcess.StartInfo.UseShellExecute = false;
-				SmbusProcess.EnableRaisingEvents = true;
-				SmbusProcess.SynchronizingObject = this;
-				SmbusProcess.Exited += new EventHandler(OnProcessExited);
-				SmbusProcess.Start();
+				CpuCheckProcess = new Process();
+				CpuCheckProcess.StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CpuCheckExeName);
+				CpuCheckProcess.StartInfo.Arguments = ChcCpuIdArg + ThisProcess.Id + " " + CheckTypeArg + CheckModeOne;
+				CpuCheckProcess.StartInfo.UseShellExecute = false;
+				CpuCheckProcess.EnableRaisingEvents = true;
+				CpuCheckProcess.SynchronizingObject = this;
+				CpuCheckProcess.Exited += new EventHandler(OnProcessExited);
+				CpuCheckProcess.Start();
 				ResetCountdown();
 				RefreshTimer.Enabled = true;
 				checkWindow.ShowDialog(this);
@@ -192,10 +192,10 @@ namespace ZalneNo
 			RefreshTimer.Enabled = false;
 			try
 			{
-				SmbusProcess.Exited -= new EventHandler(OnProcessExited);
-				if (!SmbusProcess.HasExited)
+				CpuCheckProcess.Exited -= new EventHandler(OnProcessExited);
+				if (!CpuCheckProcess.HasExited)
 				{
-					SmbusProcess.Kill();
+					CpuCheckProcess.Kill();
 				}
 			}
 			catch
@@ -239,8 +239,8 @@ namespace ZalneNo
 				}
 				FillThrottleCombos(false);
 				// Selecting the profile default entry sets, saves and applies each state
-				acousticComboB.SelectedIndex = 4;
-				acousticComboA.SelectedIndex = 4;
+				acThrottleCombo.SelectedIndex = 4;
+				dcThrottleCombo.SelectedIndex = 4;
 				Balloon.ShowBalloonTip(1, Text, NewPowerProfileMessage + acousticLabelD.Text, ZalneNo.TrayIcon.BalloonIconType.Info, 10000);
 			}
 			if (force || changed)
@@ -262,14 +262,14 @@ namespace ZalneNo
 			{
 				for (byte i = 0; i < 4; i++)
 				{
-					acousticComboA.Items.Add(GetPowerModeName(i));
-					acousticComboB.Items.Add(GetPowerModeName(i));
+					dcThrottleCombo.Items.Add(GetPowerModeName(i));
+					acThrottleCombo.Items.Add(GetPowerModeName(i));
 				}
-				acousticComboA.Items.Add("");
-				acousticComboB.Items.Add("");
+				dcThrottleCombo.Items.Add("");
+				acThrottleCombo.Items.Add("");
 			}
-			acousticComboB.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MinimumState) + ")";
-			acousticComboA.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MaximumState) + ")";
+			acThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MinimumState) + ")";
+			dcThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MaximumState) + ")";
 		}
 
 		private void AttachComboHandlers()
@@ -306,19 +306,19 @@ namespace ZalneNo
 			bool sensorFound = Tuner.ThermalAlarm;
 			byte off = ReadTemperatureSetting(FanTemp, FanOffTemp, 20, 46, DefaultFanOffTemperature);
 			byte on = ReadTemperatureSetting(FanTemp, FanOnTemp, off, 60, DefaultFanOnTemperature);
-			DisplayCpuTemperature(off);
-			DisplaySecondTemperature(on);
+			DisplayFanOffTemperature(off);
+			DisplayFanOnTemperature(on);
 			string text = Config.ReadValue(FanTemp, FancntlEnable, "");
-			voltageCheckBox.CheckedChanged += new EventHandler(OnFanCheckChanged);
+			fanControlCheckBox.CheckedChanged += new EventHandler(OnFanCheckChanged);
 			if (sensorFound && text == "1")
 			{
-				voltageCheckBox.CheckState = CheckState.Checked;
+				fanControlCheckBox.CheckState = CheckState.Checked;
 			}
 			else
 			{
 				DisableFanControl();
-				voltageCheckBox.Enabled = sensorFound;
-				TrayMenuItemD.Enabled = sensorFound;
+				fanControlCheckBox.Enabled = sensorFound;
+				fanControlMenuItem.Enabled = sensorFound;
 				if (text != "0" && text != "1")
 				{
 					Config.WriteValue(FanTemp, FancntlEnable, "0");

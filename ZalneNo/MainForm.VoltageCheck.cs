@@ -149,11 +149,11 @@ namespace ZalneNo
 
 			if(index==0)
 			{
-				AcousticEnabled.Enabled=false;
+				CustomMultiplierCheckBox.Enabled=false;
 				ApmHelpLabel.Enabled=false;
-				AcousticEnabled.CheckedChanged-=new EventHandler(this.OnCustomCheckChanged);
-				AcousticEnabled.CheckState=CheckState.Unchecked;
-				AcousticEnabled.CheckedChanged+=new EventHandler(this.OnCustomCheckChanged);
+				CustomMultiplierCheckBox.CheckedChanged-=new EventHandler(this.OnCustomCheckChanged);
+				CustomMultiplierCheckBox.CheckState=CheckState.Unchecked;
+				CustomMultiplierCheckBox.CheckedChanged+=new EventHandler(this.OnCustomCheckChanged);
 				VoltageControl.PendingApply=false;
 				UpdateCustomControlStates();
 				Config.WriteValue("ProcessorPolicy",ProcessorCustomMultiplier,"0");
@@ -218,7 +218,7 @@ namespace ZalneNo
 				{
 					VoltageControl.TableValid[0]=true;
 					SetComboGray(0);
-					AcousticEnabled.Enabled=true;
+					CustomMultiplierCheckBox.Enabled=true;
 					ApmHelpLabel.Enabled=true;
 				}
 			}
@@ -334,9 +334,9 @@ namespace ZalneNo
 		{
 			try
 			{
-				SmbusProcess.Exited-=new EventHandler(OnProcessExited);
+				CpuCheckProcess.Exited-=new EventHandler(OnProcessExited);
 
-				switch(SmbusProcess.ExitCode)
+				switch(CpuCheckProcess.ExitCode)
 				{
 					case -1:
 						Application.DoEvents();

@@ -189,9 +189,9 @@ public partial class MainForm : System.Windows.Forms.Form
     private const string ShowSmartError = "ShowSmartError";
     public const string CorrectionValue = "CorrectionValue";
 
-    private Process CpuCheckProcess;
+    private Process ThisProcess;
     private Process FanControlProcess;
-    private Process SmbusProcess;
+    private Process CpuCheckProcess;
     private Thread WorkerThread;
     private System.Windows.Forms.Timer RefreshTimer;
     private string baseUrl;
@@ -208,9 +208,9 @@ public partial class MainForm : System.Windows.Forms.Form
     private bool updateCheckEnabled;
     public bool AutoStartEnabled;
     public bool ShowCpuSpeed;
-    private bool balloonEnabled;
-    private bool smartWarningShown;
-    private byte fanLevel;
+    private bool policyIconShown;
+    private bool clockIconShown;
+    private byte iconSize;
 
     public TrayIcon Balloon;
     public ClockTuner Tuner;
@@ -230,10 +230,10 @@ public partial class MainForm : System.Windows.Forms.Form
     private PictureBox ForumLinkPicture;
     private Label hddLabel;
     private Label idleLabel;
-    private Label voltageLabel;
-    private Label speedStatusLabel;
-    private Label versionLabel;
-    private Label countdownLabel;
+    private Label memoryClockLabel;
+    private Label coreClockLabel;
+    private Label fanOnTemperatureLabel;
+    private Label fanOffTemperatureLabel;
     private System.Windows.Forms.Timer updateTimer;
     public NotifyIcon TrayIcon;
     public ContextMenu TrayMenu;
@@ -244,11 +244,11 @@ public partial class MainForm : System.Windows.Forms.Form
     private IContainer components;
     private TabControl optionsTabs;
     private TabPage generalTab;
-    private Label generalLabelA;
-    private Label generalLabelB;
-    private Label generalLabelC;
-    private CheckBox startCheckBox;
-    public CheckBox StartWithWindows;
+    private Label cpuTemperatureLabel;
+    private Label boardTemperatureLabel;
+    private Label cpuLoadLabel;
+    private CheckBox atiControlCheckBox;
+    public CheckBox ClockDownCheckBox;
     private ToolTip toolTip;
     public Label cpuTitleLabel;
     private Label cpuNoteLabel;
@@ -258,12 +258,12 @@ public partial class MainForm : System.Windows.Forms.Form
     public Label cpuLabelA;
     public Label StatusLabel;
     private PictureBox DonateLinkPicture;
-    public MenuItem TrayMenuItemA;
-    public MenuItem TrayMenuItemB;
-    public MenuItem TrayMenuItemC;
+    public MenuItem maxClockMenuItem;
+    public MenuItem atiControlMenuItem;
+    public MenuItem clockDownMenuItem;
     private Label cpuLabelC;
     private Label cpuLabelD;
-    private MenuItem TrayMenuItemD;
+    private MenuItem fanControlMenuItem;
     private ColorDialog colorDialog;
     private TabPage voltageTab;
     private TabPage fanTab;
@@ -276,16 +276,16 @@ public partial class MainForm : System.Windows.Forms.Form
     private PictureBox generalPictureF;
     private PictureBox SupportLinkPicture;
     private MenuItem extraMenuItem;
-    public CheckBox VoltageEnabled;
+    public CheckBox MaxClockCheckBox;
     private PictureBox voltagePictureA;
     private PictureBox voltagePictureB;
-    private ComboBox voltageComboA;
-    private ComboBox voltageComboB;
+    private ComboBox idleOnMainsCombo;
+    private ComboBox idleOnBatteryCombo;
     private PictureBox voltagePictureC;
-    private ComboBox voltageComboC;
+    private ComboBox acousticCombo;
     public Label VoltageValueLabel;
     public Label VoltageUnitLabel;
-    private CheckBox voltageCheckBox;
+    private CheckBox fanControlCheckBox;
     private MenuItem voltageMenuItem;
     private TabPage powerTab;
     private TabPage acousticTab;
@@ -300,18 +300,18 @@ public partial class MainForm : System.Windows.Forms.Form
     private CheckBox AutoStartCheckBox;
     private Label acousticLabelA;
     private Label acousticLabelB;
-    private PictureBox acousticPictureA;
+    private PictureBox acousticPictureBox;
     private PictureBox acousticPictureB;
     private PictureBox acousticPictureC;
     private PictureBox acousticPictureD;
     private PictureBox acousticPictureE;
-    private ComboBox acousticComboA;
-    private ComboBox acousticComboB;
+    private ComboBox dcThrottleCombo;
+    private ComboBox acThrottleCombo;
     private PictureBox acousticPictureF;
-    public CheckBox AcousticEnabled;
+    public CheckBox CustomMultiplierCheckBox;
     private Label acousticLabelC;
     private Label acousticLabelD;
-    private CheckBox acousticCheckBoxB;
+    private CheckBox customSwitchingCheckBox;
     private Label apmLabelA;
     private Label apmLabelB;
     private Label apmLabelC;
@@ -331,7 +331,7 @@ public partial class MainForm : System.Windows.Forms.Form
     private Label apmLabelL;
     private Label apmLabelM;
     private Label apmLabelN;
-    private CheckBox apmCheckBox;
+    private CheckBox autoUpdateCheckBox;
     private Label apmLabelO;
     private Label apmLabelP;
     private Label apmLabelQ;
@@ -401,13 +401,13 @@ public partial class MainForm : System.Windows.Forms.Form
     public Label SettingsLabelN;
     public Label SettingsLabelO;
     private NotifyIcon trayIconB;
-    private CheckBox trayCheckBox;
+    private CheckBox policyIconCheckBox;
     private Label trayLabelA;
     public PictureBox TrayPictureBox;
     private Label trayLabelB;
     public PictureBox TrayPictureBoxB;
     private NotifyIcon trayIconC;
-    private CheckBox trayCheckBoxB;
+    private CheckBox clockIconCheckBox;
     private Label trayLabelC;
     private Label trayLabelD;
     private MenuItem trayMenuItemA;
@@ -420,32 +420,32 @@ public partial class MainForm : System.Windows.Forms.Form
     private static MainForm instance;
     private static bool creating;
     private bool exitRequested;
-    private byte fanOffLevel;
-    private byte fanOnLevel;
-    private byte idleLimit;
-    private byte hddLimit;
-    private bool trayShown;
+    private byte monitorTicks;
+    private byte smartCheckPasses;
+    private byte powerCheckPasses;
+    private byte tooltipFanState;
+    private bool trayTextChanged;
     private string statusMessage;
-    private string iniPath;
-    private string helpPath;
-    private string versionText;
-    private UInt32 lastCheckTime;
-    private byte voltageLevel;
-    private UInt32 checkInterval;
-    private UInt32 countdownSeconds;
-    private byte profileIndex;
-    private bool checkRunningFlag;
-    private byte acousticLevel;
-    private byte apmLevel;
+    private string voltageText;
+    private string atiClockText;
+    private string fanText;
+    private UInt32 lastClock;
+    private byte lastVidCode;
+    private UInt32 lastEngineClock;
+    private UInt32 lastMemoryClock;
+    private byte lastFanState;
+    private bool lastOnAcPower;
+    private byte lastAcState;
+    private byte lastDcState;
     private UInt32 speedValue;
     private Bitmap iconBitmap;
     private SolidBrush brush;
     private Graphics graphics;
     private Icon trayIconImage;
     public IntPtr TrayHandle;
-    private byte iconFlag;
+    private byte lastIconTemperature;
     private Icon altIcon;
-    private IntPtr windowHandle;
+    private IntPtr clockIconHandle;
     private bool dialogOpen;
     private byte[] coreFlags;
     private int errorIndex;
@@ -604,8 +604,8 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
 
         TrayIcon.Visible = true;
         Balloon.FindTrayWindow();
-        if (PolicyManager.CanWritePolicy && balloonEnabled) trayIconB.Visible = true;
-        if (smartWarningShown) 
+        if (PolicyManager.CanWritePolicy && policyIconShown) trayIconB.Visible = true;
+        if (clockIconShown) 
         {
         trayIconC.Visible = true;
         }
@@ -652,7 +652,7 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
         }
         catch
         {}        
-        CpuCheckProcess.Kill();       
+        ThisProcess.Kill();       
     }
     
     private void OnExitClick(object sender, System.EventArgs e)

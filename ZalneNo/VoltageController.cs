@@ -146,7 +146,7 @@ namespace ZalneNo
             this.form.StatusLabel.Enabled = true;
             this.form.ApmUnitLabel.Enabled = true;
             this.form.ApmLabel.Enabled = true;
-            this.form.AcousticEnabled.Enabled = true;
+            this.form.CustomMultiplierCheckBox.Enabled = true;
             this.form.ApmHelpLabel.Enabled = true;
             this.form.SettingsLabelN.Enabled = true;
             this.form.SettingsLabelL.Enabled = true;

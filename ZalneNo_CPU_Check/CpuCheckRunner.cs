@@ -12,7 +12,7 @@ namespace ZalneNo_CPU_Check
 
 		private const string CheckTypePrefix = "checkType=";
 
-		private static Process childProcess;
+		private static Process watchedProcess;
 
 		private static Thread startThreads;
 
@@ -31,55 +31,55 @@ namespace ZalneNo_CPU_Check
 		[STAThread]
 		private static int Main(string[] args)
 		{
-			bool flag = false;
-			int num = 0;
-			int num2 = 0;
+			bool invalidArguments = false;
+			int processId = 0;
+			int checkType = 0;
 			if (args.Length != 2)
 			{
 				return 0;
 			}
 			if (args[0].IndexOf(string.Intern(StringDecoder.Decode("", 1411402049))) == -1)
 			{
-				flag = true;
+				invalidArguments = true;
 			}
 			else
 			{
 				try
 				{
 					string text = args[0].Remove(0, string.Intern(StringDecoder.Decode("", 217683633)).Length);
-					num = Convert.ToInt32(text);
-					if (num == 0)
+					processId = Convert.ToInt32(text);
+					if (processId == 0)
 					{
-						flag = true;
+						invalidArguments = true;
 					}
 				}
 				catch
 				{
-					flag = true;
+					invalidArguments = true;
 				}
 			}
 			int num4 = args[1].IndexOf(string.Intern(StringDecoder.Decode("", 281144282)));
 			if (num4 == -1)
 			{
-				flag = true;
+				invalidArguments = true;
 			}
 			else
 			{
 				try
 				{
 					string str = args[1].Remove(0, string.Intern(StringDecoder.Decode("", 1499180940)).Length);
-					num2 = Convert.ToInt32(str);
-					if (num2 == 0)
+					checkType = Convert.ToInt32(str);
+					if (checkType == 0)
 					{
-						flag = true;
+						invalidArguments = true;
 					}
 				}
 				catch
 				{
-					flag = true;
+					invalidArguments = true;
 				}
 			}
-			if (flag)
+			if (invalidArguments)
 			{
 				return 0;
 			}
@@ -91,20 +91,20 @@ namespace ZalneNo_CPU_Check
 			{
 				return 13;
 			}
-			if (num2 != 1)
+			if (checkType != 1)
 			{
 				return 0;
 			}
 			try
 			{
-				childProcess = Process.GetProcessById(num);
+				watchedProcess = Process.GetProcessById(processId);
 			}
 			catch
 			{
 				return 0;
 			}
-			childProcess.Exited += cpu_check_processExited;
-			childProcess.EnableRaisingEvents = true;
+			watchedProcess.Exited += cpu_check_processExited;
+			watchedProcess.EnableRaisingEvents = true;
 			startThreads = new Thread(cpu_check_startThreads);
 			startThreads.Start();
 			checkThreads = new Thread(cpu_check_checkThreads);

@@ -24,7 +24,7 @@ namespace ZalneNo.Tests
 			MainForm form = program.Form;
 			program.ShowTab(4);
 			Program.SetHardware("idle_seconds", 0);
-			program.Run(() => program.Get<CheckBox>("startCheckBox").Checked = true);
+			program.Run(() => program.Get<CheckBox>("atiControlCheckBox").Checked = true);
 			Assert.Equal("1", program.Setting("ATIcntl", "ATIcntlEnable"));
 			program.RunAnswering(() => Program.Click(program.Get<Label>("idleLabel")), dialog => Program.Answer(dialog, "1"));
 			Assert.Equal("1", program.Setting("ATIcntl", "ATIcntlIdleTime"));
@@ -48,23 +48,23 @@ namespace ZalneNo.Tests
 				Assert.Equal("40000", program.Setting("ATImaxClock", "ATImaxClockXCLK"));
 				Assert.Equal("25000", program.Setting("ATImaxClock", "ATImaxClockMCLK"));
 				program.Run(() => Assert.Equal("(400.00 MHz / 250.00 MHz)", program.Get<Label>("trayLabelB").Text));
-				program.Run(() => form.VoltageEnabled.Checked = true);
+				program.Run(() => form.MaxClockCheckBox.Checked = true);
 				Assert.Equal("1", program.Setting("ATImaxClock", "ATImaxClockEnable"));
 				Assert.Equal(new uint[] { 40050, 25200 }, Clocks());
 
 				// Clock down all the time, from the tray menu
-				program.Run(() => form.TrayMenuItemC.PerformClick());
+				program.Run(() => form.clockDownMenuItem.PerformClick());
 				Assert.Equal("1", program.Setting("ATIcntl", "ATIcntlClkDown"));
 				Assert.Equal(new uint[] { 10575, 10350 }, Clocks());
-				program.Run(() => Assert.False(program.Get<CheckBox>("startCheckBox").Enabled));
+				program.Run(() => Assert.False(program.Get<CheckBox>("atiControlCheckBox").Enabled));
 			}
 			finally
 			{
 				program.Run(delegate ()
 				{
-					program.Get<CheckBox>("StartWithWindows").Checked = false;
-					form.VoltageEnabled.Checked = false;
-					program.Get<CheckBox>("startCheckBox").Checked = false;
+					program.Get<CheckBox>("ClockDownCheckBox").Checked = false;
+					form.MaxClockCheckBox.Checked = false;
+					program.Get<CheckBox>("atiControlCheckBox").Checked = false;
 				});
 			}
 			Assert.Equal(new uint[] { 33750, 22500 }, Clocks());

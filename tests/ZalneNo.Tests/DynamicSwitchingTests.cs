@@ -33,8 +33,8 @@ namespace ZalneNo.Tests
 			program.ShowTab(1);
 			program.Run(delegate ()
 			{
-				form.AcousticEnabled.Checked = false;
-				program.Get<CheckBox>("acousticCheckBoxB").Checked = true;
+				form.CustomMultiplierCheckBox.Checked = false;
+				program.Get<CheckBox>("customSwitchingCheckBox").Checked = true;
 				Assert.True(form.TrayPictureBox.Visible);
 			});
 			Assert.Equal("1", program.Setting("CustDynSwitch", "CustDynSwitchEnable"));
@@ -52,7 +52,7 @@ namespace ZalneNo.Tests
 			Assert.Contains("0%   -   89%    -->    800MHz", report);
 
 			// Dynamic switching on mains: below the lowest load the lowest multiplier runs
-			program.Run(() => program.Get<ComboBox>("acousticComboB").SelectedIndex = 3);
+			program.Run(() => program.Get<ComboBox>("acThrottleCombo").SelectedIndex = 3);
 			try
 			{
 				program.Tick();
@@ -67,8 +67,8 @@ namespace ZalneNo.Tests
 			{
 				program.Run(delegate ()
 				{
-					program.Get<CheckBox>("acousticCheckBoxB").Checked = false;
-					program.Get<ComboBox>("acousticComboB").SelectedIndex = 0;
+					program.Get<CheckBox>("customSwitchingCheckBox").Checked = false;
+					program.Get<ComboBox>("acThrottleCombo").SelectedIndex = 0;
 				});
 			}
 			Assert.Equal("0", program.Setting("CustDynSwitch", "CustDynSwitchEnable"));

@@ -26,7 +26,7 @@ namespace ZalneNo.Tests
 		public void TemperaturesAreAskedForAndRefusedOutsideTheirRange()
 		{
 			program.ShowTab(3);
-			Label off = program.Get<Label>("countdownLabel");
+			Label off = program.Get<Label>("fanOffTemperatureLabel");
 			program.RunAnswering(() => Program.Click(off), dialog => Program.Answer(dialog, "40"));
 			Assert.Equal("40", program.Setting("FanTemp", "FanOffTemp"));
 			string message = null;
@@ -34,7 +34,7 @@ namespace ZalneNo.Tests
 			Assert.Equal(new[] { "InputDialog", "MessageBoxForm" }, seen);
 			Assert.Equal("ERROR -> Wrong temperature input!", message);
 			Assert.Equal("40", program.Setting("FanTemp", "FanOffTemp"));
-			program.RunAnswering(() => Program.Click(program.Get<Label>("versionLabel")), dialog => Program.Answer(dialog, "58"));
+			program.RunAnswering(() => Program.Click(program.Get<Label>("fanOnTemperatureLabel")), dialog => Program.Answer(dialog, "58"));
 			Assert.Equal("58", program.Setting("FanTemp", "FanOnTemp"));
 			program.Run(() => Assert.Equal("40°C", off.Text));
 		}
@@ -44,15 +44,15 @@ namespace ZalneNo.Tests
 		{
 			MainForm form = program.Form;
 			program.ShowTab(3);
-			program.RunAnswering(() => Program.Click(program.Get<Label>("countdownLabel")), dialog => Program.Answer(dialog, "40"));
-			program.RunAnswering(() => Program.Click(program.Get<Label>("versionLabel")), dialog => Program.Answer(dialog, "58"));
+			program.RunAnswering(() => Program.Click(program.Get<Label>("fanOffTemperatureLabel")), dialog => Program.Answer(dialog, "40"));
+			program.RunAnswering(() => Program.Click(program.Get<Label>("fanOnTemperatureLabel")), dialog => Program.Answer(dialog, "58"));
 			Program.SetHardware("cpu_temp", 50);
-			program.Run(() => program.Get<CheckBox>("voltageCheckBox").Checked = true);
+			program.Run(() => program.Get<CheckBox>("fanControlCheckBox").Checked = true);
 			Assert.Equal("1", program.Setting("FanTemp", "FancntlEnable"));
 			Process escort = program.Get<Process>("FanControlProcess");
 			Assert.False(escort.HasExited);
 			Assert.Equal("SP35CPID=" + Process.GetCurrentProcess().Id + " SMBADR=" + form.Tuner.PciInfo.SmbusBase, escort.StartInfo.Arguments);
-			program.Run(() => Assert.True(program.Get<MenuItem>("TrayMenuItemD").Checked));
+			program.Run(() => Assert.True(program.Get<MenuItem>("fanControlMenuItem").Checked));
 
 			// Below the ON temperature the sensor's limit is the ON temperature; from it on, the OFF one
 			program.Tick();
@@ -68,7 +68,7 @@ namespace ZalneNo.Tests
 			Assert.Equal(58, SensorRegister(13));
 
 			Process running = Process.GetProcessById(escort.Id);
-			program.Run(() => program.Get<MenuItem>("TrayMenuItemD").PerformClick());
+			program.Run(() => program.Get<MenuItem>("fanControlMenuItem").PerformClick());
 			Assert.True(running.WaitForExit(5000));
 			Assert.Equal("0", program.Setting("FanTemp", "FancntlEnable"));
 			Program.SetHardware("cpu_temp", 50);

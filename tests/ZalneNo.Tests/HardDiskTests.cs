@@ -27,17 +27,17 @@ namespace ZalneNo.Tests
 			MainForm form = program.Form;
 			program.ShowTab(5);
 			Program.SetHardware("ac_line", 1);
-			program.Run(() => program.Get<ComboBox>("voltageComboA").SelectedIndex = 3);
+			program.Run(() => program.Get<ComboBox>("idleOnMainsCombo").SelectedIndex = 3);
 			Assert.Equal("60", program.Setting("HDControl", "HDidleTimeOnlie"));
 			Assert.Equal(60, IdentifyWord(129));
-			program.Run(() => program.Get<ComboBox>("voltageComboB").SelectedIndex = 8);
+			program.Run(() => program.Get<ComboBox>("idleOnBatteryCombo").SelectedIndex = 8);
 			Assert.Equal("242", program.Setting("HDControl", "HDidleTimeBattery"));
 			Assert.Equal(60, IdentifyWord(129));
 			program.Run(() => program.Get<ComboBox>("apmComboBox").SelectedIndex = 2);
 			Assert.Equal("254", program.Setting("HDControl", "HDadvancedPowerManagement"));
 			Assert.Equal(254, IdentifyWord(91));
 
-			ComboBox acoustic = program.Get<ComboBox>("voltageComboC");
+			ComboBox acoustic = program.Get<ComboBox>("acousticCombo");
 			program.Run(() => acoustic.SelectedIndex = 1);
 			Assert.Equal("128", program.Setting("HDControl", "HDacousticManagement"));
 			Assert.Equal(128, IdentifyWord(94) & 0xFF);
@@ -66,8 +66,8 @@ namespace ZalneNo.Tests
 			program.ShowTab(5);
 			program.Run(delegate ()
 			{
-				program.Get<ComboBox>("voltageComboA").SelectedIndex = 1;
-				program.Get<ComboBox>("voltageComboB").SelectedIndex = 7;
+				program.Get<ComboBox>("idleOnMainsCombo").SelectedIndex = 1;
+				program.Get<ComboBox>("idleOnBatteryCombo").SelectedIndex = 7;
 			});
 			Assert.Equal(24, IdentifyWord(129));
 			Program.SetHardware("ac_line", 0);

@@ -26,15 +26,15 @@ namespace ZalneNo.Tests
 			program.Run(delegate ()
 			{
 				Assert.True(form.Visible);
-				Assert.Equal("57°C", program.Get<Label>("generalLabelA").Text);
-				Assert.Equal("44°C", program.Get<Label>("generalLabelB").Text);
+				Assert.Equal("57°C", program.Get<Label>("cpuTemperatureLabel").Text);
+				Assert.Equal("44°C", program.Get<Label>("boardTemperatureLabel").Text);
 				form.VoltageControl.ReadMsrRegisters();
 				Assert.Equal(form.VoltageControl.StepCode * 100 + "MHz (" + form.VoltageControl.StepCode + "x)", program.Get<Label>("profileLabelH").Text);
 				Assert.Equal(form.VoltageControl.GetVoltageText(form.VoltageControl.VidCode), form.StatusLabel.Text);
 				Assert.Equal(form.VoltageControl.StepCode + "x", form.ApmValueLabel.Text);
-				Assert.EndsWith("%", program.Get<Label>("generalLabelC").Text);
+				Assert.EndsWith("%", program.Get<Label>("cpuLoadLabel").Text);
 				uint engine = form.Tuner.Clock.EngineClock;
-				Assert.Equal(engine / 100 + "." + (engine % 100).ToString("D2") + "MHz", program.Get<Label>("speedStatusLabel").Text);
+				Assert.Equal(engine / 100 + "." + (engine % 100).ToString("D2") + "MHz", program.Get<Label>("coreClockLabel").Text);
 				Assert.Contains("Clock: " + form.VoltageControl.StepCode * 100 + "MHz", form.TrayIcon.Text);
 				Assert.Contains("Voltage: " + form.VoltageControl.GetVoltageText(form.VoltageControl.VidCode), form.TrayIcon.Text);
 			});
@@ -43,7 +43,7 @@ namespace ZalneNo.Tests
 			program.Tick();
 			program.Run(delegate ()
 			{
-				Assert.Equal("63°C", program.Get<Label>("generalLabelA").Text);
+				Assert.Equal("63°C", program.Get<Label>("cpuTemperatureLabel").Text);
 				Assert.NotSame(before, form.TrayIcon.Icon);
 			});
 
@@ -52,7 +52,7 @@ namespace ZalneNo.Tests
 			try
 			{
 				program.Tick();
-				program.Run(() => Assert.Equal("63°C", program.Get<Label>("generalLabelA").Text));
+				program.Run(() => Assert.Equal("63°C", program.Get<Label>("cpuTemperatureLabel").Text));
 			}
 			finally
 			{

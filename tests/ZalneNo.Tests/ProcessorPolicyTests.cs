@@ -28,8 +28,8 @@ namespace ZalneNo.Tests
 			program.ShowTab(1);
 			program.Run(delegate ()
 			{
-				ComboBox ac = program.Get<ComboBox>("acousticComboB");
-				ComboBox dc = program.Get<ComboBox>("acousticComboA");
+				ComboBox ac = program.Get<ComboBox>("acThrottleCombo");
+				ComboBox dc = program.Get<ComboBox>("dcThrottleCombo");
 				ac.SelectedIndex = 2;
 				Assert.Equal(2, form.PolicyManager.TargetState);
 				Assert.Equal(2, ActivePolicy().AcSettings.Level);
@@ -70,7 +70,7 @@ namespace ZalneNo.Tests
 					// Scheme 3 of the stand-in runs the degrade level on mains and battery
 					Assert.Equal(2, form.PolicyManager.TargetState);
 					Assert.Equal(2, form.PolicyManager.CurrentState);
-					Assert.Equal(2, program.Get<ComboBox>("acousticComboB").SelectedIndex);
+					Assert.Equal(2, program.Get<ComboBox>("acThrottleCombo").SelectedIndex);
 					Assert.True(program.Get<MenuItem>("profileMenuItemC").Checked);
 				});
 				Assert.Equal(1, balloons);

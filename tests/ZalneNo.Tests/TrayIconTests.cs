@@ -21,7 +21,7 @@ namespace ZalneNo.Tests
 			program.ShowTab(0);
 			NotifyIcon clockIcon = program.Get<NotifyIcon>("trayIconC");
 			Icon before = program.Run(() => clockIcon.Icon);
-			program.Run(() => program.Get<CheckBox>("trayCheckBoxB").Checked = true);
+			program.Run(() => program.Get<CheckBox>("clockIconCheckBox").Checked = true);
 			Assert.Equal("1", program.Setting("Taskbar", "ShowCPUclockIcon"));
 			program.Run(() => program.Get<MenuItem>("OptionsMenuItem").Enabled = true);
 			program.Tick();
@@ -39,7 +39,7 @@ namespace ZalneNo.Tests
 			program.Run(delegate ()
 			{
 				Assert.Equal(Color.FromArgb(255, 0, 128, 0).ToArgb(), program.Get<Label>("acousticLabelA").BackColor.ToArgb());
-				program.Get<CheckBox>("trayCheckBoxB").Checked = false;
+				program.Get<CheckBox>("clockIconCheckBox").Checked = false;
 				Assert.False(clockIcon.Visible);
 			});
 			Assert.Equal("0", program.Setting("Taskbar", "ShowCPUclockIcon"));

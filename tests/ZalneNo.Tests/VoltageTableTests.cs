@@ -20,9 +20,9 @@ namespace ZalneNo.Tests
 			program.ShowTab(2);
 			program.Run(delegate ()
 			{
-				program.Form.AcousticEnabled.Checked = false;
-				program.Get<CheckBox>("acousticCheckBoxB").Checked = false;
-				program.Get<ComboBox>("acousticComboB").SelectedIndex = 0;
+				program.Form.CustomMultiplierCheckBox.Checked = false;
+				program.Get<CheckBox>("customSwitchingCheckBox").Checked = false;
+				program.Get<ComboBox>("acThrottleCombo").SelectedIndex = 0;
 			});
 		}
 
@@ -114,8 +114,8 @@ namespace ZalneNo.Tests
 			Assert.Equal(new[] { 8, 20 }, during);
 			program.Run(delegate ()
 			{
-				Assert.True(form.AcousticEnabled.Enabled);
-				form.AcousticEnabled.Checked = true;
+				Assert.True(form.CustomMultiplierCheckBox.Enabled);
+				form.CustomMultiplierCheckBox.Checked = true;
 			});
 			Assert.Equal("1", program.Setting("ProcessorPolicy", "ProcessorCustomMultiplier"));
 			program.Tick();
@@ -125,7 +125,7 @@ namespace ZalneNo.Tests
 				Assert.Equal(8, form.VoltageControl.StepCode);
 				Assert.Equal(20, form.VoltageControl.VidCode);
 				Assert.False(form.Core1CheckBox.Enabled);
-				form.AcousticEnabled.Checked = false;
+				form.CustomMultiplierCheckBox.Checked = false;
 				// Maximum performance on mains: the highest multiplier and VID again
 				form.VoltageControl.ReadMsrRegisters();
 				Assert.Equal(form.VoltageControl.MaxVid, form.VoltageControl.StepCode);

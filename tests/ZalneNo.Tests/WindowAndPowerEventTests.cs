@@ -52,7 +52,7 @@ namespace ZalneNo.Tests
 			Assert.Equal(form.DiskDrive.IdleTimeAc, StandbyTimer());
 
 			// On battery after a power status change the tray shows the battery state
-			program.Run(() => program.Get<ComboBox>("acousticComboA").SelectedIndex = 2);
+			program.Run(() => program.Get<ComboBox>("dcThrottleCombo").SelectedIndex = 2);
 			Program.SetHardware("ac_line", 0);
 			try
 			{
