@@ -319,7 +319,7 @@ namespace ZalneNo
 				break;
 			}
 			this.Config.WriteValue("HDControl", "HDadvancedPowerManagement", (int)this.DiskDrive.ApmLevel);
-			this.PowerSource.RestartTimer();
+			this.PowerSource.UpdatePowerStatus();
 			this.policyLevel = 3;
 			this.DiskDrive.Busy = true;
 			this.ScheduleRefresh();
@@ -464,7 +464,7 @@ namespace ZalneNo
 				this.DiskDrive.IdleTimeAc = b;
 				this.Config.WriteValue("HDControl", HDidleTimeOnlie, b.ToString());
 			}
-			this.PowerSource.RestartTimer();
+			this.PowerSource.UpdatePowerStatus();
 			this.policyLevel = 3;
 			this.DiskDrive.Busy = true;
 			this.ScheduleRefresh();
@@ -626,20 +626,20 @@ namespace ZalneNo
 			}
 			if (this.TryReadPolicyValue(DefaultProcessorThrottleAC, 3, ref b))
 			{
-				this.PolicyManager.MinimumState = b;
+				this.PolicyManager.DefaultAcState = b;
 			}
 			else
 			{
-				this.PolicyManager.MinimumState = this.PolicyManager.TargetState;
+				this.PolicyManager.DefaultAcState = this.PolicyManager.TargetState;
 				this.WritePolicyValue(DefaultProcessorThrottleAC, this.PolicyManager.TargetState);
 			}
 			if (this.TryReadPolicyValue("DefaultProcessorThrottleDC", 3, ref b))
 			{
-				this.PolicyManager.MaximumState = b;
+				this.PolicyManager.DefaultDcState = b;
 			}
 			else
 			{
-				this.PolicyManager.MaximumState = this.PolicyManager.CurrentState;
+				this.PolicyManager.DefaultDcState = this.PolicyManager.CurrentState;
 				this.WritePolicyValue("DefaultProcessorThrottleDC", this.PolicyManager.CurrentState);
 			}
 			this.FillThrottleCombos(true);

@@ -137,7 +137,7 @@ namespace ZalneNo
                 {
                     this.powerCheckPasses = 0;
                     this.PowerSource.UpdatePowerStatus();
-                    bool refreshNeeded = this.DiskDrive.ProfileChanged;
+                    bool refreshNeeded = this.DiskDrive.DriveFound;
                     if (refreshNeeded)
                     {
                         this.ScheduleRefresh();

@@ -70,7 +70,7 @@ private void OnAcThrottleChanged(object sender, System.EventArgs e)
  }
  else
  {
-  acThrottleCombo.SelectedIndex=(int)PolicyManager.MinimumState;
+  acThrottleCombo.SelectedIndex=(int)PolicyManager.DefaultAcState;
  }
 }
 
@@ -85,7 +85,7 @@ private void OnDcThrottleChanged(object sender, System.EventArgs e)
  }
  else
  {
-  dcThrottleCombo.SelectedIndex=(int)PolicyManager.MaximumState;
+  dcThrottleCombo.SelectedIndex=(int)PolicyManager.DefaultDcState;
  }
 }
 

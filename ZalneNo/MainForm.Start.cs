@@ -78,7 +78,7 @@ namespace ZalneNo
 					InitializeCustomSettings();
 				}
 			}
-			if (DiskDrive.ProfileChanged)
+			if (DiskDrive.DriveFound)
 			{
 				InitializeControls();
 				LoadSmartSettings();
@@ -221,13 +221,13 @@ namespace ZalneNo
 					b = PolicyManager.CurrentPolicy.AcSettings.Level;
 					WritePolicyValue(DefaultProcessorThrottleAC, b);
 				}
-				PolicyManager.MinimumState = b;
+				PolicyManager.DefaultAcState = b;
 				if (!TryReadPolicyValue(DefaultProcessorThrottleDC, 3, ref b))
 				{
 					b = PolicyManager.CurrentPolicy.DcSettings.Level;
 					WritePolicyValue(DefaultProcessorThrottleDC, b);
 				}
-				PolicyManager.MaximumState = b;
+				PolicyManager.DefaultDcState = b;
 				try
 				{
 					RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Control Panel\\PowerCfg\\PowerPolicies\\" + PolicyManager.ActivePowerProfile.ToString());
@@ -268,8 +268,8 @@ namespace ZalneNo
 				dcThrottleCombo.Items.Add("");
 				acThrottleCombo.Items.Add("");
 			}
-			acThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MinimumState) + ")";
-			dcThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.MaximumState) + ")";
+			acThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.DefaultAcState) + ")";
+			dcThrottleCombo.Items[4] = "Profile default (" + GetPowerModeName(PolicyManager.DefaultDcState) + ")";
 		}
 
 		private void AttachComboHandlers()

@@ -187,10 +187,10 @@ namespace ZalneNo
             TrimWorkingSet();
         }
 
-        public struct IntPair
+        public struct LASTINPUTINFO
         {
-            public int First;
-            public int Second;
+            public int cbSize;
+            public int dwTime;
         }
 
         private struct CpuSpeedResult

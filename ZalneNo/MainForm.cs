@@ -474,7 +474,7 @@ public partial class MainForm : System.Windows.Forms.Form
 
     // Idle Time function
     
-    [DllImport("USER32.DLL")]  static extern bool GetLastInputInfo(ref IntPair ii);
+    [DllImport("USER32.DLL")]  static extern bool GetLastInputInfo(ref LASTINPUTINFO ii);
     
     
     [System.Runtime.InteropServices.DllImport("user32")]
@@ -495,11 +495,11 @@ public partial class MainForm : System.Windows.Forms.Form
 
     private int IdleTimeMilliseconds()
     {
-        IntPair ii = new IntPair();
-        ii.First = Marshal.SizeOf(ii);
+        LASTINPUTINFO ii = new LASTINPUTINFO();
+        ii.cbSize = Marshal.SizeOf(ii);
         if (GetLastInputInfo(ref ii))
         {
-                        return (Environment.TickCount - ii.Second);
+                        return (Environment.TickCount - ii.dwTime);
         }
         else
         { return -1;}
@@ -748,7 +748,7 @@ private void ShowTrayIcons(object sender, System.EventArgs e)
         {
             LoadCPUSpeed(false);
         }
-        if (DiskDrive.ProfileChanged)
+        if (DiskDrive.DriveFound)
         {
             ScheduleRefresh();
         }

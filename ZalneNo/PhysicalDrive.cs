@@ -70,7 +70,7 @@ namespace ZalneNo
 		// Set by the handlers while they change the drive; the SMART check leaves the drive alone then
 		public bool Busy;
 		// True once the drive answered: the power-source checks then re-apply its idle time
-		public bool ProfileChanged;
+		public bool DriveFound;
 		public bool SmartBalloonEnabled = true;
 		public bool SmartAvailable;
 		public bool SmartEnabled;
@@ -82,7 +82,7 @@ namespace ZalneNo
 
 		public PhysicalDrive()
 		{
-			ProfileChanged = Identify();
+			DriveFound = Identify();
 		}
 
 		// Sends one ATA command; data holds the sector read for a data-in command.

@@ -37,12 +37,5 @@ namespace ZalneNo
 				OnAcPower = status.ACLineStatus != 0;
 			}
 		}
-
-		// Starts the power-source comparison again from the current status, so the drive
-		// settings re-applied after it are those of the source the notebook runs on now
-		public void RestartTimer()
-		{
-			UpdatePowerStatus();
-		}
 	}
 }

@@ -89,9 +89,9 @@ namespace ZalneNo
 
 		public byte CurrentState = PolicyLevelZero;
 
-		public byte MinimumState = PolicyLevelZero;
+		public byte DefaultAcState = PolicyLevelZero;
 
-		public byte MaximumState = PolicyLevelZero;
+		public byte DefaultDcState = PolicyLevelZero;
 
 		public uint DefaultSchemeId = 65535;
 

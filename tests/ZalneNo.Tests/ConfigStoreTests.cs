@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ZalneNo.Tests
 {
-	public class ConfigStore2Tests
+	public class ConfigStoreTests
 	{
 		[Fact]
 		public void ValuesWrittenAreReadBackAfterARestart()

@@ -46,7 +46,7 @@ namespace ZalneNo.Tests
 
 				// The profile default entry selects the scheme's own default state
 				ac.SelectedIndex = 4;
-				Assert.Equal(form.PolicyManager.MinimumState, ac.SelectedIndex);
+				Assert.Equal(form.PolicyManager.DefaultAcState, ac.SelectedIndex);
 				ac.SelectedIndex = 0;
 			});
 			Assert.Equal("0", program.Setting("ProcessorPolicy", "ProcessorThrottleAC"));
